@@ -1,3 +1,4 @@
+using InTheHand.Net;
 using InTheHand.Net.Bluetooth;
 
 namespace VMSStudio

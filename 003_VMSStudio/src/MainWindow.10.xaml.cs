@@ -6,10 +6,13 @@ using InTheHand.Net.Bluetooth.AttributeIds;
 using InTheHand.Net.Bluetooth.Factory;
 using InTheHand.Net.Sockets;
 using ScottPlot;
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Forms.Integration;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
 using VMSNetworkClassLib;
 
@@ -366,13 +369,14 @@ namespace VMSStudio
         internal TextBox sendCommandTextBox = new TextBox();
 
         /// <summary>
-        /// Every control already exists from its field initializer, so this only attaches handlers.
-        /// A field given a new control after this call keeps no handlers, and the new control must
-        /// be wired again.
+        /// Every control already exists from its field initializer, so this places them in the
+        /// window (buildLayout) and attaches handlers. A field given a new control after this call
+        /// keeps no handlers, and the new control must be wired again.
         /// </summary>
         private void InitializeComponent()
         {
             mainWindow = this;
+            buildLayout();
             mainWindow.Loaded += mainWindow_Loaded;
             mainWindow.Closing += mainWindow_Closing;
             mainWindow.Activated += mainWindow_Activated;
@@ -562,6 +566,566 @@ namespace VMSStudio
             controlListBoxMessage.MouseEnter += controlListBoxMessage_MouseEnter;
 
             sendCMDBtn.Click += sendCMDBtn_Click;
+        }
+
+        /// <summary>
+        /// Builds the window's visual tree from the controls above, in the nesting their
+        /// declaration order gives, and fills the combo boxes and item templates the handlers
+        /// read. It runs before any handler is attached, so setting a selection here raises none.
+        /// </summary>
+        private void buildLayout()
+        {
+            Width = 1280;
+            Height = 800;
+            Content = mainParentGrid;
+            mainParentGrid.Children.Add(mainWindowLayout);
+            mainWindowLayout.Children.Add(MainTabs);
+            mainWindowLayout.Children.Add(popupMessageWindow);
+            popupMessageWindow.Child = popupTextMessage;
+            popupTextMessage.Background = SystemColors.InfoBrush;
+            popupTextMessage.Padding = new Thickness(8);
+
+            // Loaded selects tab 0 (local controls) or, without Bluetooth, tab 1 (the editor).
+            MainTabs.Items.Add(VMS_LocalControls);
+            MainTabs.Items.Add(MessageEditorTab);
+            MainTabs.Items.Add(ImportTab);
+            MainTabs.Items.Add(VMSControlTab);
+            MainTabs.Items.Add(CommandsTab);
+            VMS_LocalControls.Header = "Local Control";
+            MessageEditorTab.Header = "Message Editor";
+            ImportTab.Header = "Import";
+            VMSControlTab.Header = "VMS Control";
+            CommandsTab.Header = "Commands";
+
+            // Local control: the device sidebar in column 0, whose width show_sidepanel and
+            // hide_sidepanel set, and the device tabs in column 1.
+            VMS_LocalControls.Content = localControlsMainGrid;
+            layoutColumns(localControlsMainGrid, "15*,85*", roundBorder, tabDeviceControls);
+            roundBorder.Child = VMS_Device_list_Grid;
+            // One row: btnDevicebar_Clicked adds row 1 (120*) when it shows Logsmenu and removes
+            // it when it hides it again.
+            layoutGrid(VMS_Device_list_Grid, "300*", "");
+            VMS_Device_list_Grid.Children.Add(SidebarOpenner);
+            VMS_Device_list_Grid.Children.Add(viewDeviceList);
+            layoutCell(VMS_Device_list_Grid, Logsmenu, 1, 0);
+            Logsmenu.Visibility = Visibility.Hidden;
+            Logsmenu.Child = txtBoxMessageLogLocalControls;
+            layoutLog(txtBoxMessageLogLocalControls);
+            // The sidebar starts open, as show_sidepanel leaves it.
+            SidebarOpenner.Visibility = Visibility.Hidden;
+            SidebarOpenner.Child = layoutText("Devices");
+            viewDeviceList.Child = layoutRows(new Grid(), "Auto,*", deviceListMenuBorder, gridDeviceList);
+            deviceListMenuBorder.Child = Device_list;
+            Device_list.Text = "Devices";
+            layoutRows(gridDeviceList, "*,Auto,Auto", listBoxBTVMS, bt_pb, btn_scanForVMS);
+            bt_pb.IsIndeterminate = true;
+            bt_pb.Height = 8;
+            bt_pb.Visibility = Visibility.Hidden;
+            layoutCaption(btn_scanForVMS, "Scan for signs");
+
+            tabDeviceControls.Items.Add(overViewTab);
+            tabDeviceControls.Items.Add(vmsTabLocalControls);
+            tabDeviceControls.Items.Add(RadarTab);
+            tabDeviceControls.Items.Add(LogsTab);
+            overViewTab.Header = "Overview";
+            vmsTabLocalControls.Header = "VMS";
+            RadarTab.Header = "Radar";
+            LogsTab.Header = "Logs";
+            // Enabled once a connected sign is selected.
+            tabDeviceControls.IsEnabled = false;
+
+            overViewTab.Content = layoutRows(new Grid(), "Auto,*", panelWelcomeMsg, gridMainDeviceOverview);
+            panelWelcomeMsg.Children.Add(layoutText("No sign connected."));
+            gridMainDeviceOverview.Children.Add(gridDeviceOverview);
+            gridDeviceOverview.Children.Add(abView);
+            gridDeviceOverview.Children.Add(vmsView);
+            abView.Child = stackPanelABView;
+            stackPanelABView.Children.Add(gridABStatus);
+            stackPanelABView.Children.Add(gridABControl);
+            layoutRows(gridABStatus, "Auto,Auto", abStatusMenuBorder, abStatusControl1);
+            abStatusMenuBorder.Child = layoutText("Arrow board status");
+            layoutRows(gridABControl, "Auto,Auto", abControlMenuBorder, abUserControls);
+            abControlMenuBorder.Child = layoutText("Arrow board control");
+            vmsView.Child = gridVMSStatesControls;
+            layoutGrid(gridVMSStatesControls, "Auto,Auto", "*,*,*,*,*");
+            layoutCell(gridVMSStatesControls, gridVMSStatesOverview, 0, 0, 5);
+            layoutCell(gridVMSStatesControls, btnOVVMSpwr, 1, 0);
+            layoutCell(gridVMSStatesControls, btnOVVMSUp, 1, 1);
+            layoutCell(gridVMSStatesControls, btnOVVMSDown, 1, 2);
+            layoutCell(gridVMSStatesControls, btnOVVMSsettings, 1, 3);
+            layoutCell(gridVMSStatesControls, btnGF, 1, 4);
+            layoutCaption(btnOVVMSpwr, "Power");
+            layoutCaption(btnOVVMSUp, "Up");
+            layoutCaption(btnOVVMSDown, "Down");
+            layoutCaption(btnOVVMSsettings, "Controls");
+            layoutCaption(btnGF, "Get frame");
+            // The sign status starts on the overview; TabControl_SelectionChanged moves it to
+            // controlStatusGrid (row 0) on the VMS tab and back.
+            gridVMSStatesOverview.Children.Add(vmsStatusRootGird);
+            Grid.SetColumnSpan(vmsStatusRootGird, 2);
+            vmsStatusRootGird.Child = gridLayoutVMSImage;
+            layoutRows(gridLayoutVMSImage, "*,Auto", borderVMSImage, statusTableGird);
+            statusTableGird.Children.Add(content1);
+
+            vmsTabLocalControls.Content = vmsControlsListsGrid;
+            layoutColumns(vmsControlsListsGrid, "*,*,*", controlStatusGrid, gridQTControl, messageListGrid1);
+            layoutGrid(controlStatusGrid, "*,Auto", "*,*");
+            layoutCell(controlStatusGrid, btnVMSpwr, 1, 0);
+            layoutCell(controlStatusGrid, btnRtnToOV, 1, 1);
+            layoutCaption(btnVMSpwr, "Power");
+            layoutCaption(btnRtnToOV, "Overview");
+            gridQTControl.Children.Add(quickTextPanel);
+            quickTextPanel.Children.Add(layoutColumns(new Grid(), "*,Auto", txtBox_line1, comboxL1Color));
+            quickTextPanel.Children.Add(layoutColumns(new Grid(), "*,Auto", txtBox_line2, comboxL2Color));
+            quickTextPanel.Children.Add(layoutColumns(new Grid(), "*,Auto", txtBox_line3, comboxL3Color));
+            quickTextPanel.Children.Add(layoutColumns(new Grid(), "*,Auto", txtBox_line4, comboxL4Color));
+            quickTextPanel.Children.Add(layoutPanel(new StackPanel { Orientation = Orientation.Horizontal }, btnAlignL, btnAlignC, btnAlignR));
+            quickTextPanel.Children.Add(btn_previewTxt);
+            quickTextPanel.Children.Add(btn_sendQT);
+            layoutCaption(btnAlignL, "Left");
+            layoutCaption(btnAlignC, "Centre");
+            layoutCaption(btnAlignR, "Right");
+            layoutCaption(btn_previewTxt, "Preview");
+            layoutCaption(btn_sendQT, "Send");
+            // buildQTFrame reads each line's colour from the selected item's Tag with
+            // Color.FromName, and reads it without a null check.
+            foreach (ComboBox lineColor in new[] { comboxL1Color, comboxL2Color, comboxL3Color, comboxL4Color })
+            {
+                lineColor.Items.Add(new ComboBoxItem { Content = "Red", Tag = "Red" });
+                lineColor.Items.Add(new ComboBoxItem { Content = "Amber", Tag = "Orange" });
+                lineColor.Items.Add(new ComboBoxItem { Content = "Green", Tag = "Green" });
+                lineColor.Items.Add(new ComboBoxItem { Content = "Blue", Tag = "Blue" });
+                lineColor.Items.Add(new ComboBoxItem { Content = "White", Tag = "White" });
+                lineColor.SelectedIndex = 1;
+            }
+            layoutRows(messageListGrid1, "Auto,*,Auto", textBoxSearchMsg, ListBoxControlMessage,
+                layoutColumns(new Grid(), "*,*", btnViewList, btnEditList));
+            layoutCaption(btnViewList, "View all");
+            layoutCaption(btnEditList, "Edit");
+
+            RadarTab.Content = RadarGrid;
+            layoutGrid(RadarGrid, "Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto", "Auto,100,*");
+            layoutCell(RadarGrid, Radar_Status, 0, 0, 2);
+            layoutCell(RadarGrid, Radar_ShowSpeed, 1, 0, 2);
+            layoutCell(RadarGrid, Radar_log, 2, 0, 2);
+            layoutCell(RadarGrid, layoutText("Speed limit"), 3, 0);
+            layoutCell(RadarGrid, Radar_SLimit, 3, 1);
+            layoutCell(RadarGrid, layoutText("Over-speed message"), 4, 0);
+            layoutCell(RadarGrid, Radar_OverMessage, 4, 1);
+            layoutCell(RadarGrid, layoutText("Show speed time"), 5, 0);
+            layoutCell(RadarGrid, Radar_ShowSpeedTime, 5, 1);
+            layoutCell(RadarGrid, layoutText("Show message time"), 6, 0);
+            layoutCell(RadarGrid, Radar_ShowMessageTime, 6, 1);
+            layoutCell(RadarGrid, layoutText("Speed gap"), 7, 0);
+            layoutCell(RadarGrid, Radar_ShowMessageGap, 7, 1);
+            layoutCell(RadarGrid, layoutText("Default message time"), 8, 0);
+            layoutCell(RadarGrid, Radar_ChangetodefaulumessageTime, 8, 1);
+            layoutCell(RadarGrid, Radar_ShowOSM, 9, 0, 2);
+            layoutCell(RadarGrid, layoutText("Speed"), 10, 0);
+            layoutCell(RadarGrid, radarspeed, 10, 1);
+            layoutCell(RadarGrid, layoutText("Direction"), 11, 0);
+            layoutCell(RadarGrid, Direction, 11, 1);
+            layoutCell(RadarGrid, btnRtnToOV1, 12, 0);
+            layoutCell(RadarGrid, btnRtnToOV2, 12, 1);
+            layoutCell(RadarGrid, gridLayoutVMSImage1, 0, 2, 1, 13);
+            gridLayoutVMSImage1.Children.Add(borderVMSImage1);
+            layoutCaption(Radar_Status, "Radar on");
+            layoutCaption(Radar_ShowSpeed, "Show speed");
+            layoutCaption(Radar_log, "Log");
+            layoutCaption(Radar_ShowOSM, "Show over-speed message");
+            layoutCaption(btnRtnToOV1, "Overview");
+            layoutCaption(btnRtnToOV2, "Save");
+
+            LogsTab.Content = LogsTabGrid;
+            layoutGrid(LogsTabGrid, "Auto,*", "Auto,80,Auto,Auto,Auto,*");
+            layoutCell(LogsTabGrid, layoutText("Records"), 0, 0);
+            layoutCell(LogsTabGrid, reportcountreq, 0, 1);
+            layoutCell(LogsTabGrid, btnGENreport, 0, 2);
+            layoutCell(LogsTabGrid, btnClearreport, 0, 3);
+            layoutCell(LogsTabGrid, btnGENgraph, 0, 4);
+            layoutCell(LogsTabGrid, Logreportblock, 1, 0, 6);
+            layoutCaption(btnGENreport, "Read records");
+            layoutCaption(btnClearreport, "Clear");
+            layoutCaption(btnGENgraph, "Plot");
+            layoutLog(Logreportblock);
+
+            // Message editor: frames and layers, the drawing panel, the message list.
+            MessageEditorTab.Content = mainLayout;
+            layoutColumns(mainLayout, "220,*,260", framesSection, ledMatrixGridContainer, stack_msgListEditor);
+            framesSection.Child = framesTab123;
+            framesTab123.Items.Add(TabItemFrames);
+            framesTab123.Items.Add(layersTabItem);
+            TabItemFrames.Header = "Frames";
+            layersTabItem.Header = "Layers";
+            TabItemFrames.Content = layoutRows(new Grid(), "Auto,*,Auto",
+                layoutPanel(new WrapPanel(), buttonAddFrame, buttonRemoveFrame, buttonFramesUp, buttonFramesDown, buttonFramesDuplicate),
+                listBoxFrames,
+                layoutPanel(new StackPanel(), buttonClearAllFrames, ButtonAddFrameToMsg));
+            layoutCaption(buttonAddFrame, "Add");
+            layoutCaption(buttonRemoveFrame, "Remove");
+            layoutCaption(buttonFramesUp, "Up");
+            layoutCaption(buttonFramesDown, "Down");
+            layoutCaption(buttonFramesDuplicate, "Duplicate");
+            layoutCaption(buttonClearAllFrames, "Clear all");
+            layoutCaption(ButtonAddFrameToMsg, "Save as message");
+            layersTabItem.Content = layoutRows(new Grid(), "Auto,*,Auto",
+                layoutPanel(new WrapPanel(), buttonAddLayers, buttonUpLayers, buttonDownLayers, buttonRemoveLayer),
+                listBoxLayers,
+                ButtonAddFrameToMsg2);
+            layoutCaption(buttonAddLayers, "Add");
+            layoutCaption(buttonUpLayers, "Up");
+            layoutCaption(buttonDownLayers, "Down");
+            layoutCaption(buttonRemoveLayer, "Remove");
+            layoutCaption(ButtonAddFrameToMsg2, "Save as message");
+
+            ledMatrixGridContainer.Children.Add(DrawingPanel);
+            layoutGrid(DrawingPanel, "Auto,Auto,Auto,*,Auto,Auto", "");
+            layoutCell(DrawingPanel, layoutPanel(new WrapPanel(), buttonColor1, buttonRedColor, buttonAmberColor, buttonGreenColor,
+                buttonBlackColor, buttonBlueColor, buttonWhiteColor, layoutText("Step"), comboboxShiftSteps, navigationButtonsGrid), 0, 0);
+            layoutCell(DrawingPanel, EditTextSection, 1, 0);
+            layoutCell(DrawingPanel, gridDrawTools, 2, 0);
+            layoutCell(DrawingPanel, LoadingIcon, 3, 0);
+            layoutCell(DrawingPanel, Imagedisplay, 3, 0);
+            layoutCell(DrawingPanel, popupSymbolsWindow, 3, 0);
+            layoutCell(DrawingPanel, layoutPanel(new WrapPanel(), gridCoordinateLabel, btnRtnToVMSControl, comboInvOldColr, btn_invertColor,
+                comboInvNewColr, saveToSymbol, openImage, undoBtn, redoBtn), 4, 0);
+            layoutCell(DrawingPanel, drawingTipsLabel, 5, 0);
+            popupSymbolsWindow.Child = symbolsPopupGrid;
+            symbolsPopupGrid.Background = SystemColors.WindowBrush;
+            layoutRows(symbolsPopupGrid, "*,Auto", listboxSymbols, buttonCloseSymbols);
+            layoutCaption(buttonCloseSymbols, "Close");
+            // The colour handlers cast Background to SolidColorBrush and draw with its colour, so
+            // these are the colours the sign encoders know (the palette green is ff25d325).
+            buttonColor1.Background = Brushes.Red;
+            layoutCaption(buttonColor1, "Colour");
+            layoutColor(buttonRedColor, Brushes.Red);
+            layoutColor(buttonAmberColor, Brushes.Orange);
+            layoutColor(buttonGreenColor, new SolidColorBrush(Color.FromRgb(0x25, 0xD3, 0x25)));
+            layoutColor(buttonBlackColor, Brushes.Black);
+            layoutColor(buttonBlueColor, Brushes.Blue);
+            layoutColor(buttonWhiteColor, Brushes.White);
+            // The arrows move a layer by SelectedIndex + 1 pixels.
+            for (int step = 1; step <= 10; step++)
+                comboboxShiftSteps.Items.Add(step);
+            comboboxShiftSteps.SelectedIndex = 0;
+            layoutGrid(navigationButtonsGrid, "Auto,Auto,Auto", "Auto,Auto,Auto");
+            layoutCell(navigationButtonsGrid, buttonUp, 0, 1);
+            layoutCell(navigationButtonsGrid, buttonCenter, 1, 1);
+            layoutCell(navigationButtonsGrid, buttonDown, 2, 1);
+            layoutCell(navigationButtonsGrid, buttonLeft, 1, 0);
+            layoutCell(navigationButtonsGrid, buttonRight, 1, 2);
+            layoutCaption(buttonUp, "Up");
+            layoutCaption(buttonCenter, "Centre");
+            layoutCaption(buttonDown, "Down");
+            layoutCaption(buttonLeft, "Left");
+            layoutCaption(buttonRight, "Right");
+            // Shown by the text tool only.
+            EditTextSection.Visibility = Visibility.Collapsed;
+            EditTextSection.Child = layoutPanel(new WrapPanel(), checkBoxBoldText, checkBoxItalicText, checkBoxULText, buttonAddText,
+                textBox, comboBoxFontFam, comboBoxFontSize, buttonSymbols);
+            layoutCaption(checkBoxBoldText, "Bold");
+            layoutCaption(checkBoxItalicText, "Italic");
+            layoutCaption(checkBoxULText, "Underline");
+            layoutCaption(buttonAddText, "Add text");
+            layoutCaption(buttonSymbols, "Symbols");
+            textBox.Width = 200;
+            comboBoxFontFam.Width = 160;
+            comboBoxFontSize.Width = 50;
+            // Loaded adds the size, hour and minute lists to the window's resources after
+            // InitializeComponent, so these combo boxes take them by resource reference.
+            comboBoxFontSize.SetResourceReference(ItemsControl.ItemsSourceProperty, "SizesResKey");
+            layoutColumns(gridDrawTools, "Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto", radioToolBtnText, radioToolBtnLine,
+                radioToolBtnCircle, radioToolBtnRect, radioToolBtnPen, radioToolBtnEllipse, radioToolBtnFillCircle, radioToolBtnFillRect,
+                radioToolBtnFillMove, radioToolBtnFillzoom);
+            layoutCaption(radioToolBtnText, "Text");
+            layoutCaption(radioToolBtnLine, "Line");
+            layoutCaption(radioToolBtnCircle, "Circle");
+            layoutCaption(radioToolBtnRect, "Rectangle");
+            layoutCaption(radioToolBtnPen, "Pen");
+            layoutCaption(radioToolBtnEllipse, "Ellipse");
+            layoutCaption(radioToolBtnFillCircle, "Filled circle");
+            layoutCaption(radioToolBtnFillRect, "Filled rectangle");
+            layoutCaption(radioToolBtnFillMove, "Move");
+            layoutCaption(radioToolBtnFillzoom, "Zoom");
+            // Shown while openImage loads a picture, in place of the matrix.
+            LoadingIcon.Visibility = Visibility.Collapsed;
+            LoadingIcon.Child = layoutText("Loading image...");
+            Imagedisplay.Child = ledMatrixcontrolHost;
+            layoutCaption(btnRtnToVMSControl, "Back to sign control");
+            layoutCaption(btn_invertColor, "Replace with");
+            layoutCaption(saveToSymbol, "Save as symbol");
+            layoutCaption(openImage, "Open image");
+            layoutCaption(undoBtn, "Undo");
+            layoutCaption(redoBtn, "Redo");
+            // invertColorBtnClickAsync reads the indexes in this order.
+            foreach (ComboBox invertColor in new[] { comboInvOldColr, comboInvNewColr })
+            {
+                foreach (string colorName in new[] { "Red", "Amber", "Green", "White", "Blue", "Black" })
+                    invertColor.Items.Add(colorName);
+            }
+
+            stack_msgListEditor.Children.Add(mainMessagesGrid);
+            layoutRows(mainMessagesGrid, "Auto,*,Auto,Auto",
+                layoutColumns(new Grid(), "*,*,*,*", buttonMSGUp, buttonMSGUpUp, buttonMSGUpDown, buttonMSGDown),
+                ListBoxMessage,
+                workSpaceLocation,
+                layoutPanel(new WrapPanel(), buttonClearMsg, printButton, locateWorkSpace, saveFile, saveMessage, loadFile));
+            layoutCaption(buttonMSGUp, "Up");
+            layoutCaption(buttonMSGUpUp, "Top");
+            layoutCaption(buttonMSGUpDown, "Bottom");
+            layoutCaption(buttonMSGDown, "Down");
+            workSpaceLocation.IsReadOnly = true;
+            layoutCaption(buttonClearMsg, "Clear all");
+            layoutCaption(printButton, "Print");
+            layoutCaption(locateWorkSpace, "Sign size");
+            layoutCaption(saveFile, "Save");
+            layoutCaption(saveMessage, "Export");
+            layoutCaption(loadFile, "Open");
+
+            ImportTab.Content = layoutRows(new Grid(), "Auto,*", importMenuBorder, importGrid);
+            importMenuBorder.Child = layoutText("Import messages from exported sign files");
+            layoutGrid(importGrid, "Auto,*,Auto", "*,Auto");
+            layoutCell(importGrid, ListBoxImportFiles, 1, 0, 2);
+            layoutCell(importGrid, popupMessageImportWindow, 1, 0, 2);
+            popupMessageImportWindow.Child = popupTextImportMessage;
+            popupTextImportMessage.Background = SystemColors.InfoBrush;
+            popupTextImportMessage.Padding = new Thickness(8);
+            layoutCell(importGrid, importPath, 0, 0);
+            layoutCell(importGrid, LoacateBtn, 0, 1);
+            layoutCell(importGrid, layoutPanel(new WrapPanel(), SelectBtn, DeselectBtn, RemoveAllBtn, AddToLsitBtn), 2, 0, 2);
+            layoutCaption(LoacateBtn, "Open folder");
+            layoutCaption(SelectBtn, "Select all");
+            layoutCaption(DeselectBtn, "Deselect all");
+            layoutCaption(RemoveAllBtn, "Remove all");
+            layoutCaption(AddToLsitBtn, "Add to message list");
+
+            // VMS control (network signs).
+            VMSControlTab.Content = mainVMSControlGrid;
+            layoutColumns(mainVMSControlGrid, "*,*,*,*", VMSListGridControl, VMSControlsSubGridLayout, VMSControllerGrid, messageListGrid);
+            layoutRows(VMSListGridControl, "*,*,Auto,Auto,Auto,Auto,*", mapParentGrid, ListBoxVMS,
+                layoutColumns(new Grid(), "60,*", layoutText("IMEI"), IMEIStringTextBox),
+                layoutColumns(new Grid(), "60,*", layoutText("IP:port"), IPEndPointTextBox),
+                layoutColumns(new Grid(), "60,*", layoutText("Password"), passwordTextBox),
+                addVMSButton, messageLogBox);
+            mapParentGrid.Children.Add(mapGird);
+            mapGird.Margin = new Thickness(0, 5, 0, 5);
+            mapGird.Children.Add(myMap);
+            mapGird.Children.Add(ExpandMapButton);
+            // Button_PreviewMouseLeftButtonUp toggles on this caption.
+            layoutCaption(ExpandMapButton, "Expand Map");
+            ExpandMapButton.HorizontalAlignment = HorizontalAlignment.Right;
+            ExpandMapButton.VerticalAlignment = VerticalAlignment.Top;
+            ListBoxVMS.DisplayMemberPath = "VMS_ID";
+            layoutCaption(addVMSButton, "Add VMS");
+            layoutLog(messageLogBox);
+            // One cell: the title on top and the status 30 below it, where the expanded map
+            // (Margin 0,30,0,20) goes over it.
+            VMSControlsSubGridLayout.Children.Add(titleCurrentVMS);
+            VMSControlsSubGridLayout.Children.Add(statusLayoutRoot);
+            titleCurrentVMS.Text = "Selected VMS";
+            titleCurrentVMS.VerticalAlignment = VerticalAlignment.Top;
+            statusLayoutRoot.Margin = new Thickness(0, 30, 0, 0);
+            layoutRows(statusLayoutRoot, "Auto,*,Auto,Auto,*", selectedVMSImageLayout, ListBoxVMSMessages,
+                layoutPanel(new WrapPanel(), vmsIDLabel, labelCurrentVMSID, labelCurrentConnectionStatus, labelCurrentIP, labelCurrentLocation,
+                    labelCurrentVMSStatus, labelCurrentMessageID, labelCurrentVMSBatLvl, labelCurrentVMSLightLvl, labelRemoteTime,
+                    labelNumberOfSchedules),
+                showSchedulesBtn, listBoxSchedule);
+            layoutCaption(showSchedulesBtn, "Schedules");
+            layoutRows(VMSControllerGrid, "Auto,Auto,Auto,Auto,Auto,Auto,Auto", controlsTitle,
+                layoutColumns(new Grid(), "*,*", VMSOnBtn, VMSOffBtn),
+                schedulingChkBox,
+                layoutColumns(new Grid(), "*,Auto", comboxBoxSelectMessage, setBtn),
+                layoutColumns(new Grid(), "Auto,*", rmvMessageLabel, comboxBoxRemoveMessage),
+                scheduleTypeCmbox,
+                scheduleLayout);
+            controlsTitle.Text = "Controls";
+            layoutCaption(VMSOnBtn, "VMS on");
+            layoutCaption(VMSOffBtn, "VMS off");
+            layoutCaption(schedulingChkBox, "Scheduling");
+            layoutCaption(setBtn, "Set message");
+            rmvMessageLabel.Text = "Remove message";
+            // Type 0 sends no weekday and disables the weekday boxes; the other type sends the
+            // ticked days.
+            scheduleTypeCmbox.Items.Add("Every day");
+            scheduleTypeCmbox.Items.Add("Selected days");
+            // scheduleTypeCmbox_SelectionChanged enables the schedule once a type is chosen.
+            scheduleLayout.IsEnabled = false;
+            scheduleLayout.Children.Add(weekDayTickBoxLayout);
+            weekDayTickBoxLayout.Orientation = Orientation.Horizontal;
+            layoutPanel(weekDayTickBoxLayout, checkBoxMon, checkBoxTue, checkBoxWed, checkBoxThu, checkBoxFri, checkBoxSat, checkBoxSun);
+            layoutCaption(checkBoxMon, "Mon");
+            layoutCaption(checkBoxTue, "Tue");
+            layoutCaption(checkBoxWed, "Wed");
+            layoutCaption(checkBoxThu, "Thu");
+            layoutCaption(checkBoxFri, "Fri");
+            layoutCaption(checkBoxSat, "Sat");
+            layoutCaption(checkBoxSun, "Sun");
+            scheduleLayout.Children.Add(layoutPanel(new WrapPanel(), sdLabel, sDateTxtbox, sMonthTxtbox, sYeaTxtox, onHourCB, onMinCB));
+            scheduleLayout.Children.Add(layoutPanel(new WrapPanel(), layoutText("End (d m y, h m)"), eDateTxtbox, eMonthTxtbox, eYeaTxtox,
+                offHourCB, offMinCB));
+            scheduleLayout.Children.Add(layoutColumns(new Grid(), "Auto,*", layoutText("Message"), displayMsgNumberScheduleCmbox));
+            scheduleLayout.Children.Add(layoutColumns(new Grid(), "Auto,*", layoutText("Slot"), slotNumberScheduleCmbox));
+            scheduleLayout.Children.Add(addScheduleBtn);
+            sdLabel.Text = "Start (d m y, h m)";
+            sdLabel.VerticalAlignment = VerticalAlignment.Center;
+            foreach (TextBox dateBox in new[] { sDateTxtbox, sMonthTxtbox, eDateTxtbox, eMonthTxtbox })
+                dateBox.Width = 30;
+            sYeaTxtox.Width = 50;
+            eYeaTxtox.Width = 50;
+            onHourCB.SetResourceReference(ItemsControl.ItemsSourceProperty, "HoursResKey");
+            offHourCB.SetResourceReference(ItemsControl.ItemsSourceProperty, "HoursResKey");
+            onMinCB.SetResourceReference(ItemsControl.ItemsSourceProperty, "MinutesResKey");
+            offMinCB.SetResourceReference(ItemsControl.ItemsSourceProperty, "MinutesResKey");
+            layoutCaption(addScheduleBtn, "Add schedule");
+            layoutRows(messageListGrid, "Auto,*,Auto", messageListTitle, controlListBoxMessage, messageListEmptyTB);
+            messageListTitle.Text = "Messages";
+
+            CommandsTab.Content = listGridCommandsVMS;
+            layoutGrid(listGridCommandsVMS, "*,*,Auto", "*,Auto");
+            layoutCell(listGridCommandsVMS, rawDataTextBox, 0, 0, 2);
+            layoutCell(listGridCommandsVMS, commandsMessageLogTextBox, 1, 0, 2);
+            layoutCell(listGridCommandsVMS, sendCMDBtn, 2, 1);
+            layoutCell(listGridCommandsVMS, sendCommandTextBox, 2, 0);
+            layoutCaption(sendCMDBtn, "Send");
+            layoutLog(rawDataTextBox);
+            layoutLog(commandsMessageLogTextBox);
+
+            // Item templates: each item's image and the ids and text the jobs read.
+            listBoxFrames.ItemTemplate = new DataTemplate { VisualTree = layoutItemRow("FrameImage", "FrameID") };
+            listBoxLayers.ItemTemplate = new DataTemplate { VisualTree = layoutItemRow("LayerImage", "LayerID") };
+            DataTemplate messageTemplate = new DataTemplate { VisualTree = layoutItemRow("MessageImage", "MessageID", "Description") };
+            ListBoxMessage.ItemTemplate = messageTemplate;
+            ListBoxControlMessage.ItemTemplate = messageTemplate;
+            controlListBoxMessage.ItemTemplate = messageTemplate;
+            ListBoxVMSMessages.ItemTemplate = messageTemplate;
+            // AddToLsitBtn_Click imports the messages whose ISCHECKED is set.
+            FrameworkElementFactory importRow = layoutItemRow("MessageImage", "MessageID", "Description");
+            FrameworkElementFactory importCheck = new FrameworkElementFactory(typeof(CheckBox));
+            importCheck.SetBinding(ToggleButton.IsCheckedProperty, new Binding("ISCHECKED"));
+            importCheck.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            importRow.AppendChild(importCheck);
+            ListBoxImportFiles.ItemTemplate = new DataTemplate { VisualTree = importRow };
+            listboxSymbols.ItemTemplate = new DataTemplate { VisualTree = layoutItemRow("BitmapImage") };
+        }
+
+        /// <summary>
+        /// The row of an item template: the item's image, then a text for each path. Inputs can
+        /// be appended to the returned factory with AppendChild.
+        /// </summary>
+        private static FrameworkElementFactory layoutItemRow(string imagePath, params string[] textPaths)
+        {
+            FrameworkElementFactory row = new FrameworkElementFactory(typeof(StackPanel));
+            row.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            FrameworkElementFactory image = new FrameworkElementFactory(typeof(System.Windows.Controls.Image));
+            image.SetBinding(System.Windows.Controls.Image.SourceProperty, new Binding(imagePath));
+            image.SetValue(FrameworkElement.WidthProperty, 120.0);
+            image.SetValue(FrameworkElement.MarginProperty, new Thickness(2));
+            // The LED images are one pixel per LED, so they are scaled up without smoothing.
+            image.SetValue(RenderOptions.BitmapScalingModeProperty, BitmapScalingMode.NearestNeighbor);
+            row.AppendChild(image);
+            foreach (string textPath in textPaths)
+            {
+                FrameworkElementFactory text = new FrameworkElementFactory(typeof(TextBlock));
+                text.SetBinding(TextBlock.TextProperty, new Binding(textPath));
+                text.SetValue(FrameworkElement.MarginProperty, new Thickness(4, 0, 4, 0));
+                text.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+                row.AppendChild(text);
+            }
+            return row;
+        }
+
+        /// <summary>
+        /// Gives a grid its rows and columns, written as in XAML ("Auto,*,2*"; empty for none).
+        /// </summary>
+        private static void layoutGrid(Grid grid, string heights, string widths)
+        {
+            GridLengthConverter converter = new GridLengthConverter();
+            foreach (string height in heights.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)converter.ConvertFromInvariantString(height) });
+            foreach (string width in widths.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)converter.ConvertFromInvariantString(width) });
+        }
+
+        /// <summary>
+        /// Adds a child to a grid cell.
+        /// </summary>
+        private static void layoutCell(Grid grid, UIElement child, int row, int column, int columnSpan = 1, int rowSpan = 1)
+        {
+            Grid.SetRow(child, row);
+            Grid.SetColumn(child, column);
+            Grid.SetColumnSpan(child, columnSpan);
+            Grid.SetRowSpan(child, rowSpan);
+            grid.Children.Add(child);
+        }
+
+        /// <summary>
+        /// Gives the grid the rows and puts the children in them, one each from row 0.
+        /// </summary>
+        private static Grid layoutRows(Grid grid, string heights, params UIElement[] children)
+        {
+            layoutGrid(grid, heights, "");
+            for (int i = 0; i < children.Length; i++)
+                layoutCell(grid, children[i], i, 0);
+            return grid;
+        }
+
+        /// <summary>
+        /// Gives the grid the columns and puts the children in them, one each from column 0.
+        /// </summary>
+        private static Grid layoutColumns(Grid grid, string widths, params UIElement[] children)
+        {
+            layoutGrid(grid, "", widths);
+            for (int i = 0; i < children.Length; i++)
+                layoutCell(grid, children[i], 0, i);
+            return grid;
+        }
+
+        /// <summary>
+        /// Adds the children to the panel in order.
+        /// </summary>
+        private static Panel layoutPanel(Panel panel, params UIElement[] children)
+        {
+            foreach (UIElement child in children)
+                panel.Children.Add(child);
+            return panel;
+        }
+
+        /// <summary>
+        /// An unnamed caption.
+        /// </summary>
+        private static TextBlock layoutText(string text)
+        {
+            return new TextBlock { Text = text, Margin = new Thickness(2), VerticalAlignment = VerticalAlignment.Center };
+        }
+
+        /// <summary>
+        /// Sets a control's caption, with a small margin so neighbouring controls stay apart.
+        /// </summary>
+        private static void layoutCaption(ContentControl control, object caption)
+        {
+            control.Content = caption;
+            control.Margin = new Thickness(2);
+        }
+
+        /// <summary>
+        /// A palette button: its Background is the colour it draws with.
+        /// </summary>
+        private static void layoutColor(Button button, Brush color)
+        {
+            button.Background = color;
+            button.Width = 24;
+            button.Height = 24;
+            button.Margin = new Thickness(2);
+        }
+
+        /// <summary>
+        /// A read-only log box that scrolls to the lines appended to it.
+        /// </summary>
+        private static void layoutLog(TextBox box)
+        {
+            box.IsReadOnly = true;
+            box.TextWrapping = TextWrapping.Wrap;
+            box.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
         }
     }
 }

@@ -110,6 +110,16 @@ namespace VMSStudio
             overspeedmessage
         }
 
+        /// <summary>
+        /// How long popupMessageTimer shows a message, in seconds.
+        /// </summary>
+        private static class POPUPMESSAGE
+        {
+            public const int timeShort = 2;
+            public const int timeMedium = 4;
+            public const int timeLong = 10;
+        }
+
         public delegate void TextChangedEventHandler(object sender);
 
         /// <summary>

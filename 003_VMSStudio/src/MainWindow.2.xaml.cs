@@ -21,7 +21,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using InTheHand.Net;
 using LedmatrixControl;
-using LedmatrixControl.VMSBluetooth;
 using LedmatrixControl.VMSStudioClasses;
 using Microsoft.Win32;
 using ScottPlot.Colormaps;
@@ -690,7 +689,7 @@ namespace VMSStudio
         private void radioToolBtnEllipse_Click(object sender, RoutedEventArgs e)
         {
             if(MyFrames.Count < 1) popupMessageTimer("Create a new frame before this tool can be used.", 3, true);
-            myLedMatrixControl.SelectionDrawMode = LedmatrixControl.SelectionMode.Elipse;
+            myLedMatrixControl.SelectionDrawMode = LedmatrixControl.SelectionMode.EllipseRect;
         }
         private void radioToolBtnCircle_Click(object sender, RoutedEventArgs e)
         {
@@ -700,7 +699,7 @@ namespace VMSStudio
         private void radioToolBtnFillCircle_Click(object sender, RoutedEventArgs e)
         {
             if (MyFrames.Count < 1) popupMessageTimer("Create a new frame before this tool can be used.", 3, true);
-            myLedMatrixControl.SelectionDrawMode = LedmatrixControl.SelectionMode.Circlefill;
+            myLedMatrixControl.SelectionDrawMode = LedmatrixControl.SelectionMode.FilledCircle;
         }
 
         private void radioToolBtnRect_Click(object sender, RoutedEventArgs e)
@@ -712,7 +711,7 @@ namespace VMSStudio
         private void radioToolBtnFillRect_Click(object sender, RoutedEventArgs e)
         {
             if (MyFrames.Count < 1) popupMessageTimer("Create a new frame before this tool can be used.", 3, true);
-            myLedMatrixControl.SelectionDrawMode = LedmatrixControl.SelectionMode.Rectanglefill;
+            myLedMatrixControl.SelectionDrawMode = LedmatrixControl.SelectionMode.FilledRectangle;
         }
 
         private void radioToolBtnLine_Click(object sender, RoutedEventArgs e)

@@ -13,8 +13,8 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using LedmatrixControl;
 using LedmatrixControl.VMSStudioClasses;
+using SelectionMode = LedmatrixControl.SelectionMode;
 using Microsoft.Win32;
-using VMSStudio.VMSStudio;
 using WPFCustomMessageBox;
 
 
@@ -540,7 +540,7 @@ namespace VMSStudio
             // Right-button drag clears LEDs under the pointer regardless of the tool.
             if (RightDown) insertBlackdots(x, y);
 
-            if (Leftdown == false || myLedMatrixControl.SelectionDrawMode != SelectionMode.MoveSelectedItems)
+            if (Leftdown == false || myLedMatrixControl.SelectionDrawMode != SelectionMode.Move)
             {
                 // Pointer position is tracked even when not dragging so the first move step has a
                 // correct origin.
@@ -767,7 +767,7 @@ namespace VMSStudio
             if (_ledMControl.GetItemType(_curItemId) == ItemType.Text)
                 textBox.Text = _ledMControl.GetItemText(_curItemId);
             toolSelected = "Text";
-            _ledMControl.SelectionDrawMode = SelectionMode.TextSelect;
+            _ledMControl.SelectionDrawMode = SelectionMode.Text;
             EditTextSection.Visibility = Visibility.Visible;
         }
         private void radioToolBtnText_Unchecked(object sender, RoutedEventArgs e)

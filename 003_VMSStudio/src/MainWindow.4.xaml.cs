@@ -39,7 +39,7 @@ namespace VMSStudio
                     MyFrames.Clear();
                     // Clearing the frames also returns the control to open editing and empties its
                     // items.
-                    _ledMControl.SelectionDrawMode = LedmatrixControl.SelectionMode.OpenEdition;
+                    _ledMControl.SelectionDrawMode = LedmatrixControl.SelectionMode.Default;
                     _ledMControl.ClearAllItems();
                     _ledMControl.Refresh();
                 }

@@ -375,7 +375,7 @@ namespace VMSStudio
 
                     // The part after '=' and before ':' is the numeric command code. A non-numeric
                     // code throws here and is logged as "cmd invalid".
-                    if (Convert.ToInt32(sendCommandTextBox.Text.Split('=')[1].Split(':')[0]) == (int)commandTypeEnum.VMSOn_OffOperation)
+                    if (Convert.ToInt32(sendCommandTextBox.Text.Split('=')[1].Split(':')[0]) == (int)commandTypeEnum.VMS_ON_OF)
                     {
 
                         // For on/off, the value after ':' selects the state: "0" means off,
@@ -391,7 +391,7 @@ namespace VMSStudio
 
                     //display all messages in  VMS procedure reset values
 
-                    if (Convert.ToInt32(sendCommandTextBox.Text.Split('=')[1].Split(':')[0]) == (int)commandTypeEnum.requestDisplayAllMessages)
+                    if (Convert.ToInt32(sendCommandTextBox.Text.Split('=')[1].Split(':')[0]) == (int)commandTypeEnum.READ_FRAME)
                     {
                         // Reading all messages restarts at message 1, frame 1, into an empty
                         // collection, so results from an earlier read are not mixed in.
@@ -416,22 +416,22 @@ namespace VMSStudio
         private void VMSOnBtn_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             selectedClient.vmsOnOffToBeSent = true;
-            selectedClient.sendCommand(((int)commandTypeEnum.VMSOn_OffOperation).ToString("D"));
+            selectedClient.sendCommand(((int)commandTypeEnum.VMS_ON_OF).ToString("D"));
         }
 
         private void VMSOffBtn_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             selectedClient.vmsOnOffToBeSent = false;
-            selectedClient.sendCommand(((int)commandTypeEnum.VMSOn_OffOperation).ToString("D"));
+            selectedClient.sendCommand(((int)commandTypeEnum.VMS_ON_OF).ToString("D"));
         }
 
         private void ConnectBtn_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (myVmsClientsContainer.myVMSList.Count <1) return;
-            // This button toggles the connection: with no status or Disconnected it connects, and
+            // This button toggles the connection: with no status or Not_Connected it connects, and
             // with Connected it disconnects. Any other status leaves it untouched. It assumes
             // selectedClient is set whenever the list is not empty.
-            if ((selectedClient.CONNECTION_STATUS == null) | (selectedClient.CONNECTION_STATUS == ConnectionStatusEnums.Disconnected.ToString("f")))
+            if ((selectedClient.CONNECTION_STATUS == null) | (selectedClient.CONNECTION_STATUS == ConnectionStatusEnums.Not_Connected.ToString("f")))
             {
                 selectedClient.connectToClient();
             }
@@ -599,7 +599,7 @@ namespace VMSStudio
             selectedClient.SENTMSGPOS = messageNumber;
 
 
-            selectedClient.sendCommand(((int)commandTypeEnum.addMessageToDevice).ToString("D"));
+            selectedClient.sendCommand(((int)commandTypeEnum.WRITE_FRAME).ToString("D"));
             popupMessageOnOff("Sending Message", false);
 
         }
@@ -625,7 +625,7 @@ namespace VMSStudio
             // not the displayed MessageID, picks the message.
             selectedClient.messageNumberToBeSet = comboxBoxSelectMessage.SelectedIndex + 1;
 
-            selectedClient.sendCommand(((int)commandTypeEnum.setDisplayMessage).ToString("D"));
+            selectedClient.sendCommand(((int)commandTypeEnum.SETMESSAGE).ToString("D"));
         }
 
         private void ListBoxVMSMessages_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -738,7 +738,7 @@ namespace VMSStudio
 
                 selectedClient.VMSScheduleToBeSent.slotNumber = slotNumberScheduleCmbox.SelectedItem.ToString();
 
-                selectedClient.sendCommand(((int)commandTypeEnum.addSchedule).ToString("D"));
+                selectedClient.sendCommand(((int)commandTypeEnum.WRITE_SCHEDULE).ToString("D"));
             }
             catch
             {

@@ -14,7 +14,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using VMSNetworkClassLib.TCPClient;
 using VMSNetworkClassLib.VMSBluetooth;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
@@ -106,19 +105,19 @@ namespace VMSStudio
         }
 
         /// <summary>
-        /// Board controls show only if the HAS_ACTIVE_BOARD bit is set. The message sign view and
-        /// its tabs depend on HAS_CHANGING_MSG. The radar checkboxes are loaded from the selected
+        /// Board controls show only if the AB bit is set. The message sign view and
+        /// its tabs depend on VMS. The radar checkboxes are loaded from the selected
         /// device, so a device must be selected.
         /// </summary>
         private void setHWConfigEn(enumVMSHWConfigBits hwConfig) {
-            if ((hwConfig & enumVMSHWConfigBits.HAS_ACTIVE_BOARD) == enumVMSHWConfigBits.HAS_ACTIVE_BOARD)
+            if ((hwConfig & enumVMSHWConfigBits.AB) == enumVMSHWConfigBits.AB)
             {
                 abView.Visibility = Visibility.Visible;
             }
             else {
                 abView.Visibility = Visibility.Collapsed;
             }
-            if ((hwConfig & enumVMSHWConfigBits.HAS_CHANGING_MSG) == enumVMSHWConfigBits.HAS_CHANGING_MSG)
+            if ((hwConfig & enumVMSHWConfigBits.VMS) == enumVMSHWConfigBits.VMS)
             {
                 vmsView.Visibility = Visibility.Visible;
                 // The tabs are only ever enabled here, never disabled again when the bit is clear.
@@ -384,7 +383,7 @@ namespace VMSStudio
                 if (!abUserControls.abControlState.abCompareProperty(abStatusControl1.abS))
                 {
                     //resend what the user set until the board reports the same state
-                    if (abUserControls.abControlState.ActuatorOps != abActuatorOps.NONE
+                    if (abUserControls.abControlState.ActuatorOps != abActuatorOps.None
                         && abUserControls.abControlState.ActuatorOps != abStatusControl1.abS.ActuatorOps
                         && !curDevice.myCmdService.abUDWaitFlg)
                     {
@@ -392,14 +391,14 @@ namespace VMSStudio
                         // only while it reports UP. While the board is moving, or while
                         // abUDWaitFlg is set, nothing is sent, so a travelling actuator is never
                         // sent a second command.
-                        if (abUserControls.abControlState.ActuatorOps == abActuatorOps.RISING && abStatusControl1.abS.ActuatorOps == abActuatorOps.DOWN)
+                        if (abUserControls.abControlState.ActuatorOps == abActuatorOps.Raising && abStatusControl1.abS.ActuatorOps == abActuatorOps.Lowered)
                         {
-                            abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_UP;
+                            abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_UP_U;
                             curDevice.myCmdService.sendABCMD(abUserControls.abControlState);
                         }
-                        else if (abUserControls.abControlState.ActuatorOps == abActuatorOps.FALLING && abStatusControl1.abS.ActuatorOps == abActuatorOps.UP)
+                        else if (abUserControls.abControlState.ActuatorOps == abActuatorOps.Lowering && abStatusControl1.abS.ActuatorOps == abActuatorOps.Raised)
                         {
-                            abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_DOWN;
+                            abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_DOWN_D;
                             curDevice.myCmdService.sendABCMD(abUserControls.abControlState);
                         }
                     }
@@ -407,17 +406,17 @@ namespace VMSStudio
                     // carries only the field named just before it.
                     if (abUserControls.abControlState.IsBeaconOn != abStatusControl1.abS.IsBeaconOn)
                     {
-                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_BEACON;
+                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_BEACON_W;
                         curDevice.myCmdService.sendABCMD(abUserControls.abControlState);
                     }
                     if (abUserControls.abControlState.IsWorkLightLeftOn != abStatusControl1.abS.IsWorkLightLeftOn)
                     {
-                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_WORKLIGHT_LEFT;
+                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_WL_p;
                         curDevice.myCmdService.sendABCMD(abUserControls.abControlState);
                     }
                     if (abUserControls.abControlState.IsWorkLightRightOn != abStatusControl1.abS.IsWorkLightRightOn)
                     {
-                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_WORKLIGHT_RIGHT;
+                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_WR_p;
                         curDevice.myCmdService.sendABCMD(abUserControls.abControlState);
                     }
                     // Back and front patterns share the AB_PATTERNS control type and are sent
@@ -425,12 +424,12 @@ namespace VMSStudio
                     // twice in one pass.
                     if (abUserControls.abControlState.PatternsBack != abStatusControl1.abS.PatternsBack)
                     {
-                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_PATTERNS;
+                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_SEQUENCE_Q;
                         curDevice.myCmdService.sendABCMD(abUserControls.abControlState);
                     }
                     if (abUserControls.abControlState.PatternsFront != abStatusControl1.abS.PatternsFront)
                     {
-                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_PATTERNS;
+                        abUserControls.abControlState.ABCurrentControlType = VMSNetworkClassLib.ABStatus.abControlType.AB_SEQUENCE_Q;
                         curDevice.myCmdService.sendABCMD(abUserControls.abControlState);
                     }
                 }

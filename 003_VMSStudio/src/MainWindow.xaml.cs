@@ -87,7 +87,7 @@ namespace VMSStudio
 
     /// </summary>
 
-    public partial class MainWindow : Window, IComponentConnector
+    public partial class MainWindow : Window
     {
         private VMSClientsContainer myVmsClientsContainer;
 
@@ -523,7 +523,7 @@ namespace VMSStudio
             // Rebinding by setting ItemsSource to null first makes the list reread the collection
             // after a completed transfer, even when the same collection instance is assigned
             // again.
-            if (Type == VMSCommandsService.commandTypeEnum.ValidationandSchedulingDnloadCompleted | Type == VMSCommandsService.commandTypeEnum.ScheduleListComplete)
+            if (Type == VMSCommandsService.commandTypeEnum.ValidationandSchedulingDnloadCompleted | Type == VMSCommandsService.commandTypeEnum.WRITE_SCHEDULE)
 
             {
                 listBoxSchedule.ItemsSource = null;
@@ -531,7 +531,7 @@ namespace VMSStudio
                 listBoxSchedule.ItemsSource = selectedClient.VMSScheduleList;
             }
 
-            if (Type == VMSCommandsService.commandTypeEnum.CurentMessageViewComplete | Type == VMSCommandsService.commandTypeEnum.MessageUploadReplyComplete)
+            if (Type == VMSCommandsService.commandTypeEnum.READ_FRAME | Type == VMSCommandsService.commandTypeEnum.WRITE_FRAME)
 
             {
                 ListBoxVMSMessages.ItemsSource = null;
@@ -539,7 +539,7 @@ namespace VMSStudio
                 ListBoxVMSMessages.ItemsSource = selectedClient.remoteVMSMessages;
             }
 
-            if (Type == VMSCommandsService.commandTypeEnum.VMSonOffStatusComplete)
+            if (Type == VMSCommandsService.commandTypeEnum.VMS_ON_OF)
 
             {
                 try
@@ -568,7 +568,7 @@ namespace VMSStudio
 
                 }
             }
-            if (Type == VMSCommandsService.commandTypeEnum.setMessageComplete | Type == VMSCommandsService.commandTypeEnum.BTsetMessageComplete)
+            if (Type == VMSCommandsService.commandTypeEnum.SETMESSAGE | Type == VMSCommandsService.commandTypeEnum.BTsetMessageComplete)
 
             {
                 try

@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using VMSNetworkClassLib;
-using static VMSNetworkClassLib.VMSBluetooth;
+using VMSNetworkClassLib.VMSBluetooth;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Threading;
 
@@ -30,7 +30,7 @@ namespace VMSStudio
             abS.IsBeaconOn2 = false;
             abS.IsCommsFail = false;
             abS.IsLowBat = false;
-            abS.ActuatorOps = abActuatorOps.Up;
+            abS.ActuatorOps = abActuatorOps.Raised;
             abS.PatternsBack = abPatterns.Blank;
             updateStatus(abS);
 
@@ -38,19 +38,19 @@ namespace VMSStudio
 
         public void setConfiguration(enumABConfigBits bitFlags)
         {
-            if ((bitFlags & enumABConfigBits.UpDn) == enumABConfigBits.UpDn)
+            if ((bitFlags & enumABConfigBits.SignMovementEN) == enumABConfigBits.SignMovementEN)
             { gridUPDN.Visibility = Visibility.Visible; }
             else { gridUPDN.Visibility = Visibility.Hidden;}
 
-            if ((bitFlags & enumABConfigBits.Beacon) == enumABConfigBits.Beacon)
+            if ((bitFlags & enumABConfigBits.BecaonEN) == enumABConfigBits.BecaonEN)
             { gridBeacon.Visibility = Visibility.Visible; }
             else { gridBeacon.Visibility = Visibility.Hidden; }
 
-            if ((bitFlags & enumABConfigBits.ThreeBeacon) == enumABConfigBits.ThreeBeacon)
+            if ((bitFlags & enumABConfigBits.ExtraBeaconEN) == enumABConfigBits.ExtraBeaconEN)
             { gridBeacon2.Visibility = Visibility.Visible;gridBeacon3.Visibility = Visibility.Visible; }
             else { gridBeacon2.Visibility = Visibility.Hidden; gridBeacon3.Visibility = Visibility.Hidden; }
 
-            if ((bitFlags & enumABConfigBits.Worklights) == enumABConfigBits.Worklights)
+            if ((bitFlags & enumABConfigBits.PilotLightEN) == enumABConfigBits.PilotLightEN)
             { gridWorklightL.Visibility = Visibility.Visible; gridWorklightR.Visibility = Visibility.Visible; }
             else { gridWorklightL.Visibility = Visibility.Hidden; gridWorklightR.Visibility = Visibility.Hidden; }
         }
@@ -68,10 +68,10 @@ namespace VMSStudio
             abDownImg.Visibility = Visibility.Hidden;
             switch (abS.ActuatorOps)
             {
-                case abActuatorOps.Up:
+                case abActuatorOps.Raised:
                     abDownImg.Visibility = Visibility.Visible;
                     break;
-                case abActuatorOps.Down:
+                case abActuatorOps.Lowered:
                     abUpImg.Visibility = Visibility.Visible;
                     break;
             }
@@ -114,7 +114,7 @@ namespace VMSStudio
                 case abPatterns.Double: abDouble.Visibility = Visibility.Visible; break;
                 case abPatterns.Left: abLeft.Visibility = Visibility.Visible; break;
                 case abPatterns.Right: abRight.Visibility = Visibility.Visible; break;
-                case abPatterns.Caution: abCaution2.Visibility = Visibility.Visible; abCaution1.Visibility = Visibility.Hidden; break;
+                case abPatterns.WigWag: abCaution2.Visibility = Visibility.Visible; abCaution1.Visibility = Visibility.Hidden; break;
             }
         }
 
@@ -145,7 +145,7 @@ namespace VMSStudio
 
             if (abS.IsFront)
             {
-                if (abS.PatternsFront == abPatterns.Caution)
+                if (abS.PatternsFront == abPatterns.WigWag)
                 {
                     abCaution2.Visibility = abCaution1.Visibility;
                     abCaution1.Visibility = (abCaution1.Visibility == Visibility.Visible ? Visibility.Hidden : Visibility.Visible);
@@ -166,7 +166,7 @@ namespace VMSStudio
             }
             else
             {
-                if (abS.PatternsBack == abPatterns.Caution)
+                if (abS.PatternsBack == abPatterns.WigWag)
                 {
                     abCaution2.Visibility = abCaution1.Visibility;
                     abCaution1.Visibility = (abCaution1.Visibility == Visibility.Visible ? Visibility.Hidden : Visibility.Visible);

@@ -4,6 +4,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Linq;
 using VMSNetworkClassLib;
+using VMSBluetooth = VMSNetworkClassLib.VMSBluetooth;
 using System.Windows.Forms;
 using System;
 using System.Windows.Threading;
@@ -144,12 +145,12 @@ namespace VMSStudio
             item.IsChecked = toggled_checked;
             if (item.IsChecked == false)
             {
-                // With no box checked the pattern for the side is reset to None; the toggle
+                // With no box checked the pattern for the side is reset to Blank; the toggle
                 // checked means back is showing.
                 if (abBtnFrontBack.IsChecked == true)
-                    abControlState.PatternsBack = abPatterns.None;
+                    abControlState.PatternsBack = abPatterns.Blank;
                 else
-                    abControlState.PatternsFront = abPatterns.None;
+                    abControlState.PatternsFront = abPatterns.Blank;
             }
             else
             {
@@ -162,10 +163,10 @@ namespace VMSStudio
                         abControlState.PatternsBack = abPatterns.Right;
                         break;
                     case "abD":
-                        abControlState.PatternsBack = abPatterns.Down;
+                        abControlState.PatternsBack = abPatterns.Double;
                         break;
                     case "abC":
-                        abControlState.PatternsBack = abPatterns.Circle;
+                        abControlState.PatternsBack = abPatterns.WigWag;
                         break;
                     case "abFL":
                         abControlState.PatternsFront = abPatterns.Left;
@@ -174,14 +175,14 @@ namespace VMSStudio
                         abControlState.PatternsFront = abPatterns.Right;
                         break;
                     case "abFD":
-                        abControlState.PatternsFront = abPatterns.Down;
+                        abControlState.PatternsFront = abPatterns.Double;
                         break;
                     case "abFC":
-                        abControlState.PatternsFront = abPatterns.Circle;
+                        abControlState.PatternsFront = abPatterns.WigWag;
                         break;
                 }
             }
-            abControlState.ABCurrentControlType = ABStatus.abControlType.PatternControlType;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_SEQUENCE_Q;
             // Throws if no handler is subscribed to onAbStateChange.
             onAbStateChange(abControlState);
             startFreeze();
@@ -192,7 +193,7 @@ namespace VMSStudio
             // The cast throws if IsChecked is null; these are two-state toggles, so it is true or
             // false.
             abControlState.IsWorkLightLeftOn = (bool)((sender as ToggleButton)).IsChecked;
-            abControlState.ABCurrentControlType = ABStatus.abControlType.WLLControlType;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_WL_p;
             onAbStateChange(abControlState);
             startFreeze();
         }
@@ -200,7 +201,7 @@ namespace VMSStudio
         private void abBtnWR_Click(object sender, RoutedEventArgs e)
         {
             abControlState.IsWorkLightRightOn = (bool)((sender as ToggleButton)).IsChecked;
-            abControlState.ABCurrentControlType = ABStatus.abControlType.WLRControlType;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_WR_p;
             onAbStateChange(abControlState);
             startFreeze();
         }
@@ -208,7 +209,7 @@ namespace VMSStudio
         private void abBtnBC1_Click(object sender, RoutedEventArgs e)
         {
             abControlState.IsBeaconOn = (bool)(sender as ToggleButton).IsChecked;
-            abControlState.ABCurrentControlType = ABStatus.abControlType.BC1ControlType;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_BEACON_W;
             onAbStateChange(abControlState);
             startFreeze();
         }
@@ -218,7 +219,7 @@ namespace VMSStudio
             abControlState.IsBeaconOn2 = (bool)(sender as ToggleButton).IsChecked;
             // Beacons 2 and 3 report the BC1 control type too; the changed flag is told apart only
             // by IsBeaconOn2 or IsBeaconOn3.
-            abControlState.ABCurrentControlType = ABStatus.abControlType.BC1ControlType;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_BEACON_W;
             onAbStateChange(abControlState);
             startFreeze();
         }
@@ -226,7 +227,7 @@ namespace VMSStudio
         private void abBtnBC3_Click(object sender, RoutedEventArgs e)
         {
             abControlState.IsBeaconOn3 = (bool)(sender as ToggleButton).IsChecked;
-            abControlState.ABCurrentControlType = ABStatus.abControlType.BC1ControlType;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_BEACON_W;
             onAbStateChange(abControlState);
             startFreeze();
         }
@@ -240,8 +241,8 @@ namespace VMSStudio
         /// </summary>
         private void abUP_Click(object sender, RoutedEventArgs e)
         {
-            abControlState.ActuatorOps = abActuatorOps.MoveUp;
-            abControlState.ABCurrentControlType = ABStatus.abControlType.ActUpControlType;
+            abControlState.ActuatorOps = abActuatorOps.Raising;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_UP_U;
             onAbStateChange(abControlState);
             startFreeze();
         }
@@ -252,8 +253,8 @@ namespace VMSStudio
 
         private void abDN_Click(object sender, RoutedEventArgs e)
         {
-            abControlState.ActuatorOps = abActuatorOps.MoveDown;
-            abControlState.ABCurrentControlType = ABStatus.abControlType.ActDownControlType;
+            abControlState.ActuatorOps = abActuatorOps.Lowering;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_DOWN_D;
             onAbStateChange(abControlState);
             startFreeze();
         }
@@ -273,18 +274,18 @@ namespace VMSStudio
             else abBtnWL.IsChecked = false;
             // Neither radio button is cleared when the actuator is in any other state, so the last
             // choice stays shown.
-            if (abS.ActuatorOps == abActuatorOps.Up) abUP.IsChecked = true;
-            if (abS.ActuatorOps == abActuatorOps.Down) abDN.IsChecked = true;
+            if (abS.ActuatorOps == abActuatorOps.Raised) abUP.IsChecked = true;
+            if (abS.ActuatorOps == abActuatorOps.Lowered) abDN.IsChecked = true;
             // Only the side given by IsFront is updated; the other side's checkboxes keep their
             // prior values.
             if(abS.IsFront)
             {
                 switch (abS.PatternsFront)
                 {
-                    case abPatterns.None:
+                    case abPatterns.Blank:
                         abFRA.IsChecked = false; abFLA.IsChecked = false; abFDA.IsChecked = false; abFCA.IsChecked = false;
                         break;
-                    case abPatterns.Down:
+                    case abPatterns.Double:
                         abFRA.IsChecked = false; abFLA.IsChecked = false; abFDA.IsChecked = true; abFCA.IsChecked = false;
                         break;
                     case abPatterns.Left:
@@ -293,7 +294,7 @@ namespace VMSStudio
                     case abPatterns.Right:
                         abFRA.IsChecked = true; abFLA.IsChecked = false; abFDA.IsChecked = false; abFCA.IsChecked = false;
                         break;
-                    case abPatterns.Circle:
+                    case abPatterns.WigWag:
                         abFRA.IsChecked = false; abFLA.IsChecked = false; abFDA.IsChecked = false; abFCA.IsChecked = true;
                         break;
                 }
@@ -302,10 +303,10 @@ namespace VMSStudio
             {
                 switch (abS.PatternsBack)
                 {
-                    case abPatterns.None:
+                    case abPatterns.Blank:
                         abRA.IsChecked = false; abLA.IsChecked = false; abDA.IsChecked = false; abCA.IsChecked = false;
                         break;
-                    case abPatterns.Down:
+                    case abPatterns.Double:
                         abRA.IsChecked = false; abLA.IsChecked = false; abDA.IsChecked = true; abCA.IsChecked = false;
                         break;
                     case abPatterns.Left:
@@ -314,7 +315,7 @@ namespace VMSStudio
                     case abPatterns.Right:
                         abRA.IsChecked = true; abLA.IsChecked = false; abDA.IsChecked = false; abCA.IsChecked = false;
                         break;
-                    case abPatterns.Circle:
+                    case abPatterns.WigWag:
                         abRA.IsChecked = false; abLA.IsChecked = false; abDA.IsChecked = false; abCA.IsChecked = true;
                         break;
                 }
@@ -339,7 +340,7 @@ namespace VMSStudio
                 gridABFront.Visibility = Visibility.Visible;
                 abControlState.IsFront = true;
             }
-            abControlState.ABCurrentControlType = ABStatus.abControlType.PatternControlType;
+            abControlState.ABCurrentControlType = ABStatus.abControlType.AB_SEQUENCE_Q;
             onAbStateChange(abControlState);
         }
 

@@ -54,7 +54,7 @@ namespace VMSStudio
                 curVMSBTDevice.PendPassword = txtBoxNewPass.Text;
                 // The pending name and password must be set before the command is sent, because
                 // the command reads them from the device object.
-                curVMSBTDevice.myCmdService.sendUserCommand(VMSNetworkClassLib.VMSBluetooth.VMSBTCommandsService.commandTypeEnum.SetDeviceNfo);
+                curVMSBTDevice.myCmdService.sendUserCommand(VMSNetworkClassLib.VMSBluetooth.VMSBTCommandsService.commandTypeEnum.SET_UserPASS);
                 curVMSBTDevice.isRememberPass = (bool)txtBoxIsPWSaved.IsChecked;
                 txtHelpMessage.Text = "Changing Device Info, please wait...";
             }

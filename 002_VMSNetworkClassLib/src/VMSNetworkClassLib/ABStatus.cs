@@ -1,4 +1,3 @@
-using ATGVMSLIB;
 using System;
 
 

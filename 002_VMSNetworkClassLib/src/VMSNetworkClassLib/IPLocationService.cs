@@ -5,7 +5,6 @@ using System.Windows;
 using System.Xml.Linq;
 using System.Globalization;
 using GMap.NET;
-using LedControlLib;
 using VMSNetworkClassLib;
 using LedmatrixControl;
 

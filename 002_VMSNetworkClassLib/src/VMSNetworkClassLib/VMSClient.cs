@@ -1170,6 +1170,7 @@ namespace VMSNetworkClassLib
 
                             this.onPropertyChanged(this, "NUMBEROFSCHEDULES");
                             this.onPropertyChanged(this, "SCHEDULE_LIST");
+                            onCMDCompleteRecieved(VMSCommandsService.commandTypeEnum.WRITE_SCHEDULE);
                         }
 
                         break;

@@ -35,7 +35,10 @@ namespace VMSNetworkClassLib
             COMMANDERROR =          0x0E,
             UNKNOWN      =          0x64,
             ACK         =           0x61, 
-            NACK        =           0x60
+            NACK        =           0x60,
+            NEWLINE     =           0x0B,
+            ValidationandSchedulingDnloadCompleted = 0x20,
+            BTsetMessageComplete =  0x21
         }
 
         public VMSCommandsService()

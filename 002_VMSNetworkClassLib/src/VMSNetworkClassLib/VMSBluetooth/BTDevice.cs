@@ -64,6 +64,13 @@ namespace VMSNetworkClassLib.VMSBluetooth
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
+        /// For a derived placeholder that has no discovered device yet.
+        /// </summary>
+        protected BTDevice()
+        {
+        }
+
+        /// <summary>
         /// Values are read once here and are not refreshed later. A null device_info throws. No
         /// handler can be attached yet, so the setters raise nothing.
         /// </summary>
@@ -89,7 +96,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
             return this.DeviceName;
         }
 
-        private void onPropertyChanged(object sender, string propertyName)
+        protected void onPropertyChanged(object sender, string propertyName)
         {
             // With no subscribers the event is null, and calling it would throw.
             if (this.PropertyChanged != null)

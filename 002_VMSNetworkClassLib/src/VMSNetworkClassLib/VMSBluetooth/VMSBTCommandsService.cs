@@ -848,7 +848,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
                 case commandTypeEnum.AB_WR_p:
                     ABCmd = true;
                     ABCode = 'p';
-                    levelInfoData.Add(Convert.ToByte(senderDEVICE.abStatesToBeSent.IsWorkLightLeftOn == true ? 0x01 : 0x00));
+                    levelInfoData.Add(Convert.ToByte((_commandType == commandTypeEnum.AB_WR_p ? senderDEVICE.abStatesToBeSent.IsWorkLightRightOn : senderDEVICE.abStatesToBeSent.IsWorkLightLeftOn) == true ? 0x01 : 0x00));
                     break;
 
                 case commandTypeEnum.AB_SEQUENCE_Q:

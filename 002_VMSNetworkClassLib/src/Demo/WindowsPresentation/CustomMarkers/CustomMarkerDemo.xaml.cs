@@ -38,7 +38,7 @@ namespace Demo.WindowsPresentation.CustomMarkers
             }
         }
 
-        public static event MouseUpEventHandler onMouseUpEvent;
+        public static event MouseEventHandler onMouseUpEvent;
 
         /// <summary>
         /// The marker must be set before setMarkerColor runs. With a null marker no image is set
