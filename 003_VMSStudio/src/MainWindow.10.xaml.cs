@@ -50,6 +50,11 @@ namespace VMSStudio
         internal ListBox listBoxBTVMS = new ListBox();
         internal ProgressBar bt_pb = new ProgressBar();
         internal Button btn_scanForVMS = new Button();
+        /// <summary>
+        /// Connect and disconnect act on the sign selected in listBoxBTVMS.
+        /// </summary>
+        internal Button buttonConnectToVMS = new Button();
+        internal Button buttonDisconnect = new Button();
         internal Border Logsmenu = new Border();
         internal TextBox txtBoxMessageLogLocalControls = new TextBox();
         internal TabControl tabDeviceControls = new TabControl();
@@ -77,6 +82,7 @@ namespace VMSStudio
         internal Button btnOVVMSDown = new Button();
         internal Button btnOVVMSsettings = new Button();
         internal Button btnGF = new Button();
+        internal Button btnChangeAccountD = new Button();
         internal TabItem vmsTabLocalControls = new TabItem();
         internal Grid vmsControlsListsGrid = new Grid();
         internal Grid controlStatusGrid = new Grid();
@@ -115,6 +121,10 @@ namespace VMSStudio
         internal ListBox ListBoxControlMessage = new ListBox();
         internal Button btnViewList = new Button();
         internal Button btnEditList = new Button();
+        /// <summary>
+        /// Sends the message selected in ListBoxControlMessage to the selected sign.
+        /// </summary>
+        internal Button buttonSendToVMS = new Button();
         internal TabItem RadarTab = new TabItem();
         internal Grid RadarGrid = new Grid();
         internal ToggleButton Radar_Status = new ToggleButton();
@@ -180,6 +190,11 @@ namespace VMSStudio
         /// </summary>
         private Grid symbolsPopupGrid = new Grid();
         internal ListBox listboxSymbols = new ListBox();
+        /// <summary>
+        /// Insert and delete act on the symbol selected in listboxSymbols.
+        /// </summary>
+        internal Button buttonAddSymbol = new Button();
+        internal Button buttonRemoveSymbol = new Button();
         internal Button buttonCloseSymbols = new Button();
         internal RadioButton buttonColor1 = new RadioButton();
         /// <summary>
@@ -233,6 +248,10 @@ namespace VMSStudio
         /// </summary>
         internal RadioButton radioToolBtnFillMove = new RadioButton();
         internal RadioButton radioToolBtnFillzoom = new RadioButton();
+        /// <summary>
+        /// Like move and zoom, the rubber attaches only Click.
+        /// </summary>
+        internal RadioButton radioToolBtnRubber = new RadioButton();
         internal Border LoadingIcon = new Border();
         internal Border Imagedisplay = new Border();
         /// <summary>
@@ -268,6 +287,11 @@ namespace VMSStudio
         internal ListBox ListBoxMessage = new ListBox();
         internal TextBox workSpaceLocation = new TextBox();
         internal Button buttonClearMsg = new Button();
+        /// <summary>
+        /// Remove and edit act on the message selected in ListBoxMessage.
+        /// </summary>
+        internal Button buttonRemoveMessage = new Button();
+        internal Button buttonModifyMessage = new Button();
         internal Button printButton = new Button();
         internal Button locateWorkSpace = new Button();
         internal Button saveFile = new Button();
@@ -297,6 +321,8 @@ namespace VMSStudio
         internal TextBox IPEndPointTextBox = new TextBox();
         internal TextBox passwordTextBox = new TextBox();
         internal Button addVMSButton = new Button();
+        internal Button RemoveVMSBtn = new Button();
+        internal Button ConnectBtn = new Button();
         internal TextBox messageLogBox = new TextBox();
         internal Grid VMSControlsSubGridLayout = new Grid();
         internal TextBlock titleCurrentVMS = new TextBlock();
@@ -361,6 +387,7 @@ namespace VMSStudio
         /// </summary>
         internal ListBox controlListBoxMessage = new ListBox();
         internal TextBlock messageListEmptyTB = new TextBlock();
+        internal Button buttonAddToVM = new Button();
         internal TabItem CommandsTab = new TabItem();
         internal Grid listGridCommandsVMS = new Grid();
         internal TextBox rawDataTextBox = new TextBox();
@@ -392,6 +419,8 @@ namespace VMSStudio
 
             listBoxBTVMS.SelectionChanged += listBoxBTVMS_SelectionChanged;
             btn_scanForVMS.Click += btn_scanForVMS_Click;
+            buttonConnectToVMS.Click += buttonConnectToVMS_Click;
+            buttonDisconnect.Click += buttonDisconnect_Click;
 
             tabDeviceControls.SelectionChanged += TabControl_SelectionChanged;
             gridDeviceOverview.SizeChanged += gridDeviceOverview_SizeChanged;
@@ -404,6 +433,7 @@ namespace VMSStudio
             btnOVVMSDown.Click += btnOVVMSDown_Click;
             btnOVVMSsettings.Click += btnOVVMSsettings_Click;
             btnGF.Click += btnGF_Click;
+            btnChangeAccountD.Click += btnChangeAccountD_Click;
 
             vmsStatusRootGird.SizeChanged += vmsStatusRootGird_SizeChanged;
             btnVMSpwr.Click += btnVMSpwr_Click;
@@ -420,6 +450,7 @@ namespace VMSStudio
             ListBoxControlMessage.SelectionChanged += ListBoxControlMessage_SelectionChanged;
             btnViewList.PreviewMouseLeftButtonUp += viewAllMsgList_Click;
             btnEditList.Click += btnEditList_Click;
+            buttonSendToVMS.PreviewMouseLeftButtonUp += buttonSendToVMS_PreviewMouseLeftButtonUp;
 
             Radar_SLimit.TextChanged += Radar_widget_changes;
             Radar_OverMessage.TextChanged += Radar_widget_changes;
@@ -443,6 +474,8 @@ namespace VMSStudio
             buttonFramesDuplicate.Click += buttonFramesDuplicate_Click;
             listBoxFrames.PreviewMouseLeftButtonUp += listBoxFrames_PreviewMouseLeftButtonUp;
             listBoxFrames.SelectionChanged += listBoxFrames_SelectionChanged;
+            // Tunnels to the FrameTime box in each frame's row, the only text input in the list.
+            listBoxFrames.PreviewTextInput += TextBox_PreviewTextInput;
             buttonClearAllFrames.Click += buttonClearAllFrames_Click;
             ButtonAddFrameToMsg.Click += ButtonAddFrameToMsg_Click;
 
@@ -458,6 +491,8 @@ namespace VMSStudio
             symbolsPopupGrid.MouseLeave += buttonCloseSymbols_Click;
             listboxSymbols.SelectionChanged += listboxSymbols_SelectionChanged;
             listboxSymbols.PreviewMouseWheel += listboxSymbols_PreviewMouseWheel;
+            buttonAddSymbol.PreviewMouseLeftButtonDown += buttonAddSymbol_PreviewMouseLeftButtonDown;
+            buttonRemoveSymbol.PreviewMouseLeftButtonDown += buttonRemoveSymbol_PreviewMouseLeftButtonDown;
             buttonCloseSymbols.Click += buttonCloseSymbols_Click;
 
             buttonRedColor.PreviewMouseDown += buttonRedColor_Click;
@@ -507,6 +542,7 @@ namespace VMSStudio
             radioToolBtnFillRect.Checked += toolsChangedEvent;
             radioToolBtnFillMove.Click += radioToolBtnMove_Click;
             radioToolBtnFillzoom.Click += radioToolBtnZoom_Click;
+            radioToolBtnRubber.Click += radioToolBtnRubber_Click;
 
             ledMatrixcontrolHost.Child = myLedMatrixControl;
             myLedMatrixControl.Click += myLedMatrixControl_Click;
@@ -529,6 +565,8 @@ namespace VMSStudio
             ListBoxMessage.PreviewMouseLeftButtonUp += ListBoxMessage_PreviewMouseLeftButtonUp;
             ListBoxMessage.PreviewMouseWheel += ListBoxMessage_PreviewMouseWheel;
             buttonClearMsg.Click += buttonClearMsg_Click;
+            buttonRemoveMessage.Click += buttonRemoveMessage_Click;
+            buttonModifyMessage.PreviewMouseLeftButtonDown += buttonModifyMessage_PreviewMouseLeftButtonDown;
             printButton.PreviewMouseLeftButtonUp += testButton_Click;
             locateWorkSpace.Click += Change_workspace;
             saveFile.Click += saveFile_Click;
@@ -547,6 +585,8 @@ namespace VMSStudio
             ListBoxVMS.SelectionChanged += ListBoxVMS_SelectionChanged;
             ListBoxVMS.PreviewMouseLeftButtonUp += ListBoxVMS_PreviewMouseLeftButtonUp;
             addVMSButton.Click += addVMSButton_Click;
+            RemoveVMSBtn.PreviewMouseLeftButtonUp += RemoveVMSBtn_PreviewMouseLeftButtonUp;
+            ConnectBtn.PreviewMouseLeftButtonUp += ConnectBtn_PreviewMouseLeftButtonUp;
             statusLayoutRoot.SizeChanged += statusLayoutRoot_SizeChanged;
             ListBoxVMSMessages.PreviewMouseWheel += ListBoxMessage_PreviewMouseWheel;
             ListBoxVMSMessages.PreviewMouseLeftButtonUp += ListBoxVMSMessages_PreviewMouseLeftButtonUp;
@@ -564,6 +604,7 @@ namespace VMSStudio
             controlListBoxMessage.PreviewMouseWheel += controlListBoxMessage_PreviewMouseWheel;
             controlListBoxMessage.PreviewMouseUp += controlListBoxMessage_PreviewMouseUp;
             controlListBoxMessage.MouseEnter += controlListBoxMessage_MouseEnter;
+            buttonAddToVM.PreviewMouseLeftButtonUp += buttonAddToVM_PreviewMouseLeftButtonUp_1;
 
             sendCMDBtn.Click += sendCMDBtn_Click;
         }
@@ -617,11 +658,13 @@ namespace VMSStudio
             viewDeviceList.Child = layoutRows(new Grid(), "Auto,*", deviceListMenuBorder, gridDeviceList);
             deviceListMenuBorder.Child = Device_list;
             Device_list.Text = "Devices";
-            layoutRows(gridDeviceList, "*,Auto,Auto", listBoxBTVMS, bt_pb, btn_scanForVMS);
+            layoutRows(gridDeviceList, "*,Auto,Auto,Auto,Auto", listBoxBTVMS, bt_pb, btn_scanForVMS, buttonConnectToVMS, buttonDisconnect);
             bt_pb.IsIndeterminate = true;
             bt_pb.Height = 8;
             bt_pb.Visibility = Visibility.Hidden;
             layoutCaption(btn_scanForVMS, "Scan for signs");
+            layoutCaption(buttonConnectToVMS, "Connect");
+            layoutCaption(buttonDisconnect, "Disconnect");
 
             tabDeviceControls.Items.Add(overViewTab);
             tabDeviceControls.Items.Add(vmsTabLocalControls);
@@ -639,6 +682,8 @@ namespace VMSStudio
             gridMainDeviceOverview.Children.Add(gridDeviceOverview);
             gridDeviceOverview.Children.Add(abView);
             gridDeviceOverview.Children.Add(vmsView);
+            gridDeviceOverview.Children.Add(btnChangeAccountD);
+            layoutCaption(btnChangeAccountD, "Account name and password");
             abView.Child = stackPanelABView;
             stackPanelABView.Children.Add(gridABStatus);
             stackPanelABView.Children.Add(gridABControl);
@@ -666,6 +711,15 @@ namespace VMSStudio
             vmsStatusRootGird.Child = gridLayoutVMSImage;
             layoutRows(gridLayoutVMSImage, "*,Auto", borderVMSImage, statusTableGird);
             statusTableGird.Children.Add(content1);
+            // What the sign reports back (the DataContext is the selected VMSBTDevice): the image
+            // of its current message and its state.
+            borderVMSImage.Child = layoutImage("currentVMSMessage.MessageImage");
+            MultiBinding signState = new MultiBinding { StringFormat = "Power {0}   Battery {1}   Light {2}   Message {3}   Up/down {4}" };
+            foreach (string statePath in new[] { "VMS_STATUS", "BATTERY_LEVEL", "LIGHT_SENSOR_LEVEL", "VMS_MESSAGE_ID", "VMS_UP_DOWN" })
+                signState.Bindings.Add(new Binding(statePath));
+            TextBlock signStateText = new TextBlock();
+            signStateText.SetBinding(TextBlock.TextProperty, signState);
+            content1.Content = signStateText;
 
             vmsTabLocalControls.Content = vmsControlsListsGrid;
             layoutColumns(vmsControlsListsGrid, "*,*,*", controlStatusGrid, gridQTControl, messageListGrid1);
@@ -699,9 +753,10 @@ namespace VMSStudio
                 lineColor.SelectedIndex = 1;
             }
             layoutRows(messageListGrid1, "Auto,*,Auto", textBoxSearchMsg, ListBoxControlMessage,
-                layoutColumns(new Grid(), "*,*", btnViewList, btnEditList));
+                layoutColumns(new Grid(), "*,*,*", btnViewList, btnEditList, buttonSendToVMS));
             layoutCaption(btnViewList, "View all");
             layoutCaption(btnEditList, "Edit");
+            layoutCaption(buttonSendToVMS, "Send to sign");
 
             RadarTab.Content = RadarGrid;
             layoutGrid(RadarGrid, "Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto", "Auto,100,*");
@@ -735,6 +790,18 @@ namespace VMSStudio
             layoutCaption(Radar_ShowOSM, "Show over-speed message");
             layoutCaption(btnRtnToOV1, "Overview");
             layoutCaption(btnRtnToOV2, "Save");
+            // The radar settings the sign reported; Save sends what the boxes hold then. The speed,
+            // the direction and the simulated display follow the status replies.
+            Radar_SLimit.SetBinding(TextBox.TextProperty, new Binding("Radar_SLimit") { Mode = BindingMode.OneWay });
+            Radar_OverMessage.SetBinding(TextBox.TextProperty, new Binding("Radar_OverMessage") { Mode = BindingMode.OneWay });
+            Radar_ShowSpeedTime.SetBinding(TextBox.TextProperty, new Binding("Radar_ShowSpeedTime") { Mode = BindingMode.OneWay });
+            Radar_ShowMessageTime.SetBinding(TextBox.TextProperty, new Binding("Radar_ShowmessageTime") { Mode = BindingMode.OneWay });
+            Radar_ShowMessageGap.SetBinding(TextBox.TextProperty, new Binding("Radar_speed_gap") { Mode = BindingMode.OneWay });
+            Radar_ChangetodefaulumessageTime.SetBinding(TextBox.TextProperty, new Binding("Radar_Changeto_defaulu_messageTime") { Mode = BindingMode.OneWay });
+            Radar_ShowOSM.SetBinding(ToggleButton.IsCheckedProperty, new Binding("Radar_ShowOSMessage") { Mode = BindingMode.OneWay });
+            radarspeed.SetBinding(TextBlock.TextProperty, new Binding("Radar_Speed"));
+            Direction.SetBinding(TextBlock.TextProperty, new Binding("Vehicle_Derection"));
+            borderVMSImage1.Child = layoutImage("currentVMSMessage.MessageImage");
 
             LogsTab.Content = LogsTabGrid;
             layoutGrid(LogsTabGrid, "Auto,*", "Auto,80,Auto,Auto,Auto,*");
@@ -748,6 +815,7 @@ namespace VMSStudio
             layoutCaption(btnClearreport, "Clear");
             layoutCaption(btnGENgraph, "Plot");
             layoutLog(Logreportblock);
+            Logreportblock.SetBinding(TextBox.TextProperty, new Binding("Radar_LOG_decoded_data") { Mode = BindingMode.OneWay });
 
             // Message editor: frames and layers, the drawing panel, the message list.
             MessageEditorTab.Content = mainLayout;
@@ -792,7 +860,10 @@ namespace VMSStudio
             layoutCell(DrawingPanel, drawingTipsLabel, 5, 0);
             popupSymbolsWindow.Child = symbolsPopupGrid;
             symbolsPopupGrid.Background = SystemColors.WindowBrush;
-            layoutRows(symbolsPopupGrid, "*,Auto", listboxSymbols, buttonCloseSymbols);
+            layoutRows(symbolsPopupGrid, "*,Auto", listboxSymbols,
+                layoutPanel(new WrapPanel(), buttonAddSymbol, buttonRemoveSymbol, buttonCloseSymbols));
+            layoutCaption(buttonAddSymbol, "Insert");
+            layoutCaption(buttonRemoveSymbol, "Delete");
             layoutCaption(buttonCloseSymbols, "Close");
             // The colour handlers cast Background to SolidColorBrush and draw with its colour, so
             // these are the colours the sign encoders know (the palette green is ff25d325).
@@ -834,9 +905,9 @@ namespace VMSStudio
             // Loaded adds the size, hour and minute lists to the window's resources after
             // InitializeComponent, so these combo boxes take them by resource reference.
             comboBoxFontSize.SetResourceReference(ItemsControl.ItemsSourceProperty, "SizesResKey");
-            layoutColumns(gridDrawTools, "Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto", radioToolBtnText, radioToolBtnLine,
+            layoutColumns(gridDrawTools, "Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto", radioToolBtnText, radioToolBtnLine,
                 radioToolBtnCircle, radioToolBtnRect, radioToolBtnPen, radioToolBtnEllipse, radioToolBtnFillCircle, radioToolBtnFillRect,
-                radioToolBtnFillMove, radioToolBtnFillzoom);
+                radioToolBtnFillMove, radioToolBtnFillzoom, radioToolBtnRubber);
             layoutCaption(radioToolBtnText, "Text");
             layoutCaption(radioToolBtnLine, "Line");
             layoutCaption(radioToolBtnCircle, "Circle");
@@ -847,6 +918,7 @@ namespace VMSStudio
             layoutCaption(radioToolBtnFillRect, "Filled rectangle");
             layoutCaption(radioToolBtnFillMove, "Move");
             layoutCaption(radioToolBtnFillzoom, "Zoom");
+            layoutCaption(radioToolBtnRubber, "Rubber");
             // Shown while openImage loads a picture, in place of the matrix.
             LoadingIcon.Visibility = Visibility.Collapsed;
             LoadingIcon.Child = layoutText("Loading image...");
@@ -869,13 +941,16 @@ namespace VMSStudio
                 layoutColumns(new Grid(), "*,*,*,*", buttonMSGUp, buttonMSGUpUp, buttonMSGUpDown, buttonMSGDown),
                 ListBoxMessage,
                 workSpaceLocation,
-                layoutPanel(new WrapPanel(), buttonClearMsg, printButton, locateWorkSpace, saveFile, saveMessage, loadFile));
+                layoutPanel(new WrapPanel(), buttonClearMsg, buttonRemoveMessage, buttonModifyMessage, printButton, locateWorkSpace, saveFile,
+                    saveMessage, loadFile));
             layoutCaption(buttonMSGUp, "Up");
             layoutCaption(buttonMSGUpUp, "Top");
             layoutCaption(buttonMSGUpDown, "Bottom");
             layoutCaption(buttonMSGDown, "Down");
             workSpaceLocation.IsReadOnly = true;
             layoutCaption(buttonClearMsg, "Clear all");
+            layoutCaption(buttonRemoveMessage, "Remove");
+            layoutCaption(buttonModifyMessage, "Edit");
             layoutCaption(printButton, "Print");
             layoutCaption(locateWorkSpace, "Sign size");
             layoutCaption(saveFile, "Save");
@@ -906,7 +981,7 @@ namespace VMSStudio
                 layoutColumns(new Grid(), "60,*", layoutText("IMEI"), IMEIStringTextBox),
                 layoutColumns(new Grid(), "60,*", layoutText("IP:port"), IPEndPointTextBox),
                 layoutColumns(new Grid(), "60,*", layoutText("Password"), passwordTextBox),
-                addVMSButton, messageLogBox);
+                layoutColumns(new Grid(), "*,*,*", addVMSButton, RemoveVMSBtn, ConnectBtn), messageLogBox);
             mapParentGrid.Children.Add(mapGird);
             mapGird.Margin = new Thickness(0, 5, 0, 5);
             mapGird.Children.Add(myMap);
@@ -917,6 +992,10 @@ namespace VMSStudio
             ExpandMapButton.VerticalAlignment = VerticalAlignment.Top;
             ListBoxVMS.DisplayMemberPath = "VMS_ID";
             layoutCaption(addVMSButton, "Add VMS");
+            layoutCaption(RemoveVMSBtn, "Remove VMS");
+            layoutCaption(ConnectBtn, "Connect");
+            // Connect or Disconnect, as the selected sign's connection gives.
+            ConnectBtn.SetBinding(ContentControl.ContentProperty, new Binding("SelectedItem.CONNECT_BUTTON_CONTENT") { Source = ListBoxVMS, FallbackValue = "Connect" });
             layoutLog(messageLogBox);
             // One cell: the title on top and the status 30 below it, where the expanded map
             // (Margin 0,30,0,20) goes over it.
@@ -931,6 +1010,23 @@ namespace VMSStudio
                     labelNumberOfSchedules),
                 showSchedulesBtn, listBoxSchedule);
             layoutCaption(showSchedulesBtn, "Schedules");
+            // The status of the selected sign (statusLayoutRoot's DataContext), as its replies
+            // update it; the image shows the message it displays (selectedVMSImageLayout's).
+            vmsIDLabel.Content = "VMS ID:";
+            labelCurrentVMSID.SetBinding(ContentControl.ContentProperty, "VMS_ID");
+            labelCurrentConnectionStatus.SetBinding(ContentControl.ContentProperty, "CONNECTION_STATUS");
+            labelCurrentIP.SetBinding(ContentControl.ContentProperty, "IP_ADDRESS");
+            labelCurrentLocation.SetBinding(TextBlock.TextProperty, "CURRENT_LOCATION");
+            labelCurrentVMSStatus.SetBinding(ContentControl.ContentProperty, "VMS_STATUS");
+            labelCurrentMessageID.SetBinding(ContentControl.ContentProperty, "VMS_MESSAGE_ID");
+            labelCurrentVMSBatLvl.SetBinding(ContentControl.ContentProperty, "BATTERY_LEVEL");
+            labelCurrentVMSLightLvl.SetBinding(ContentControl.ContentProperty, "LIGHT_SENSOR_LEVEL");
+            labelRemoteTime.SetBinding(ContentControl.ContentProperty, "REMOTE_TIME");
+            labelNumberOfSchedules.SetBinding(ContentControl.ContentProperty, "NUMBEROFSCHEDULES");
+            System.Windows.Controls.Image selectedVMSImage = new System.Windows.Controls.Image();
+            selectedVMSImage.SetBinding(System.Windows.Controls.Image.SourceProperty, "MessageImage");
+            RenderOptions.SetBitmapScalingMode(selectedVMSImage, BitmapScalingMode.NearestNeighbor);
+            selectedVMSImageLayout.Children.Add(selectedVMSImage);
             layoutRows(VMSControllerGrid, "Auto,Auto,Auto,Auto,Auto,Auto,Auto", controlsTitle,
                 layoutColumns(new Grid(), "*,*", VMSOnBtn, VMSOffBtn),
                 schedulingChkBox,
@@ -977,8 +1073,9 @@ namespace VMSStudio
             onMinCB.SetResourceReference(ItemsControl.ItemsSourceProperty, "MinutesResKey");
             offMinCB.SetResourceReference(ItemsControl.ItemsSourceProperty, "MinutesResKey");
             layoutCaption(addScheduleBtn, "Add schedule");
-            layoutRows(messageListGrid, "Auto,*,Auto", messageListTitle, controlListBoxMessage, messageListEmptyTB);
+            layoutRows(messageListGrid, "Auto,*,Auto,Auto", messageListTitle, controlListBoxMessage, messageListEmptyTB, buttonAddToVM);
             messageListTitle.Text = "Messages";
+            layoutCaption(buttonAddToVM, "Add to VMS");
 
             CommandsTab.Content = listGridCommandsVMS;
             layoutGrid(listGridCommandsVMS, "*,*,Auto", "*,Auto");
@@ -991,8 +1088,23 @@ namespace VMSStudio
             layoutLog(commandsMessageLogTextBox);
 
             // Item templates: each item's image and the ids and text the jobs read.
-            listBoxFrames.ItemTemplate = new DataTemplate { VisualTree = layoutItemRow("FrameImage", "FrameID") };
-            listBoxLayers.ItemTemplate = new DataTemplate { VisualTree = layoutItemRow("LayerImage", "LayerID") };
+            // A frame's display time in 100 ms ticks, which the preview and the export read;
+            // listBoxFrames filters its text input to digits.
+            FrameworkElementFactory frameRow = layoutItemRow("FrameImage", "FrameID");
+            FrameworkElementFactory frameTime = new FrameworkElementFactory(typeof(TextBox));
+            frameTime.SetBinding(TextBox.TextProperty, new Binding("FrameTime") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            frameTime.SetValue(FrameworkElement.WidthProperty, 40.0);
+            frameTime.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            frameRow.AppendChild(frameTime);
+            listBoxFrames.ItemTemplate = new DataTemplate { VisualTree = frameRow };
+            // CheckBox_Click shows or hides the items of the layer in the check box's row.
+            FrameworkElementFactory layerRow = layoutItemRow("LayerImage", "LayerID");
+            FrameworkElementFactory layerVisible = new FrameworkElementFactory(typeof(CheckBox));
+            layerVisible.SetBinding(ToggleButton.IsCheckedProperty, new Binding("isVisible"));
+            layerVisible.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
+            layerVisible.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(CheckBox_Click));
+            layerRow.AppendChild(layerVisible);
+            listBoxLayers.ItemTemplate = new DataTemplate { VisualTree = layerRow };
             DataTemplate messageTemplate = new DataTemplate { VisualTree = layoutItemRow("MessageImage", "MessageID", "Description") };
             ListBoxMessage.ItemTemplate = messageTemplate;
             ListBoxControlMessage.ItemTemplate = messageTemplate;
@@ -1032,6 +1144,18 @@ namespace VMSStudio
                 row.AppendChild(text);
             }
             return row;
+        }
+
+        /// <summary>
+        /// An image of the path in the DataContext, scaled up without smoothing like the item
+        /// images.
+        /// </summary>
+        private static System.Windows.Controls.Image layoutImage(string imagePath)
+        {
+            System.Windows.Controls.Image image = new System.Windows.Controls.Image();
+            image.SetBinding(System.Windows.Controls.Image.SourceProperty, new Binding(imagePath));
+            RenderOptions.SetBitmapScalingMode(image, BitmapScalingMode.NearestNeighbor);
+            return image;
         }
 
         /// <summary>

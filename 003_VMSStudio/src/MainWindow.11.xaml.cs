@@ -35,6 +35,15 @@ namespace VMSStudio
     {
 
         /// <summary>
+        /// Byte k of radar frame NO in a table, or 0 where the table holds no data for it, so a
+        /// frame whose art is missing builds blank.
+        /// </summary>
+        public static byte frameByte(byte[,] table, int NO, int k)
+        {
+            return (NO >= 0 && NO < table.GetLength(0) && k < table.GetLength(1)) ? table[NO, k] : (byte)0;
+        }
+
+        /// <summary>
         /// This table has 39 rows of 4 bytes, and the other has 9 rows of 13. readonly fixes only
         /// the array references; their elements can still be written.
         /// </summary>

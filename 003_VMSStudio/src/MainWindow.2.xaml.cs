@@ -343,8 +343,10 @@ namespace VMSStudio
                 if (msym.Bitmap.Width == pixelCol)
                 {
                     mySymbols.Add(msym);
-                    sortIndex++;
                 }
+                // Symbols of the other sign width keep their own number, so the next file does
+                // not replace them.
+                sortIndex++;
                 image.Dispose();
             }
             catch { }

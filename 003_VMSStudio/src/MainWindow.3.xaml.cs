@@ -203,8 +203,10 @@ namespace VMSStudio
                     new bool[_ledMControl.NbLedRows, _ledMControl.NbLedColumns], new System.Drawing.Point(0, 0));
                 _ledMControl.ActiveItem = _curItemId;
                 nLayer.ledControlImage = await _ledMControl.BuildGroupImage(0, 0, curLayer);
+                // The frame list edits FrameTime; a time of 0 would hold the preview on this
+                // frame, so it starts at 1 tick, as the import does for an unreadable time.
                 var newFrame = new myFrame(_ledMControl.NbLedRows, _ledMControl.NbLedColumns)
-                               { FrameID = listBoxFrames.Items.Count + 1 };
+                               { FrameID = listBoxFrames.Items.Count + 1, FrameTime = 1 };
                 newFrame.ledControlImage = await _ledMControl.BuildFrameImage();
                 newFrame.layers.Add(nLayer);
                 newFrame.items = _ledMControl.Items();
@@ -735,9 +737,11 @@ namespace VMSStudio
         private async void CheckBox_Click(object sender, RoutedEventArgs e)
         {
             var chkbox = (CheckBox)sender;
+            // The check box sits in a layer's row, which clicking it does not select, so the
+            // layer comes from the row and not from curLayer.
             foreach (var item in _ledMControl.Items())
             {
-                if (item.GroupId == curLayer)
+                if (item.GroupId == ((myLayer)chkbox.DataContext).LayerID)
                 {
                     item.isVisible = chkbox.IsChecked.Value;
                 }

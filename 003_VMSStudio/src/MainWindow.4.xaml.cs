@@ -115,7 +115,7 @@ namespace VMSStudio
                 // and the image stays as it is.
                 if (selectedVMSMessage.frames.Count <= 0 || selectedVMSMessage.frames.Count < 2)
                 {
-                    dispatcherTimer.IsEnabled = false;
+                    dispatcherTimer2.IsEnabled = false;
                     return;
                 }
                 frameCounter2 = 0;
@@ -437,9 +437,10 @@ namespace VMSStudio
         // closing app routins below
         private async void mainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Windows titled "None", and windows with no frames, close without a save prompt.
+            // Windows titled "None", and windows with neither frames nor messages, close without
+            // a save prompt.
             if (windowVMSSize.windowsTitle == "None") return;
-            if (MyFrames == null || MyFrames.Count == 0)
+            if (MyFrames == null || (MyFrames.Count == 0 && MyMessages.Count == 0))
                 return;
             // The buttons map Save to Yes, Save As to No, and Do Not Save to Cancel. Any other
             // result, such as the box being dismissed, aborts the close.
@@ -457,6 +458,8 @@ namespace VMSStudio
             }
             else if (DecisionIndicator == MessageBoxResult.No)
             {
+                // A cancelled file dialog leaves this status, so the window stays open.
+                savedStatus = saveFileStatus.failed;
                 Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog();
                 // The file type follows the panel size: 28x48 uses .VMSF1 and 32x56 uses .VMSF2.
                 if (pixelRow == 28 && pixelCol == 48)
@@ -482,8 +485,9 @@ namespace VMSStudio
                 e.Cancel = true;
                 return;
             }
-            // Closing waits here until saveVMSFile moves savedStatus off saving. The window only
-            // closes when the status ends as saved.
+            // Closing waits here until saveVMSFile moves savedStatus off saving, which it does on
+            // its worker thread once the file is closed. The window only closes when the status
+            // ends as saved.
             while (savedStatus == saveFileStatus.saving)
             {
             }

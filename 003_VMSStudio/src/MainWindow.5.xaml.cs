@@ -181,15 +181,18 @@ namespace VMSStudio
                             }
                             g.DrawImage(bmp, 0, 0);
                             g.Dispose();
-                            // The file name is the symbol count before the add below. The first
-                            // symbol is 000.jpg, and an existing file with the same number is
-                            // overwritten.
-                            bmp.Save(symbolsDirPath + "\\" + mySymbols.Count.ToString("D3") + ".jpg");
+                            // The file name is the first free number from the symbol count on,
+                            // as the folder also keeps the symbols of the other sign width. The
+                            // first symbol is 000.jpg.
+                            int symbolNumber = mySymbols.Count;
+                            while (File.Exists(symbolsDirPath + "\\" + symbolNumber.ToString("D3") + ".jpg")) symbolNumber++;
+                            string symbolPath = symbolsDirPath + "\\" + symbolNumber.ToString("D3") + ".jpg";
+                            bmp.Save(symbolPath);
 
 
                             // A copy of the bitmap is kept in memory, separate from the saved
-                            // file.
-                            mySymbol mss = new mySymbol() { Bitmap = new Bitmap(bmp) };
+                            // file, with the file's path for deleting it.
+                            mySymbol mss = new mySymbol() { Bitmap = new Bitmap(bmp), name = symbolPath };
                             mySymbols.Add(mss);
 
 
@@ -219,7 +222,7 @@ namespace VMSStudio
 
         /// <summary>
         /// Builds a one-frame message from the stored radar tables for the given speed. speed is
-        /// the first index into those tables, so it must be within their first dimension.
+        /// the first index into those tables; where they hold no data the frame is blank.
         /// </summary>
         private myMessage getspeedframe( int speed)
         {
@@ -239,9 +242,9 @@ namespace VMSStudio
             for (int count = 0; count < 1024; count++)
             {
                 if (isStandardMatrix)
-                    dataframe[count] = radarframes.RadarframePlussize[speed, count];
+                    dataframe[count] = Radarframes.frameByte(radarframes.RadarframePlussize, speed, count);
                 else
-                    dataframe[count] = radarframes.RadarframeSTsize[speed, count];
+                    dataframe[count] = Radarframes.frameByte(radarframes.RadarframeSTsize, speed, count);
             }
 
 

@@ -48,14 +48,14 @@ namespace VMSStudio {
                 radarCols = 48;
 
                 for (int k = 0; k < 1024; ++k)
-                    radarframe[k] = representation.RadarframeSTsize[NO, k];
+                    radarframe[k] = Radarframes.frameByte(representation.RadarframeSTsize, NO, k);
             }
             else {
                 radarRows = 32;     // Plus size
                 radarCols = 56;
 
                 for (int k = 0; k < 1024; ++k)
-                    radarframe[k] = representation.RadarframePlussize[NO, k];
+                    radarframe[k] = Radarframes.frameByte(representation.RadarframePlussize, NO, k);
             }
 
             myMessage mymessage = new myMessage(_ledMControl.NbLedRows, _ledMControl.NbLedColumns) {
@@ -410,7 +410,7 @@ namespace VMSStudio {
         }
 
         private async void saveVMSFile(string path) {
-            if (MyFrames == null || MyFrames.Count == 0) return;
+            if (MyFrames == null || (MyFrames.Count == 0 && MyMessages.Count == 0)) return;
 
             try {
                 MyFrames[listBoxFrames.SelectedIndex].items = new List<LedMatrixItem>(_ledMControl.Items());
@@ -430,6 +430,9 @@ namespace VMSStudio {
                 await Task.Run(() => {
                     try {
                         formatter.Serialize(fs, ws2);
+                        // Closed here, as the window may be closing and the UI thread waiting on
+                        // savedStatus.
+                        fs.Close();
                         savedStatus = saveFileStatus.saved;
                     }
 
@@ -630,11 +633,24 @@ namespace VMSStudio {
 
         private void Change_workspace(object sender, RoutedEventArgs e) {
             if (Software_Type == softType.SD_only || Software_Type == softType.BT_localControl) {
+                WindowVMSSize previousSize = windowVMSSize;
                 windowVMSSize = new WindowVMSSize(Software_Type);
                 windowVMSSize.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 windowVMSSize.ShowDialog();
+                // No size chosen keeps the size in use (and the save prompt on closing).
+                if (windowVMSSize.windowsTitle == "None") { windowVMSSize = previousSize; return; }
                 setVMSSizeTitle(windowVMSSize);
                 initialiseReso(windowVMSSize.sizeRow, windowVMSSize.sizeCol);
+                // As in Loaded: the radar table and the workspace file type follow the size, and
+                // the symbol list shows the symbols of the new width.
+                radarscreensize = (pixelRow == 32 && pixelCol == 56) ? 1 : 0;
+                string sizeFileName = (radarscreensize == 1) ? "Default.VMSF2" : "Default.VMSF1";
+                if (Path.GetExtension(VMSFilePath) != Path.GetExtension(sizeFileName)) {
+                    ws2.fileName = sizeFileName;
+                    VMSFilePath = deafaultWorkspace + "\\" + sizeFileName;
+                    workSpaceLocation.Text = "File: " + ws2.fileName;
+                }
+                sortAndLoadSymbolFiles(symbolsDirPath);
             }
         }
 

@@ -286,8 +286,13 @@ namespace VMSStudio
 
         private void ListBoxVMS_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-
-
+            // The selected sign is the one the controls act on; the status panel and its lists
+            // show it.
+            selectedClient = (VMSClient)ListBoxVMS.SelectedItem;
+            statusLayoutRoot.DataContext = selectedClient;
+            selectedVMSImageLayout.DataContext = selectedClient?.selectedMessage;
+            ListBoxVMSMessages.ItemsSource = selectedClient?.remoteVMSMessages;
+            listBoxSchedule.ItemsSource = selectedClient?.VMSScheduleList;
         }
 
 
@@ -305,9 +310,10 @@ namespace VMSStudio
                 if(myVmsClientsContainer == null) return;
 
                 if (myVmsClientsContainer.myVMSList.Count <1) return;
-                // This removes whatever is selected. SelectedIndex -1 reaches removeVMS unchanged,
+                // This removes whatever is selected, and its map marker. SelectedIndex -1 throws,
                 // and any exception is logged. The selection and status binding are cleared, then
                 // reset to the first device if one remains.
+                myMap.Markers.Remove(myVmsClientsContainer.myVMSList[ListBoxVMS.SelectedIndex].VMS_MAP_MARKER);
                 myVmsClientsContainer.removeVMS(ListBoxVMS.SelectedIndex);
                 selectedClient = null;
                 statusLayoutRoot.DataContext = null;

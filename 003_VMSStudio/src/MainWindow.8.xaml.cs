@@ -291,6 +291,15 @@ namespace VMSStudio
 
         private void VMSClient_onMapMarkerChanged(VMSNetworkClassLib.customMarkers.MyGmapMarker mapMarker)
         {
+            // A sign has one marker on the map: the one raised replaces any that carries the same
+            // sign ID, or is the same marker with a new shape.
+            string id = (mapMarker.Shape as Demo.WindowsPresentation.CustomMarkers.CustomMarkerRed)?.ID;
+            for (int i = myMap.Markers.Count - 1; i >= 0; i--)
+            {
+                if (myMap.Markers[i] == mapMarker || (id != null && (myMap.Markers[i].Shape as Demo.WindowsPresentation.CustomMarkers.CustomMarkerRed)?.ID == id))
+                    myMap.Markers.RemoveAt(i);
+            }
+            myMap.Markers.Add(mapMarker);
         }
 
         private void myLedMatrixControl_Click(object sender, EventArgs e)
@@ -667,14 +676,13 @@ namespace VMSStudio
                             mis_com = true;
                             // The matching message is sent two seconds later on the UI thread,
                             // which lets the config below go first. It reads the Radar_OverMessage
-                            // stored on the device by then, used as an index into MyMessages, not
-                            // the ID checked here.
+                            // stored on the device by then, a 1-based message ID.
                             Thread readthread = new Thread(() =>
                             {
                                 Thread.Sleep(2000);
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    myVMSBTDevices[listBoxBTVMS.SelectedIndex].MyMessageToBeSent = MyMessages[myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_OverMessage];
+                                    myVMSBTDevices[listBoxBTVMS.SelectedIndex].MyMessageToBeSent = MyMessages[myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_OverMessage - 1];
                                     myVMSBTDevices[listBoxBTVMS.SelectedIndex].myCmdService.sendMessageToVMS();
                                 }));
                             });
@@ -742,9 +750,9 @@ namespace VMSStudio
                     {
                         radarstate = RadarState.off;
 
-                        // The sign's message ID is used directly as an index into MyMessages, so
-                        // list order must match the IDs.
-                        int idx = short.Parse(myVMSBTDevices[listBoxBTVMS.SelectedIndex].VMS_MESSAGE_ID);
+                        // The sign's message ID is 1-based; MyMessages holds message N at N - 1,
+                        // so list order must match the IDs.
+                        int idx = short.Parse(myVMSBTDevices[listBoxBTVMS.SelectedIndex].VMS_MESSAGE_ID) - 1;
                         myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages[idx];
                         myVMSBTDevices[listBoxBTVMS.SelectedIndex].setDisplayImage(true);
                         return;
@@ -766,7 +774,7 @@ namespace VMSStudio
                 if (!myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_Status)
                 {
                     radarstate = RadarState.off;
-                    int idx = short.Parse(myVMSBTDevices[listBoxBTVMS.SelectedIndex].VMS_MESSAGE_ID);
+                    int idx = short.Parse(myVMSBTDevices[listBoxBTVMS.SelectedIndex].VMS_MESSAGE_ID) - 1;
                     myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages[idx];
                     myVMSBTDevices[listBoxBTVMS.SelectedIndex].setDisplayImage(true);
                     return;
@@ -781,7 +789,7 @@ namespace VMSStudio
                     if (idlecounter > myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_Changeto_defaulu_messageTime)
                     {
                         radarstate = RadarState.idle;
-                        int idx = short.Parse(myVMSBTDevices[listBoxBTVMS.SelectedIndex].VMS_MESSAGE_ID);
+                        int idx = short.Parse(myVMSBTDevices[listBoxBTVMS.SelectedIndex].VMS_MESSAGE_ID) - 1;
                         myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages[idx];
                         myVMSBTDevices[listBoxBTVMS.SelectedIndex].setDisplayImage(true);
                         counter = 0;
@@ -814,15 +822,15 @@ namespace VMSStudio
                             if (!myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_Status)
                             {
                                 radarstate = RadarState.off;
-                                int idx = short.Parse(myVMSBTDevices[listBoxBTVMS.SelectedIndex].VMS_MESSAGE_ID);
+                                int idx = short.Parse(myVMSBTDevices[listBoxBTVMS.SelectedIndex].VMS_MESSAGE_ID) - 1;
                                 myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages[idx];
                                 myVMSBTDevices[listBoxBTVMS.SelectedIndex].setDisplayImage(true);
                                 return;
                             }
                             counter++;
-                            // Radar_displaymessageID is used as an index into MyMessages.
+                            // Radar_displaymessageID is the 1-based ID of the message the sign shows.
                             int outmessagefile = myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_displaymessageID;
-                            myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages[outmessagefile];
+                            myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages[outmessagefile - 1];
                             myVMSBTDevices[listBoxBTVMS.SelectedIndex].setDisplayImage(true);
 
                             if (counter >= myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_ShowmessageTime)

@@ -185,9 +185,8 @@ namespace VMSStudio
                     }
                 }
             }
-            // Connection runs even after a failed pairing or a cancelled prompt. The result is
-            // reported through onBTConnectionChanged.
-            myVMSBTDevices[listBoxBTVMS.SelectedIndex].connectToBTDevice();
+            // The size and the handlers come first: the connect thread reports through
+            // onBTConnectionChanged and starts the init sequence, whose frame read checks the size.
             myVMSBTDevices[listBoxBTVMS.SelectedIndex].setVMSSize(pixelRow, pixelCol);
             // Removing the handler before adding it keeps exactly one subscription on these static
             // events, however many times Connect is pressed.
@@ -195,6 +194,9 @@ namespace VMSStudio
             VMSBTDevice.onBTConnectionChanged += VMSBTDevice_onBTConnectionChanged;
             VMSBTCommandsService.statusChanged -= VMSBTCommandsService_statusChanged;
             VMSBTCommandsService.statusChanged += VMSBTCommandsService_statusChanged;
+            // Connection runs even after a failed pairing or a cancelled prompt. The result is
+            // reported through onBTConnectionChanged.
+            myVMSBTDevices[listBoxBTVMS.SelectedIndex].connectToBTDevice();
         }
         private void gridQTControl_GotFocus(object sender, RoutedEventArgs e)
         {

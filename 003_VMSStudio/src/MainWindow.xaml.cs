@@ -210,7 +210,10 @@ namespace VMSStudio
 
         private myWorkSpace2 ws2 = new myWorkSpace2();
 
-        private saveFileStatus savedStatus;
+        /// <summary>
+        /// Set by the save's worker thread while mainWindow_Closing polls it, hence volatile.
+        /// </summary>
+        private volatile saveFileStatus savedStatus;
 
         public string[] quickText = new string[5];
 
@@ -467,6 +470,8 @@ namespace VMSStudio
             // becomes the file name.
             split = path.Split(new string[] { @"\" }, StringSplitOptions.None);
             ws2.fileName = split[split.Length - 1];
+            // Save then writes to the reopened file, when it is of this sign size's type.
+            if (System.IO.File.Exists(path) && Path.GetExtension(path) == Path.GetExtension(VMSFilePath)) VMSFilePath = path;
             loadVMSFile(path);
         }
 

@@ -41,7 +41,8 @@ namespace VMSStudio
             // ShowDialog returns a nullable bool, and cancelling gives false, so nothing prints.
             if (printDialog.ShowDialog() == true)
             {
-                printDialog.PrintDocument(((IDocumentPaginatorSource)flowDocumentReader.Document).DocumentPaginator, "Print Job");
+                // The view-all window sets only flowDocViewer's document.
+                printDialog.PrintDocument(((IDocumentPaginatorSource)(flowDocumentReader.Document ?? flowDocViewer.Document)).DocumentPaginator, "Print Job");
 
             }
         }

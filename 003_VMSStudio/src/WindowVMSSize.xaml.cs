@@ -35,9 +35,9 @@ namespace VMSStudio
         private void Button_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
   
-            // Matches on the Tag, not the display text. If nothing is selected, SelectedItem is
-            // null and this cast throws.
-            switch (((ComboBoxItem)comboBoxSize.SelectedItem).Tag.ToString())
+            // Matches on the Tag, not the display text. With nothing selected the switch gets
+            // null and takes the default, "None".
+            switch (((ComboBoxItem)comboBoxSize.SelectedItem)?.Tag.ToString())
             {
                 case "standard":
                     sizeCol = 48;

@@ -32,7 +32,8 @@ namespace VMSNetworkClassLib
             GC.SuppressFinalize(this);
         }
         /// <summary>
-        /// The socket is closed and the timer references are dropped; a second call does nothing.
+        /// The socket is closed and the poll and reconnect timers are stopped and dropped; a second
+        /// call does nothing.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -48,6 +49,10 @@ namespace VMSNetworkClassLib
                     client.Close();
                 }
                 client = null;       
+                if (statusRequestTimer != null)
+                    statusRequestTimer.Stop();
+                if (reconnectTimer != null)
+                    reconnectTimer.Stop();
                 statusRequestTimer = null;
                 reconnectTimer = null;        
             }
@@ -1355,9 +1360,10 @@ namespace VMSNetworkClassLib
                             {
                                 remoteVMSMessages.Add((myMessage)DeepClone1(MyMessageToBeSent));
                             }
-                            // This sets the image and MessageID on the last list entry, with
-                            // MessageID equal to the list count.
-                            remoteVMSMessages[remoteVMSMessages.Count - 1].MessageImage = remoteVMSMessages[remoteVMSMessages.Count - 1].frames[0].FrameImage;
+                            // The stored entry gets its image; the last list entry gets MessageID
+                            // equal to the list count.
+                            int storedIndex = Math.Min(sent_messageNumber, remoteVMSMessages.Count) - 1;
+                            remoteVMSMessages[storedIndex].MessageImage = remoteVMSMessages[storedIndex].frames[0].FrameImage;
                             remoteVMSMessages[remoteVMSMessages.Count - 1].MessageID = remoteVMSMessages.Count;
 
                             sendingMessageFlag = false;
