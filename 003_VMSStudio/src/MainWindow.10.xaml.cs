@@ -1023,10 +1023,7 @@ namespace VMSStudio
             labelCurrentVMSLightLvl.SetBinding(ContentControl.ContentProperty, "LIGHT_SENSOR_LEVEL");
             labelRemoteTime.SetBinding(ContentControl.ContentProperty, "REMOTE_TIME");
             labelNumberOfSchedules.SetBinding(ContentControl.ContentProperty, "NUMBEROFSCHEDULES");
-            System.Windows.Controls.Image selectedVMSImage = new System.Windows.Controls.Image();
-            selectedVMSImage.SetBinding(System.Windows.Controls.Image.SourceProperty, "MessageImage");
-            RenderOptions.SetBitmapScalingMode(selectedVMSImage, BitmapScalingMode.NearestNeighbor);
-            selectedVMSImageLayout.Children.Add(selectedVMSImage);
+            selectedVMSImageLayout.Children.Add(layoutImage("MessageImage"));
             layoutRows(VMSControllerGrid, "Auto,Auto,Auto,Auto,Auto,Auto,Auto", controlsTitle,
                 layoutColumns(new Grid(), "*,*", VMSOnBtn, VMSOffBtn),
                 schedulingChkBox,

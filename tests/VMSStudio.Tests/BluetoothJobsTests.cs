@@ -1,7 +1,5 @@
 using System;
-using System.Net;
 using System.Net.Sockets;
-using InTheHand.Net.Sockets;
 using VMSNetworkClassLib;
 using VMSNetworkClassLib.VMSBluetooth;
 using Xunit;
@@ -21,17 +19,13 @@ namespace VMSStudio.Tests
         /// </summary>
         private static string SignReads(Action<VMSBTDevice, VMSBTCommandsService> action, int byteCount, Action<string> log = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
             var device = new VMSBTDevice();
-            device.myBTClient = new BluetoothClient();
-            device.myBTClient.Client.Connect((IPEndPoint)listener.LocalEndpoint);
             VMSBTCommandsService.rawDataRecievedEventHandler logHandler = m => log?.Invoke(m);
             VMSBTCommandsService.onRawDataRecieved += logHandler;
-            using (TcpClient sign = listener.AcceptTcpClient())
-            using (var service = new VMSBTCommandsService(device, 1000, 1000))
+            VMSBTCommandsService connected = NetworkTests.Connect(device, out TcpClient sign);
+            using (sign)
+            using (var service = connected)
             {
-                listener.Stop();
                 try
                 {
                     device.myCmdService = service;

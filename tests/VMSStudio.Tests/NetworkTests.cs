@@ -22,7 +22,7 @@ namespace VMSStudio.Tests
         /// A device with a connected client and its command service, joined as connectToBTDevice
         /// joins them; a loopback socket stands in for the RFCOMM link.
         /// </summary>
-        private static VMSBTCommandsService Connect(VMSBTDevice device, out TcpClient sign)
+        internal static VMSBTCommandsService Connect(VMSBTDevice device, out TcpClient sign)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -293,15 +293,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
 
         public void disconnectFromBTDevice()
         {
-            if (myCmdService != null)
-            {
-                myCmdService.endCurrentService();
-                myCmdService.Dispose();
-            }
-            if (myBTClient != null)
-            {
-                myBTClient.Close();
-            }
+            Dispose();
             Connected = false;
         }
 
