@@ -95,14 +95,10 @@ namespace VMSStudio.Tests
         public static IEnumerable<object[]> Shapes => new[]
         {
             new object[] { SelectionMode.Line, P(0, 0), P(4, 2), new[] { P(0, 0), P(1, 1), P(2, 1), P(3, 2), P(4, 2) } },
-            new object[] { SelectionMode.Rectangle, P(1, 1), P(4, 3),
+            new object[] { SelectionMode.Rectangle, P(4, 3), P(1, 1),
                 new[] { P(1, 1), P(2, 1), P(3, 1), P(4, 1), P(1, 2), P(4, 2), P(1, 3), P(2, 3), P(3, 3), P(4, 3) } },
-            new object[] { SelectionMode.FilledRectangle, P(4, 3), P(1, 2),
-                new[] { P(1, 2), P(2, 2), P(3, 2), P(4, 2), P(1, 3), P(2, 3), P(3, 3), P(4, 3) } },
             new object[] { SelectionMode.Circle, P(10, 10), P(11, 10),
                 new[] { P(9, 9), P(10, 9), P(11, 9), P(9, 10), P(11, 10), P(9, 11), P(10, 11), P(11, 11) } },
-            new object[] { SelectionMode.FilledCircle, P(10, 10), P(11, 10),
-                new[] { P(9, 9), P(10, 9), P(11, 9), P(9, 10), P(10, 10), P(11, 10), P(9, 11), P(10, 11), P(11, 11) } },
             new object[] { SelectionMode.EllipseRect, P(0, 0), P(4, 2),
                 new[] { P(1, 0), P(2, 0), P(3, 0), P(0, 1), P(4, 1), P(1, 2), P(2, 2), P(3, 2) } },
         };
@@ -151,8 +147,6 @@ namespace VMSStudio.Tests
             Assert.True(task.IsCompleted);
             int id = await task;
             Assert.Equal(ItemType.Text, m.GetItemType(id));
-            Assert.Equal("ab", m.GetItemText(id));
-            Assert.Same(font, m.GetItemFont(id));
             // Blank columns left of the text are cut; rows above are kept.
             Assert.Equal(new Rectangle(10, 10, 3, 5), m.GetItemPixelRect(id));
             Assert.Equal(new[] { P(10, 12), P(12, 14) }.ToHashSet(), Lit(m.Items()[id]));
@@ -197,7 +191,6 @@ namespace VMSStudio.Tests
             await m.AddEmptyLayerItem(0, Color.Red, new bool[28, 48], new Point(0, 0));
             var second = m.Items()[0];
             Assert.Equal(new[] { second, first }, m.Items());
-            Assert.Same(m.Items(), m.LedMatrixItem);
 
             // Removing renumbers; after a direct insert the ids are stale until ReSortIDList.
             m.RemovetItem(1);

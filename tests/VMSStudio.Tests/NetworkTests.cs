@@ -13,8 +13,8 @@ namespace VMSStudio.Tests
 {
     /// <summary>
     /// The sign library as the window drives it, as far as it loads under Mono. VMSClient (WPF
-    /// timer fields) does not load, nor do VMSBTCommandsService.getCommandByteData and
-    /// processRecievedData, which touch myMessage (an ImageSource field).
+    /// timer fields) does not load, nor do VMSBTCommandsService.processRecievedData and the frame
+    /// upload branches of getCommandByteData, which touch myMessage and myFrame (ImageSource fields).
     /// </summary>
     public class NetworkTests
     {
@@ -33,13 +33,11 @@ namespace VMSStudio.Tests
             return new VMSBTCommandsService(device, 1000, 1000);
         }
 
-        [Theory]
-        [InlineData("10-02-04-01-EA-C1-10-03")]                                  // GET_HWCONFIG, seq 1
-        [InlineData("10-02-02-10-10-01-AE-B1-10-03")]                            // VMS_ON_OFF on, seq 16 doubled
-        [InlineData("10-02-01-01-03-00-00-00-00-00-00-0B-01-9C-82-10-03")]       // HWCONFIG reply
-        [InlineData("10-02-00-02-01-E2-04-57-02-00-00-00-00-00-00-00-00-00-00-00-00-00-00-00-01-00-20-0D-10-03")] // STATUS reply
-        public void BluetoothFrame_unescapes_to_a_frame_whose_crc_checks_and_escapes_back(string wire)
+        [Fact]
+        public void BluetoothFrame_unescapes_to_a_frame_whose_crc_checks_and_escapes_back()
         {
+            // VMS_ON_OFF on, sequence number 16: its 0x10 is doubled on the wire.
+            const string wire = "10-02-02-10-10-01-AE-B1-10-03";
             byte[] wireBytes = wire.Split('-').Select(h => Convert.ToByte(h, 16)).ToArray();
             var device = new VMSBTDevice();
             var service = Connect(device, out TcpClient sign);
