@@ -825,6 +825,7 @@ namespace VMSStudio
             framesTab123.Items.Add(layersTabItem);
             TabItemFrames.Header = "Frames";
             layersTabItem.Header = "Layers";
+            layersTabItem.IsEnabled = false; // listBoxFrames_SelectionChanged enables it while frames exist
             TabItemFrames.Content = layoutRows(new Grid(), "Auto,*,Auto",
                 layoutPanel(new WrapPanel(), buttonAddFrame, buttonRemoveFrame, buttonFramesUp, buttonFramesDown, buttonFramesDuplicate),
                 listBoxFrames,

@@ -40,6 +40,11 @@ namespace VMSStudio
                 int sid = ListBoxMessage.SelectedIndex;
                 if (MyFrames.Count > 0)
                 {
+                    // The canvas holds the selected frame's latest drawing; store it as saveVMSFile does.
+                    try {
+                        MyFrames[listBoxFrames.SelectedIndex].items = new List<LedMatrixItem>(_ledMControl.Items());
+                    }
+                    catch { }
                     if (MyMessages.Count > 0)
                     {
 

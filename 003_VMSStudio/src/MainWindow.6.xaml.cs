@@ -627,6 +627,12 @@ namespace VMSStudio {
             drawingTipsLabel.Text = "";
             listBoxFrames.SelectedIndex = newFrame.FrameID - 1;
             MyFrames.RemoveAt(MyFrames.Count - 1);
+            // Show the workspace's first frame, as a click on it does; the canvas holds only the
+            // removed temporary frame, so nothing is stored back.
+            if (MyFrames.Count > 0) {
+                listBoxFrames.SelectedIndex = 0;
+                changeSelectedFrame(true);
+            }
 
             framesTab123.SelectedIndex = 0;
         }
@@ -649,6 +655,12 @@ namespace VMSStudio {
                     ws2.fileName = sizeFileName;
                     VMSFilePath = deafaultWorkspace + "\\" + sizeFileName;
                     workSpaceLocation.Text = "File: " + ws2.fileName;
+                    // The old size's frames and messages do not fit: open the new size's
+                    // workspace as Open does, or start empty while it does not exist yet.
+                    MyFrames.Clear();
+                    MyMessages.Clear();
+                    _ledMControl.ClearAllItems();
+                    loadVMSFile(VMSFilePath);
                 }
                 sortAndLoadSymbolFiles(symbolsDirPath);
             }

@@ -469,10 +469,13 @@ namespace VMSStudio
             // With a path that has no backslash, Split returns one element, so the whole path
             // becomes the file name.
             split = path.Split(new string[] { @"\" }, StringSplitOptions.None);
-            ws2.fileName = split[split.Length - 1];
-            // Save then writes to the reopened file, when it is of this sign size's type.
-            if (System.IO.File.Exists(path) && Path.GetExtension(path) == Path.GetExtension(VMSFilePath)) VMSFilePath = path;
-            loadVMSFile(path);
+            // Reopened, and then saved to, only when it is of this sign size's type.
+            if (System.IO.File.Exists(path) && Path.GetExtension(path) == Path.GetExtension(VMSFilePath))
+            {
+                ws2.fileName = split[split.Length - 1];
+                VMSFilePath = path;
+                loadVMSFile(path);
+            }
         }
 
         #endregion device_List
