@@ -32,8 +32,8 @@ namespace VMSNetworkClassLib
             GC.SuppressFinalize(this);
         }
         /// <summary>
-        /// The socket is closed and the poll and reconnect timers are stopped and dropped; a second
-        /// call does nothing.
+        /// The socket is closed and every timer is stopped, the poll and reconnect timers dropped; a
+        /// second call does nothing.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -49,10 +49,11 @@ namespace VMSNetworkClassLib
                     client.Close();
                 }
                 client = null;       
-                if (statusRequestTimer != null)
-                    statusRequestTimer.Stop();
-                if (reconnectTimer != null)
-                    reconnectTimer.Stop();
+                statusRequestTimer?.Stop();
+                reconnectTimer?.Stop();
+                passwordRequestTimer?.Stop();
+                myTimer?.Stop();
+                recievingTimeoutTimer?.Stop();
                 statusRequestTimer = null;
                 reconnectTimer = null;        
             }
@@ -641,7 +642,7 @@ namespace VMSNetworkClassLib
         }
         /// <summary>
         /// The status event fires before the swap. Closing the old client ends its pending read,
-        /// which then goes down the error path.
+        /// whose loop then stops; the new client is set up as a completed connect is.
         /// </summary>
         public void replaceClient(TcpClient newClient)
         {           
@@ -654,6 +655,7 @@ namespace VMSNetworkClassLib
             }
             this.client = newClient;
             onPropertyChanged(this, "CONNECTION_INICATOR_COLOR");
+            conectionCompletion();
         }
 
         /// <summary>
@@ -833,6 +835,8 @@ namespace VMSNetworkClassLib
 
         private async void startWaitForData(NetworkStream netStream)  //this method is used to wait for the recieving messages from the server
         {
+            // The client whose stream this loop reads: replaceClient may swap it while it runs.
+            TcpClient readClient = client;
             try
             {
                 await netStream.FlushAsync();
@@ -867,6 +871,9 @@ namespace VMSNetworkClassLib
                     }
                     catch
                     {
+                        // A replaced client's loop just ends; the new client has its own.
+                        if (readClient != client)
+                            return;
                         this.onPropertyChanged(this, "CONNECTION_INICATOR_COLOR");
                         this.connectionLost();
                         return;

@@ -24,11 +24,9 @@ namespace VMSNetworkClassLib
 
             VMSListener = new TcpListener(localadd, port);
            VMSServer.OnNewLogMessage.Invoke("server initiated, address: " + VMSListener.LocalEndpoint.ToString());
-            if (myVMSList.Count > 0)
-            {
-                StartListening();
-                OnNewLogMessage.Invoke("server is listening");
-            }
+            // clientSecurityCheck refuses every sign while the list is empty.
+            StartListening();
+            OnNewLogMessage.Invoke("server is listening");
         }
 
         private async void StartListening()
