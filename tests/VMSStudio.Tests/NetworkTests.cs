@@ -59,8 +59,9 @@ namespace VMSStudio.Tests
             var device = new VMSBTDevice();
             var before = new ABStatus(device.abStatesCurrent);
             // { R C, then code/length/value records: beacon on, back pattern 3, low battery, work
-            // light on, actuator 2, comms (skipped); then the checksum and }.
-            byte[] push = { 0x7B, 0x52, 0x43, (byte)'W', 1, 1, (byte)'Q', 1, 3, (byte)'B', 1, 1, (byte)'p', 1, 1, (byte)'I', 1, 2, (byte)'E', 1, 1, 0x00, 0x7D };
+            // light on after an unknown record (skipped), actuator 2, comms (skipped); then the
+            // checksum and }.
+            byte[] push = { 0x7B, 0x52, 0x43, (byte)'W', 1, 1, (byte)'Q', 1, 3, (byte)'B', 1, 1, (byte)'Z', 1, 0, (byte)'p', 1, 1, (byte)'I', 1, 2, (byte)'E', 1, 1, 0x00, 0x7D };
 
             device.abStatesCurrent.unpdateABStatus(push);
 
@@ -124,6 +125,61 @@ namespace VMSStudio.Tests
                 VMSBTDevice.onBTConnectionChanged -= handler;
                 VMSBTCommandsService.onRawDataRecieved -= log;
                 sign.Close();
+            }
+        }
+
+        [Fact]
+        public void A_first_command_on_a_dropped_link_marks_the_device_disconnected()
+        {
+            var device = new VMSBTDevice();
+            var service = Connect(device, out TcpClient sign);
+            VMSBTCommandsService.statusRecievedEventHandler status = (display, configure, info, complete) => { };
+            VMSBTCommandsService.statusChanged += status;
+            using (sign)
+            using (service)
+            {
+                try
+                {
+                    device.Connected = true;
+                    device.myBTClient.Close();
+
+                    service.sendUserCommand(VMSBTCommandsService.commandTypeEnum.VMS_ON_OFF);
+
+                    Assert.False(device.Connected);
+                }
+                finally
+                {
+                    VMSBTCommandsService.statusChanged -= status;
+                }
+            }
+        }
+
+        [Fact]
+        public void A_command_timeout_resends_only_on_its_own_device()
+        {
+            VMSBTCommandsService.rawDataRecievedEventHandler log = m => { };
+            VMSBTCommandsService.onRawDataRecieved += log;
+            var first = new VMSBTDevice();
+            var second = new VMSBTDevice();
+            var firstService = Connect(first, out TcpClient firstSign);
+            var secondService = Connect(second, out TcpClient secondSign);
+            try
+            {
+                // The first command times out after 2 s; the second, sent 1 s later, is still waiting.
+                firstService.sendUserCommand(VMSBTCommandsService.commandTypeEnum.VMS_ON_OFF);
+                Thread.Sleep(1000);
+                secondService.sendUserCommand(VMSBTCommandsService.commandTypeEnum.VMS_ON_OFF);
+                Thread.Sleep(1500);
+
+                Assert.Equal(9, secondSign.Available);
+            }
+            finally
+            {
+                firstService.Dispose();
+                secondService.Dispose();
+                firstSign.Close();
+                secondSign.Close();
+                VMSBTCommandsService.onRawDataRecieved -= log;
             }
         }
 

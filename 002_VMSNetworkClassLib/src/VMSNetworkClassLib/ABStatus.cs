@@ -70,8 +70,8 @@ namespace VMSNetworkClassLib
         /// <summary>
         /// Parses records that start at byte 3. Each record is a one-byte code, a one-byte length,
         /// then the value; only the first value byte is read. After a record, i moves ahead by 2
-        /// plus the length, and by one byte more for unknown codes. Codes E and P are skipped
-        /// without changing any state.
+        /// plus the length. Codes E and P, and unknown codes, are skipped without changing any
+        /// state.
         /// </summary>
         public  void unpdateABStatus(byte[] receivedData)
         {
@@ -118,7 +118,6 @@ namespace VMSNetworkClassLib
                     case 'P':
                         break;
                     default:
-                        i++;
                         break;
                 }
                 i = i + 2 + length;

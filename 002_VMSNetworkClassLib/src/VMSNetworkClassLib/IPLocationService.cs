@@ -111,7 +111,9 @@ namespace VMSNetworkClassLib
         {
             try
             {
-                XElement xele = XDocument.Load(WebRequest.Create(string.Format("http://maps.googleapis.com/maps/api/geocode/xml?address={0}&sensor=false", Uri.EscapeDataString(address))).GetResponse().GetResponseStream()).Element("GeocodeResponse").Element("result").Element("geometry").Element("location");
+                XElement xele;
+                using (WebResponse response = WebRequest.Create(string.Format("http://maps.googleapis.com/maps/api/geocode/xml?address={0}&sensor=false", Uri.EscapeDataString(address))).GetResponse())
+                    xele = XDocument.Load(response.GetResponseStream()).Element("GeocodeResponse").Element("result").Element("geometry").Element("location");
                 XElement targetLat = xele.Element("lat");
                 XElement targetLong = xele.Element("lng");
                 yourLatLng = new PointLatLng((double)targetLat, (double)targetLong);

@@ -370,7 +370,6 @@ namespace VMSNetworkClassLib
             }
             set
             {
-                this.currentLocation = value;
                 onPropertyChanged(this, "NUMBEROFSCHEDULES");
             }
         }
@@ -689,6 +688,7 @@ namespace VMSNetworkClassLib
                 CONNECTION_STATUS = ConnectionStatusEnums.Connecting.ToString("f");
                 this.onPropertyChanged(this, "CONNECTION_INICATOR_COLOR");
                 string[] ep = IP_ADDRESS.Split(':');
+                client?.Close();
                 client = new TcpClient();              // make a new connection to server
                 if (IP_ADDRESS.Any(x => char.IsLetter(x)) == true)
                 {
@@ -861,7 +861,10 @@ namespace VMSNetworkClassLib
                             count++;
                             if (count == 10)
                             {
-                                count = 0;
+                                // The sign has closed the connection: ours is closed too, and the
+                                // catch below ends this loop.
+                                readClient.Close();
+                                throw new IOException("connection closed by the sign");
                             }
                         }
                         else
@@ -1081,13 +1084,13 @@ namespace VMSNetworkClassLib
         {
             try
             {
-                // Polling only happens while connected, unlocked and idle. Any other state goes
-                // through connectionLost, which resumes reading if the socket is still up.
+                // Polling only happens while connected, unlocked and idle. A closed socket goes
+                // through connectionLost; a busy or locked one keeps its read loop and skips the poll.
                 if (client.Connected && vmsUnlocked && !sendingMessageFlag && !recievingMessageFlag)
                 {
                     sendCommand(((int)VMSCommandsService.commandTypeEnum.STATUS_REQUEST).ToString("D"));                 
                 }
-                else
+                else if (!client.Connected)
                 {
                     connectionLost();
                 }
@@ -1516,8 +1519,9 @@ namespace VMSNetworkClassLib
             try
             {
                 WebRequest request = WebRequest.Create(String.Format("http://maps.googleapis.com/maps/api/geocode/xml?address={0}&sensor=false", Uri.EscapeDataString(address)));
-                WebResponse response = request.GetResponse();
-                XDocument xdoc = XDocument.Load(response.GetResponseStream());
+                XDocument xdoc;
+                using (WebResponse response = request.GetResponse())
+                    xdoc = XDocument.Load(response.GetResponseStream());
 
                 XElement result = xdoc.Element("GeocodeResponse").Element("result");
                 XElement locationElement = result.Element("geometry").Element("location");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.IO;
 using System.Threading.Tasks;
@@ -44,7 +45,7 @@ namespace VMSNetworkClassLib
                 newVMS = new VMSClient(IMEI, IP_Port, Password);
                
                 myVMSList.Add(newVMS);
-                OnNewLogMessage.Invoke("New VMS is added, IMEI: " + IMEI);
+                OnNewLogMessage?.Invoke("New VMS is added, IMEI: " + IMEI);
                 
             }
             else
@@ -53,7 +54,7 @@ namespace VMSNetworkClassLib
                 {
                     if ((IMEI == x.VMS_IMEI) | (IP_Port == x.IP_ADDRESS))
                     {
-                        OnNewLogMessage.Invoke("error, IMEI or IP already exist.");
+                        OnNewLogMessage?.Invoke("error, IMEI or IP already exist.");
                         return false;
                     }
 
@@ -62,7 +63,7 @@ namespace VMSNetworkClassLib
                 newVMS = new VMSClient(IMEI, IP_Port, Password);
                 
                 myVMSList.Add(newVMS);
-                OnNewLogMessage.Invoke("New VMS is added, IMEI: " + IMEI);
+                OnNewLogMessage?.Invoke("New VMS is added, IMEI: " + IMEI);
 
             }
             
@@ -80,10 +81,13 @@ namespace VMSNetworkClassLib
         public async Task<bool> clientSecurityCheck(TcpClient newClient)
         {
             if (myVMSList.Count < 1)
+            {
+                newClient.Close();
                 return false;
+            }
 
             var remoteip = newClient.Client.RemoteEndPoint.ToString();
-            OnNewLogMessage.Invoke(string.Format("Got connection request from {0}", remoteip));
+            OnNewLogMessage?.Invoke(string.Format("Got connection request from {0}", remoteip));
             try
             {
                 StreamReader reader = new StreamReader(newClient.GetStream());
@@ -92,18 +96,19 @@ namespace VMSNetworkClassLib
 
                 writer.AutoFlush = true;
                 await writer.WriteLineAsync("Whats your IMEI?");
-                OnNewLogMessage.Invoke("IMEI request sent to " + remoteip);
+                OnNewLogMessage?.Invoke("IMEI request sent to " + remoteip);
                 var VMSID = await reader.ReadLineAsync();
                 writer.AutoFlush = true;
                 if (!string.IsNullOrEmpty(VMSID))
                 {
                     foreach (VMSClient vms in myVMSList)
                     {
-                        if (VMSID == vms.VMS_IMEI)
+                        // The IMEI alone is not enough: the connection must come from the sign's own address.
+                        if (VMSID == vms.VMS_IMEI && Dns.GetHostAddresses(vms.IP_ADDRESS.Split(':')[0]).Contains(((IPEndPoint)newClient.Client.RemoteEndPoint).Address))
                         {
-                            OnNewLogMessage.Invoke("VMS identified, IMEI: " + VMSID);
+                            OnNewLogMessage?.Invoke("VMS identified, IMEI: " + VMSID);
                             await writer.WriteLineAsync("You are identified " + VMSID);
-                            OnClientIdentified.Invoke(newClient,vms.VMS_IMEI);
+                            OnClientIdentified?.Invoke(newClient,vms.VMS_IMEI);
                             vms.replaceClient(newClient);
 
                             return true;
@@ -116,10 +121,11 @@ namespace VMSNetworkClassLib
             }
             catch (Exception exc)
             {
-                 OnNewLogMessage.Invoke(exc.Message);
+                 OnNewLogMessage?.Invoke(exc.Message);
                 
 
             }
+            newClient.Close();
             return false;
         }
     }

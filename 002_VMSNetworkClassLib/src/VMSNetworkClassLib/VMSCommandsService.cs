@@ -224,7 +224,8 @@ namespace VMSNetworkClassLib
                 //ignore other data received until recieved the entire packet
                 if (newString.Length == 4)
                 {
-                    switch (Convert.ToInt16(newString.Substring(2, 2)))
+                    short.TryParse(newString.Substring(2, 2), out short typeCode);
+                    switch (typeCode)
                     {
                         case 0x01:
                             break;
@@ -277,7 +278,7 @@ namespace VMSNetworkClassLib
             string startChar = newString.Substring(0,1);
             string endChar = newString.Substring((newString.Length-1), 1);
 
-            if ((startChar!=STX)&&(endChar!=ETX))
+            if ((startChar!=STX)||(endChar!=ETX))
                 return commandTypeEnum.UNKNOWN;
 
 

@@ -23,10 +23,10 @@ namespace VMSNetworkClassLib
             IPAddress localadd = IPAddress.Loopback;
 
             VMSListener = new TcpListener(localadd, port);
-           VMSServer.OnNewLogMessage.Invoke("server initiated, address: " + VMSListener.LocalEndpoint.ToString());
+           VMSServer.OnNewLogMessage?.Invoke("server initiated, address: " + VMSListener.LocalEndpoint.ToString());
             // clientSecurityCheck refuses every sign while the list is empty.
             StartListening();
-            OnNewLogMessage.Invoke("server is listening");
+            OnNewLogMessage?.Invoke("server is listening");
         }
 
         private async void StartListening()
@@ -34,7 +34,7 @@ namespace VMSNetworkClassLib
             try
             {
                 VMSListener.Start();
-                OnNewLogMessage.Invoke("starts listening on " + VMSListener.Server.LocalEndPoint.ToString()); 
+                OnNewLogMessage?.Invoke("starts listening on " + VMSListener.Server.LocalEndPoint.ToString()); 
 
 
 
@@ -43,11 +43,12 @@ namespace VMSNetworkClassLib
                     try
                     {
                         TcpClient client = await VMSListener.AcceptTcpClientAsync();
-                        await clientSecurityCheck(client);
+                        // Not awaited: a client that never answers must not hold up the next accept.
+                        clientSecurityCheck(client);
                     }
                     catch (Exception ex)
                     {
-                        OnNewLogMessage.Invoke(ex.ToString());
+                        OnNewLogMessage?.Invoke(ex.ToString());
                     }
 
                 }
@@ -55,7 +56,7 @@ namespace VMSNetworkClassLib
             catch (Exception exc)
             {
                 
-                OnNewLogMessage.Invoke(exc.ToString());
+                OnNewLogMessage?.Invoke(exc.ToString());
 
             }
         }
@@ -63,10 +64,13 @@ namespace VMSNetworkClassLib
         public async Task<bool> clientSecurityCheck( TcpClient newClient)
         {
             if (myVMSList.Count < 1)
+            {
+                newClient.Close();
                 return false;
+            }
 
             var remoteip = newClient.Client.RemoteEndPoint.ToString();
-            OnNewLogMessage.Invoke(string.Format("Got connection request from {0}", remoteip));
+            OnNewLogMessage?.Invoke(string.Format("Got connection request from {0}", remoteip));
             try
             {
                 StreamReader reader = new StreamReader(newClient.GetStream());
@@ -74,18 +78,19 @@ namespace VMSNetworkClassLib
 
                 writer.AutoFlush = true;
                 await writer.WriteLineAsync("Whats your IMEI?");
-                OnNewLogMessage.Invoke("IMEI request sent to " + remoteip);
+                OnNewLogMessage?.Invoke("IMEI request sent to " + remoteip);
                 var VMSID = await reader.ReadLineAsync();
                 writer.AutoFlush = true;
                 if (!string.IsNullOrEmpty(VMSID))
                 {
                     foreach (VMSClient vms in myVMSList)
                     {
-                        if (VMSID == vms.VMS_IMEI)
+                        // The IMEI alone is not enough: the connection must come from the sign's own address.
+                        if (VMSID == vms.VMS_IMEI && Dns.GetHostAddresses(vms.IP_ADDRESS.Split(':')[0]).Contains(((IPEndPoint)newClient.Client.RemoteEndPoint).Address))
                         {
-                            OnNewLogMessage.Invoke("VMS identified, IMEI: " + VMSID);
+                            OnNewLogMessage?.Invoke("VMS identified, IMEI: " + VMSID);
                             await writer.WriteLineAsync("You are identified " + VMSID);
-                            OnClientIdentified.Invoke(newClient, vms.VMS_IMEI);
+                            OnClientIdentified?.Invoke(newClient, vms.VMS_IMEI);
                             vms.replaceClient(newClient);
                          
                             return true;
@@ -98,10 +103,11 @@ namespace VMSNetworkClassLib
             }
             catch (Exception exc)
             {
-                OnNewLogMessage.Invoke(exc.Message);
+                OnNewLogMessage?.Invoke(exc.Message);
 
 
             }
+            newClient.Close();
             return false;
         }
     }

@@ -159,6 +159,9 @@ namespace VMSNetworkClassLib.VMSBluetooth
                 senderDEVICE = device;
                 currentCmdState = senderDEVICE.myCmdService.currentCmdState;
             }
+            // The event is shared by every service: each acts only on its own device's command.
+            if (device != senderDEVICE)
+                return;
 
             VMSBTCmdStateClass callerObj = (VMSBTCmdStateClass)sender;
             if (failed)
@@ -502,10 +505,11 @@ namespace VMSNetworkClassLib.VMSBluetooth
             if (!senderDEVICE.myBTClient.Client.Connected)
             {
                 senderDEVICE.Connected = false;
-                currentCmdState.sequenceComplete();
+                currentCmdState?.sequenceComplete();
                 senderDEVICE.abSendStatesComplete();
-                currentCmdState.Completed = true;
-                statusChanged(false, false, false, currentCmdState.Completed);
+                if (currentCmdState != null)
+                    currentCmdState.Completed = true;
+                statusChanged(false, false, false, true);
                 return;
             }
 
@@ -533,7 +537,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
                     VMSBTCmdStateClass.onCmdTimedOut -= this.VMSBTCmdStateClass_onCmdTimedOut;
                     VMSBTCmdStateClass.onCmdTimedOut += this.VMSBTCmdStateClass_onCmdTimedOut;
                     scb = getCommandByteData(cmd, sequenceNumber);
-                    sendersBTStream.WriteAsync(scb, 0, scb.Length);
+                    sendersBTStream.Write(scb, 0, scb.Length);
                     currentCmdState.startTimedOutTimer();
                 }
                 else
@@ -545,7 +549,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
 
                         currentCmdState.Completed = false;
                         scb = getCommandByteData(cmd, sequenceNumber);
-                        sendersBTStream.WriteAsync(scb, 0, scb.Length);
+                        sendersBTStream.Write(scb, 0, scb.Length);
 
                         currentCmdState.startTimedOutTimer();
 
@@ -555,7 +559,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
                         currentCmdState.SequenceNum = sequenceNumber;
                         currentCmdState.Command = cmd;
                         scb = getCommandByteData(cmd, sequenceNumber);
-                        sendersBTStream.WriteAsync(scb, 0, scb.Length);
+                        sendersBTStream.Write(scb, 0, scb.Length);
                         currentCmdState.startTimedOutTimer();
                     }
                 }
@@ -1450,6 +1454,8 @@ namespace VMSNetworkClassLib.VMSBluetooth
                             if (log_messageOKnumber == 0)
                             {
                                 senderDEVICE.Radar_LOG_decoded_data = senderDEVICE.Radar_LOG_decoded_data + "unavailable";
+                                currentCmdState.Completed = true;
+                                statusChanged(false, false, false, currentCmdState.Completed);
                                 break;
                             }
                             else
