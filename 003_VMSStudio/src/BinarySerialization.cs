@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Windows;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
@@ -32,6 +34,7 @@ public static class BinarySerialization
 
     /// <summary>
     /// Reads an object instance from a binary file.
+    /// <para>Only the types that this program's own files hold are read; see SavedFileBinder.</para>
     /// </summary>
     /// <typeparam name="T">The type of object to read from the binary file.</typeparam>
     /// <param name="filePath">The file path to read the object instance from.</param>
@@ -40,7 +43,7 @@ public static class BinarySerialization
     {
         using (Stream stream = File.Open(filePath, FileMode.Open))
         {
-            var binaryFormatter = new BinaryFormatter();
+            var binaryFormatter = new BinaryFormatter { Binder = SavedFileBinder.Instance };
             return (T)binaryFormatter.Deserialize(stream);
         }
     }
@@ -59,17 +62,20 @@ public static class BinarySerialization
             {
                 try
                 {
-                    Stream openFileStream = File.OpenRead(fileDialog.FileName);
-                    BinaryFormatter deserializer = new BinaryFormatter();
-                    _config = (List<LedMatrixItem>)deserializer.Deserialize(openFileStream);
-                    if (_config.Count > 0 && (_config != null))
-                    { openFileStream.Close(); return _config; }
-                    else
-                        return null;
+                    using (Stream openFileStream = File.OpenRead(fileDialog.FileName))
+                    {
+                        BinaryFormatter deserializer = new BinaryFormatter { Binder = SavedFileBinder.Instance };
+                        _config = (List<LedMatrixItem>)deserializer.Deserialize(openFileStream);
+                        if (_config.Count > 0 && (_config != null))
+                        { return _config; }
+                        else
+                            return null;
+                    }
                 }
-                catch
+                catch (Exception e)
                 {
-
+                    System.Windows.Forms.MessageBox.Show(e.Message, "Error Invalid  File", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                    return null;
                 }
             }
             else  { return null; }
@@ -92,17 +98,20 @@ public static class BinarySerialization
             {
                 try
                 {
-                    Stream openFileStream = File.OpenRead(fileDialog.FileName);
-                    BinaryFormatter deserializer = new BinaryFormatter();
-                    _config = (ObservableCollection<myFrame>)deserializer.Deserialize(openFileStream);
-                    if (_config.Count > 0 && _config != null)
-                    { openFileStream.Close(); return _config; }
-                    else
-                        return null;
+                    using (Stream openFileStream = File.OpenRead(fileDialog.FileName))
+                    {
+                        BinaryFormatter deserializer = new BinaryFormatter { Binder = SavedFileBinder.Instance };
+                        _config = (ObservableCollection<myFrame>)deserializer.Deserialize(openFileStream);
+                        if (_config.Count > 0 && _config != null)
+                        { return _config; }
+                        else
+                            return null;
+                    }
                 }
-                catch
+                catch (Exception e)
                 {
-
+                    System.Windows.Forms.MessageBox.Show(e.Message, "Error Invalid  File", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                    return null;
                 }
             }
             else { return null; }
@@ -144,5 +153,90 @@ public static class BinarySerialization
             }
 
        fileDialog.Dispose();
+    }
+}
+
+/// <summary>
+/// Lets BinaryFormatter build only the types that this program's own files hold (workspace,
+/// message, setup and password files), so a file from elsewhere cannot create any other object.
+/// Types are matched by full name, generic arguments and array ranks included; the assembly
+/// names in the file are not used, so files written before ObservableCollection moved from
+/// WindowsBase, or by another build, still load.
+/// </summary>
+public sealed class SavedFileBinder : SerializationBinder
+{
+    public static readonly SavedFileBinder Instance = new SavedFileBinder();
+
+    private static readonly Dictionary<string, Type> allowed = new Dictionary<string, Type>();
+
+    static SavedFileBinder()
+    {
+        Type[] types = {
+            typeof(VMSStudio.MainWindow.myWorkSpace2), typeof(VMSStudio.MainWindow.SoftwareSavedData),
+            typeof(VMSStudio.MainWindow.VMSSavedData), typeof(VMSStudio.MainWindow.myPassFile),
+            typeof(VMSStudio.MainWindow.myUserPassCLass),
+            typeof(myMessage), typeof(myFrame), typeof(myLayer), typeof(LedMatrixItem),
+            typeof(ItemType), typeof(ItemDirection), typeof(ItemSpeed), typeof(MatrixSegment),
+            typeof(System.Drawing.Color), typeof(System.Drawing.Point), typeof(System.Drawing.Image),
+            typeof(System.Drawing.Bitmap), typeof(System.Drawing.Font), typeof(System.Drawing.FontStyle),
+            typeof(System.Drawing.GraphicsUnit),
+            typeof(ObservableCollection<>), typeof(ObservableCollection<>).GetNestedType("SimpleMonitor", BindingFlags.NonPublic),
+            typeof(List<>), typeof(IList<>),
+            typeof(string), typeof(bool), typeof(byte), typeof(short), typeof(int), typeof(long), typeof(float)
+        };
+        foreach (Type type in types)
+            if (type != null) allowed[type.FullName] = type;
+    }
+
+    public override Type BindToType(string assemblyName, string typeName)
+    {
+        Type type = resolve(typeName.Trim());
+        if (type.ContainsGenericParameters)
+            throw new SerializationException("The file holds the type " + typeName + ", which this program does not save.");
+        return type;
+    }
+
+    private static Type resolve(string name)
+    {
+        if (name.EndsWith("]") && name.IndexOf('[') > 0)
+        {
+            // An array ends in [] or [,...]; a generic type in [[argument, assembly],...].
+            int open = name.LastIndexOf('[');
+            string rank = name.Substring(open + 1, name.Length - open - 2);
+            if (rank.Trim(',').Length == 0)
+            {
+                Type element = resolve(name.Substring(0, open));
+                return rank.Length == 0 ? element.MakeArrayType() : element.MakeArrayType(rank.Length + 1);
+            }
+            open = name.IndexOf('[');
+            Type definition = resolve(name.Substring(0, open));
+            var arguments = new List<Type>();
+            int depth = 0, start = 0;
+            for (int i = open + 1; i < name.Length - 1; i++)
+            {
+                if (name[i] == '[' && depth++ == 0) start = i + 1;
+                else if (name[i] == ']' && --depth == 0) arguments.Add(resolve(withoutAssembly(name.Substring(start, i - start))));
+            }
+            if (!definition.IsGenericTypeDefinition || definition.GetGenericArguments().Length != arguments.Count)
+                throw new SerializationException("The file holds the type " + name + ", which this program does not save.");
+            return definition.MakeGenericType(arguments.ToArray());
+        }
+        Type type;
+        if (!allowed.TryGetValue(name, out type))
+            throw new SerializationException("The file holds the type " + name + ", which this program does not save.");
+        return type;
+    }
+
+    /// <summary>The type name of an assembly-qualified name: the text before its first top-level comma.</summary>
+    private static string withoutAssembly(string qualifiedName)
+    {
+        int depth = 0;
+        for (int i = 0; i < qualifiedName.Length; i++)
+        {
+            if (qualifiedName[i] == '[') depth++;
+            else if (qualifiedName[i] == ']') depth--;
+            else if (qualifiedName[i] == ',' && depth == 0) return qualifiedName.Substring(0, i).Trim();
+        }
+        return qualifiedName.Trim();
     }
 }

@@ -295,7 +295,7 @@ namespace VMSStudio
         public class mySymbol : INotifyPropertyChanged
         {
             private Drawing.Bitmap m_bmp;
-            private Imaging.BitmapImage m_bmpImage;
+            [NonSerialized] private Imaging.BitmapImage m_bmpImage;
             private string m_name;
 
             /// <summary>
@@ -340,7 +340,8 @@ namespace VMSStudio
             }
             public Imaging.BitmapImage BitmapImage
             {
-                get { return m_bmpImage; }
+                // BitmapImage is not serializable, so after deserialization it is rebuilt here.
+                get { if (m_bmpImage == null && m_bmp != null) setBmpImg(); return m_bmpImage; }
                 set { m_bmpImage = value; onPropertyChanged(this, "BitmapImage"); }
             }
 

@@ -189,10 +189,11 @@ namespace VMSStudio
             {
                 try
                 {
-                    System.IO.Stream openFileStream = System.IO.File.OpenRead(VMSInitFile_DirPath);
-                    BinaryFormatter deserializer = new BinaryFormatter();
-                    LoadedData = (SoftwareSavedData)deserializer.Deserialize(openFileStream);
-                    openFileStream.Close();
+                    using (System.IO.Stream openFileStream = System.IO.File.OpenRead(VMSInitFile_DirPath))
+                    {
+                        BinaryFormatter deserializer = new BinaryFormatter { Binder = SavedFileBinder.Instance };
+                        LoadedData = (SoftwareSavedData)deserializer.Deserialize(openFileStream);
+                    }
                 }
                 catch { }
             });
@@ -211,7 +212,7 @@ namespace VMSStudio
                 {
                     if (m.frames.Count < 1) 
                     {
-                        break;
+                        continue;
                     }
                     m.MessageImage = m.frames[0].FrameImage;
                 }
@@ -275,6 +276,7 @@ namespace VMSStudio
     }
     private void buttonRemoveSymbol_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
+        if (listboxSymbols.SelectedIndex < 0) return;
         MessageBoxResult e1 = WPFCustomMessageBox.CustomMessageBox.ShowYesNo("This symbol will be deleted", "delete Symbol", "Okay", "Cancel");
         if (e1 == MessageBoxResult.Yes)
         {
@@ -291,6 +293,7 @@ namespace VMSStudio
             popupMessageTimer("Create new frame before adding a symbol.", 2, true);
             return;
         }
+        if (listboxSymbols.SelectedIndex < 0) return;
         Bitmap image = new Bitmap(mySymbols[listboxSymbols.SelectedIndex].Bitmap);
         int gridrow = _ledMControl.NbLedRows;
         int gridcol = _ledMControl.NbLedColumns;
@@ -332,6 +335,9 @@ namespace VMSStudio
             string index = path + "\\" + sortIndex.ToString("D3") + ".jpg";
             if (File.Exists(index)) File.Delete(index);
             File.Move(fileName, index);
+            // Every file keeps its own number, even one of the other sign width or one that cannot
+            // be read, so the next file does not replace it.
+            sortIndex++;
             try
             {
                 Bitmap image = new Bitmap(index);
@@ -344,9 +350,6 @@ namespace VMSStudio
                 {
                     mySymbols.Add(msym);
                 }
-                // Symbols of the other sign width keep their own number, so the next file does
-                // not replace them.
-                sortIndex++;
                 image.Dispose();
             }
             catch { }
@@ -360,12 +363,14 @@ namespace VMSStudio
         try
         {
             popupMessageOnOff("Loading... Please wait.", true);
+            System.Threading.SynchronizationContext uiContext = System.Threading.SynchronizationContext.Current;
             await Task.Run(() =>
             {
-                Stream openFileStream = System.IO.File.OpenRead(dirPath);
-                BinaryFormatter deserializer = new BinaryFormatter();
-                ws2 = (myWorkSpace2)deserializer.Deserialize(openFileStream);
-                openFileStream.Close();
+                using (Stream openFileStream = System.IO.File.OpenRead(dirPath))
+                {
+                    BinaryFormatter deserializer = new BinaryFormatter { Binder = SavedFileBinder.Instance };
+                    ws2 = (myWorkSpace2)deserializer.Deserialize(openFileStream);
+                }
 
                 if (ws2 != null)
                 {
@@ -379,19 +384,23 @@ namespace VMSStudio
                             frame.FrameImage.Freeze();
                             foreach(myLayer l in frame.layers)
                             {
-                                l.LayerImage.Freeze();
+                                if (l.LayerImage != null)
+                                    l.LayerImage.Freeze();
                             }
-                            MyFrames.Add(frame);
+                            uiContext.Send(x => MyFrames.Add(frame), null);
                         }
                         foreach (myMessage msg in messages)
                         {
-                        msg.MessageImage = msg.frames[0].FrameImage;
-                        msg.MessageImage.Freeze();
-                        MyMessages.Add(msg);
+                        if (msg.frames.Count > 0)
+                        {
+                            msg.MessageImage = msg.frames[0].FrameImage;
+                            msg.MessageImage.Freeze();
+                        }
+                        uiContext.Send(x => MyMessages.Add(msg), null);
                     }
                     if (MyFrames.Count >0) 
                     {
-                        _ledMControl.LoadListItems(MyFrames[0].items);
+                        uiContext.Send(x => _ledMControl.LoadListItems(MyFrames[0].items), null);
                     }
                 }
             });

@@ -350,7 +350,7 @@ namespace VMSStudio
 
             //prevent going out of index.
 
-            if (listBoxLayers.SelectedIndex > (MyFrames[listBoxFrames.SelectedIndex].layers.Count - 2)) return;
+            if (curLayer < 0 || listBoxLayers.SelectedIndex > (MyFrames[listBoxFrames.SelectedIndex].layers.Count - 2)) return;
 
             foreach (var item in _ledMControl.Items())
             {
@@ -636,13 +636,13 @@ namespace VMSStudio
                         if (size.Width > 0)
                         {
                             // Centres in whole LEDs with integer division; example: 96 columns and
-                            // width 40 give X = 48-20 = 28. Math.Abs means content wider than the
-                            // sign is mirrored to a positive offset, not left-aligned.
-                            itemLoc.X = Math.Abs((_ledMControl.NbLedColumns / 2) - (size.Width / 2));
+                            // width 40 give X = 48-20 = 28; content wider than the sign gets a
+                            // negative offset, so it overhangs both edges equally.
+                            itemLoc.X = (_ledMControl.NbLedColumns / 2) - (size.Width / 2);
                         }
                         if (size.Height > 0)
                         {
-                            itemLoc.Y = Math.Abs((_ledMControl.NbLedRows / 2) - (size.Height / 2));
+                            itemLoc.Y = (_ledMControl.NbLedRows / 2) - (size.Height / 2);
                         }
                         item.SetLocation(itemLoc);
                     }
@@ -798,6 +798,7 @@ namespace VMSStudio
                     curLayer = nLayer.LayerID;
                     _curItemId = await _ledMControl.AddEmptyLayerItem(nLayer.LayerID, _ledMControl.LedOnColor,
                         new bool[_ledMControl.NbLedRows, _ledMControl.NbLedColumns], new System.Drawing.Point(0, 0));
+                    var placeholder = _ledMControl.Items()[_curItemId];
                     nLayer.ledControlImage = await _ledMControl.BuildGroupImage(0, 0, curLayer);
                     MyFrames[listBoxFrames.SelectedIndex].layers.Add(nLayer);
                     _ledMControl.ActiveItem = _curItemId;
@@ -806,15 +807,13 @@ namespace VMSStudio
                     _stringFormat = new StringFormat(StringFormat.GenericTypographic);
                     var fnt = new System.Drawing.Font(selectedFont.getfont().FontFamily, selectedFont.getfont().Size,
                         selectedFont.getfont().Style, GraphicsUnit.Pixel);
-                    // ConfigureAwait(false) means the code after this await can run off the UI
-                    // thread while it still touches WPF controls and MyFrames.
-                    var rtb2 = await GetFormattedTextBitmap(selectedFont.text, fnt, selectedFont.fontStyle, System.Windows.TextAlignment.Left).ConfigureAwait(false);
-                    // Removes the item at index 0, the first in the list, assumed to be the
-                    // placeholder just added; the text item added next takes over the new layer.
-                    _ledMControl.Items().RemoveAt(0);
+                    var rtb2 = await GetFormattedTextBitmap(selectedFont.text, fnt, selectedFont.fontStyle, System.Windows.TextAlignment.Left);
+                    // Removes the placeholder just added; the text item added next takes over the
+                    // new layer.
+                    _ledMControl.Items().Remove(placeholder);
                     _ledMControl.ReSortIDList();
                     var seg = default(MatrixSegment);
-                    _curItemId = await _ledMControl.AddTextItem(_ledMControl.LedOnColor, selectedFont.text, curLayer, new System.Drawing.Point(0, newTextStartingY), ItemDirection.Left, ItemSpeed.Normal, rtb2, fnt, _stringFormat, seg).ConfigureAwait(false);
+                    _curItemId = await _ledMControl.AddTextItem(_ledMControl.LedOnColor, selectedFont.text, curLayer, new System.Drawing.Point(0, newTextStartingY), ItemDirection.Left, ItemSpeed.Normal, rtb2, fnt, _stringFormat, seg);
                     // Each new text alternates between Y 0 and Y 10 so consecutive texts do not
                     // overlap.
                     if (newTextStartingY > 5) newTextStartingY = 0;
@@ -832,7 +831,7 @@ namespace VMSStudio
             }
             catch (Exception em)
             {
-                Console.WriteLine(em.Message);
+                popupMessageTimer(em.Message, POPUPMESSAGE.timeLong, false);
             }
         }
 

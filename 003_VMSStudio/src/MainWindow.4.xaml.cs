@@ -570,7 +570,7 @@ namespace VMSStudio
                     {
                         double rows = _ledMControl.NbLedRows;
                         double cols = _ledMControl.NbLedColumns;
-                        Bitmap curBitmap = new Bitmap(openFileDialog.FileName);
+                        using Bitmap curBitmap = new Bitmap(openFileDialog.FileName);
                         // The picture is fitted inside the sign while keeping its aspect ratio.
                         // Example on a 28x48 sign with a 280 wide, 300 high picture: 300 * 48/28
                         // is about 514, which is more than 280, so the height limits it. That
@@ -591,13 +591,19 @@ namespace VMSStudio
                         }
                         // The (int) casts truncate, so the scaled bitmap is never larger than the
                         // LED arrays it is written into by addBitmapToLayer.
-                        Bitmap newBitmap = new Bitmap(new Bitmap(openFileDialog.FileName), new System.Drawing.Size((int)cols, (int)rows));
+                        using Bitmap newBitmap = new Bitmap(curBitmap, new System.Drawing.Size((int)cols, (int)rows));
                         addBitmapToLayer(newBitmap);
                         // The scaled picture is written to the working directory as image.jpeg,
                         // overwriting it on every import.
                         newBitmap.Save(System.IO.Directory.GetCurrentDirectory() + "\\image.jpeg");
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        this.LoadingIcon.Visibility = System.Windows.Visibility.Collapsed;
+                        Imagedisplay.Visibility = Visibility.Visible;
+                        popupMessageTimer(ex.Message, POPUPMESSAGE.timeLong, false);
+                        return;
+                    }
                 }
                 else
                 {
@@ -652,21 +658,21 @@ namespace VMSStudio
                         else
                         {
                             // GetHue returns 0 to 360 degrees. The bands are red below 10 or above
-                            // 300, orange 10 to 74, green 75 to 154, and blue 155 to 300, so every
-                            // hue falls into exactly one band.
+                            // 300, orange 10 up to 75, green 75 up to 155, and blue 155 to 300, so
+                            // every hue, fractional ones too, falls into exactly one band.
                             if ((hue < 10 && hue > -1) || hue > 300)
                             {
                                 red.LedOnArray[j, i] = true;
                             }
-                            if (hue < 75 && hue > 9)
+                            if (hue < 75 && hue >= 10)
                             {
                                 orange.LedOnArray[j, i] = true;
                             }
-                            if (hue < 155 && hue > 74)
+                            if (hue < 155 && hue >= 75)
                             {
                                 green.LedOnArray[j, i] = true;
                             }
-                            if (hue < 301 && hue > 154)
+                            if (hue <= 300 && hue >= 155)
                             {
                                 blue.LedOnArray[j, i] = true;
                             }
@@ -724,7 +730,7 @@ namespace VMSStudio
                         }
                         else if ((brightness < .25 && brightness > 0) || (saturation == 0 && brightness < 66) || (saturation < .3 && brightness < .7 && brightness > .01))
                         {
-                            black.LedOnArray[j, i] = false;
+                            black.LedOnArray[j, i] = true;
                         }
                         else
                         {
@@ -732,15 +738,15 @@ namespace VMSStudio
                             {
                                 red.LedOnArray[j, i] = true;
                             }
-                            if (hue < 75 && hue > 9)
+                            if (hue < 75 && hue >= 10)
                             {
                                 orange.LedOnArray[j, i] = true;
                             }
-                            if (hue < 155 && hue > 74)
+                            if (hue < 155 && hue >= 75)
                             {
                                 green.LedOnArray[j, i] = true;
                             }
-                            if (hue < 301 && hue > 154)
+                            if (hue <= 300 && hue >= 155)
                             {
                                 blue.LedOnArray[j, i] = true;
                             }
@@ -838,7 +844,8 @@ namespace VMSStudio
             // The export extension is .vms by default and .vms2 for a 32x56 panel.
             if (_ledMControl.NbLedRows == 32 && _ledMControl.NbLedColumns == 56)
                 fileExtension = ".vms2";
-            await Task.Run(() =>
+            var failed = false;
+            var saving = Task.Run(() =>
             {
                 // Existing files with this extension are deleted first, so numbered files left
                 // from a longer earlier export do not remain.
@@ -862,6 +869,7 @@ namespace VMSStudio
                         }
                         catch
                         {
+                            failed = true;
                             // This code runs inside Task.Run, so the popup has to be marshalled to
                             // the UI thread.
                             Dispatcher.Invoke(() =>
@@ -872,7 +880,19 @@ namespace VMSStudio
                     }
                 }
             });
-            Dispatcher.Invoke(() =>
+            try
+            {
+                await saving;
+            }
+            catch (Exception ex)
+            {
+                // Caught here, a failure to list or delete the old files (or to build a message)
+                // cannot escape this async void method.
+                popupMessageTimer("file error: " + ex.Message, POPUPMESSAGE.timeLong, false);
+                return;
+            }
+            // A file error already shown is not replaced by the success message.
+            if (!failed) Dispatcher.Invoke(() =>
             {
                 popupMessageTimer("Saved to " + folderPath, POPUPMESSAGE.timeMedium, false);
             });

@@ -168,7 +168,7 @@ namespace VMSStudio
                         if (okDel == System.Windows.MessageBoxResult.Yes)
                         {
 
-                            var bmp = new System.Drawing.Bitmap(_ledMControl.NbLedColumns, _ledMControl.NbLedRows);
+                            using var bmp = new System.Drawing.Bitmap(_ledMControl.NbLedColumns, _ledMControl.NbLedRows);
 
 
                             Graphics g = Graphics.FromImage(bmp);
@@ -176,7 +176,7 @@ namespace VMSStudio
                             {
                                 for (int y1 = 0; y1 < _ledMControl.NbLedRows; y1++)
                                 {
-                                    g.DrawRectangle(new Pen(selectedFrame1.FrameLedOn[x1, y1]), x1, y1, 1, 1);
+                                    using (var pen = new Pen(selectedFrame1.FrameLedOn[x1, y1])) g.DrawRectangle(pen, x1, y1, 1, 1);
                                 }
                             }
                             g.DrawImage(bmp, 0, 0);
@@ -349,6 +349,8 @@ namespace VMSStudio
                     graph.SmoothingMode = SmoothingMode.AntiAlias;
 
                     graph.DrawImage(msgimg, new Rectangle(0, 0, ledCol, ledRow));
+                    graph.Dispose();
+                    msgimg.Dispose();
 
                     msgimg = outPutimg;
                 }
@@ -395,25 +397,24 @@ namespace VMSStudio
                         }
                         else
                         {
-                            // The hue ranges are checked in sequence without else, so the last
-                            // match sets e. For example, hue 9.5 sets both the red and orange
-                            // masks, and e ends up orange.
+                            // The hue ranges are checked in sequence without else; they do not
+                            // overlap, so a fractional hue such as 9.5 sets only the red mask.
                             if ((hue < 10 && hue > -1) || hue > (double)300)
                             {
                                 redOn.LedOnArray[y, x] = true;
                                 e = Color.Red;
                             }
-                            if ((hue < 75 && hue > 9))
+                            if ((hue < 75 && hue >= 10))
                             {
                                 orngOn.LedOnArray[y, x] = true;
                                 e = Color.Orange;
                             }
-                            if ((hue < 155 && hue > 74))
+                            if ((hue < 155 && hue >= 75))
                             {
                                 grnOn.LedOnArray[y, x] = true;
                                 e = Color.Green;
                             }
-                            if ((hue < 301 && hue > 154))
+                            if ((hue <= 300 && hue >= 155))
                             {
                                 blueOn.LedOnArray[y, x] = true;
                                 e = Color.Blue;
@@ -479,7 +480,7 @@ namespace VMSStudio
 
         /// <summary>
         /// Loads every .vms and .vms2 file in the top level of the workspace into a new import
-        /// list. Errors anywhere end the load silently.
+        /// list. An error anywhere ends the load and is shown in the popup.
         /// </summary>
         public async void loadMessagesFromWorkspace(string _workSpacePath)
         {
@@ -568,7 +569,8 @@ namespace VMSStudio
 
 
 
-                            var msgimg = new Bitmap(cols, rows);
+                            // Control-sized, as the centring offsets below are meant for the control.
+                            var msgimg = new Bitmap(ledCol, ledRow);
                             var msgimgled = new Color[ledCol, ledRow];
 
                             var rowstart = (ledRow - rows) / 2;
@@ -611,6 +613,8 @@ namespace VMSStudio
                                 graph.SmoothingMode = SmoothingMode.AntiAlias;
 
                                 graph.DrawImage(msgimg, new Rectangle(0, 0, ledCol, ledRow));
+                                graph.Dispose();
+                                msgimg.Dispose();
 
                                 msgimg = outPutimg;
                             }
@@ -659,17 +663,17 @@ namespace VMSStudio
                                             redOn.LedOnArray[y, x] = true;
                                             e = Color.Red;
                                         }
-                                        if ((hue < 75 && hue > 9))
+                                        if ((hue < 75 && hue >= 10))
                                         {
                                             orngOn.LedOnArray[y, x] = true;
                                             e = Color.Orange;
                                         }
-                                        if ((hue < 155 && hue > 74))
+                                        if ((hue < 155 && hue >= 75))
                                         {
                                             grnOn.LedOnArray[y, x] = true;
                                             e = Color.Green;
                                         }
-                                        if ((hue < 301 && hue > 154))
+                                        if ((hue <= 300 && hue >= 155))
                                         {
                                             blueOn.LedOnArray[y, x] = true;
                                             e = Color.Blue;
@@ -738,8 +742,10 @@ namespace VMSStudio
                 ListBoxImportFiles.SelectedIndex = ListBoxImportFiles.Items.Count - 1;
 
             }
-            catch
-            { }
+            catch (Exception eMessage)
+            {
+                popupMessageTimer(eMessage.Message, 10, false);
+            }
 
         }
 

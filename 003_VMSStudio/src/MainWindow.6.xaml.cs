@@ -89,7 +89,7 @@ namespace VMSStudio {
                 k_index++;
             }
 
-            Bitmap bmp = new Bitmap(radarCols, radarRows);
+            Bitmap bmp = new Bitmap(cols, rows);
             var ff = new System.Drawing.Color[cols, rows];
             var r_offset_sections = (rows - radarRows) / 2;
             var c_offset_sections = (cols - radarCols) / 2;
@@ -409,7 +409,7 @@ namespace VMSStudio {
             catch { }
         }
 
-        private async void saveVMSFile(string path) {
+        private async Task saveVMSFile(string path) {
             if (MyFrames == null || (MyFrames.Count == 0 && MyMessages.Count == 0)) return;
 
             try {
@@ -422,11 +422,12 @@ namespace VMSStudio {
 
             saveLaseFile(path);
 
-            FileStream fs = new FileStream(path, FileMode.Create);
+            FileStream fs = null;
             BinaryFormatter formatter = new BinaryFormatter();
 
             popupMessageOnOff("Saving... Please wait.", true);
             try {
+                fs = new FileStream(path, FileMode.Create);
                 await Task.Run(() => {
                     try {
                         formatter.Serialize(fs, ws2);
@@ -447,10 +448,11 @@ namespace VMSStudio {
             catch (Exception e) {
                 savedStatus = saveFileStatus.failed;
                 Console.WriteLine("Failed to serialize. Reason: " + e.Message);
-                throw;
+                popupMessageTimer("Saving failed: " + e.Message, POPUPMESSAGE.timeLong, false);
+                return;
             }
             finally {
-                fs.Close();
+                if (fs != null) fs.Close();
                 workSpaceLocation.Text = "File: " + ws2.fileName;
             }
 
@@ -469,11 +471,11 @@ namespace VMSStudio {
 
             try {
                 await Task.Run(() => {
-                    var fs2 = File.OpenRead(passFilePath);
-                    var formatter = new BinaryFormatter();
-                    fs2.Position = 0;
-                    mySavePassFile = (myPassFile)formatter.Deserialize(fs2);
-                    fs2.Close();
+                    using (var fs2 = File.OpenRead(passFilePath)) {
+                        var formatter = new BinaryFormatter { Binder = SavedFileBinder.Instance };
+                        fs2.Position = 0;
+                        mySavePassFile = (myPassFile)formatter.Deserialize(fs2);
+                    }
                 });
 
             }
@@ -484,10 +486,11 @@ namespace VMSStudio {
 
         // Pass file contains a list of password
         private async void savePassFile() {
-            FileStream fs = new FileStream(passFilePath, FileMode.Create);
+            FileStream fs = null;
             BinaryFormatter formatter = new BinaryFormatter();
 
             try {
+                fs = new FileStream(passFilePath, FileMode.Create);
                 await Task.Run(() => {
                     try {
                         formatter.Serialize(fs, mySavePassFile);
@@ -503,10 +506,11 @@ namespace VMSStudio {
             }
             catch (Exception e) {
                 Console.WriteLine("Failed to serialize. Main 3648 Reason: " + e.Message);
-                throw;
+                popupMessageTimer("Saving the password file failed: " + e.Message, POPUPMESSAGE.timeLong, false);
+                return;
             }
             finally {
-                fs.Close();
+                if (fs != null) fs.Close();
             }
             fs.Close();
         }
@@ -526,11 +530,11 @@ namespace VMSStudio {
                 popupMessageOnOff("Loading... Please wait.", true);
                 await Task.Run(() => {
 
-                    var fs2 = File.OpenRead(path);
-                    var formatter = new BinaryFormatter();
-                    fs2.Position = 0;
-                    ws2 = (myWorkSpace2)formatter.Deserialize(fs2);
-                    fs2.Close();
+                    using (var fs2 = File.OpenRead(path)) {
+                        var formatter = new BinaryFormatter { Binder = SavedFileBinder.Instance };
+                        fs2.Position = 0;
+                        ws2 = (myWorkSpace2)formatter.Deserialize(fs2);
+                    }
                     ws2.fileName = currentFileName;
 
                     if (ws2 != null) {
@@ -549,14 +553,16 @@ namespace VMSStudio {
                             uiContext.Send(x => MyFrames.Add(f), null);
                         }
                         foreach (var m in messages0) {
-                            m.MessageImage = m.frames[0].FrameImage;
-                            m.MessageImage.Freeze();
+                            if (m.frames.Count > 0) {
+                                m.MessageImage = m.frames[0].FrameImage;
+                                m.MessageImage.Freeze();
+                            }
                             uiContext.Send(x => MyMessages.Add(m), null);
                         }
 
                         // update canvas
                         if (MyFrames.Count > 0) {
-                            _ledMControl.LoadListItems(MyFrames[0].items);
+                            uiContext.Send(x => _ledMControl.LoadListItems(MyFrames[0].items), null);
                         }
 
 
@@ -691,11 +697,12 @@ namespace VMSStudio {
             }
         }
 
-        private void loadFile_Click(object sender, RoutedEventArgs e) {
+        private async void loadFile_Click(object sender, RoutedEventArgs e) {
             if (MyMessages.Count > 0 && MyFrames.Count > 0) {
                 var result = CustomMessageBox.ShowYesNo("Save Before Loading", "Loading File", "Save", "Do Not Save");
                 if (result == MessageBoxResult.Yes) {
-                    saveVMSFile(VMSFilePath);
+                    // The load clears the collections the save is writing, so it waits for the save.
+                    await saveVMSFile(VMSFilePath);
                 }
             }
             OpenFileDialog dlg = new OpenFileDialog();

@@ -421,12 +421,14 @@ namespace VMSStudio
 
         private void VMSOnBtn_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (selectedClient == null) return;
             selectedClient.vmsOnOffToBeSent = true;
             selectedClient.sendCommand(((int)commandTypeEnum.VMS_ON_OF).ToString("D"));
         }
 
         private void VMSOffBtn_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
+            if (selectedClient == null) return;
             selectedClient.vmsOnOffToBeSent = false;
             selectedClient.sendCommand(((int)commandTypeEnum.VMS_ON_OF).ToString("D"));
         }
@@ -434,9 +436,9 @@ namespace VMSStudio
         private void ConnectBtn_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (myVmsClientsContainer.myVMSList.Count <1) return;
+            if (selectedClient == null) return;
             // This button toggles the connection: with no status or Not_Connected it connects, and
-            // with Connected it disconnects. Any other status leaves it untouched. It assumes
-            // selectedClient is set whenever the list is not empty.
+            // with Connected it disconnects. Any other status leaves it untouched.
             if ((selectedClient.CONNECTION_STATUS == null) | (selectedClient.CONNECTION_STATUS == ConnectionStatusEnums.Not_Connected.ToString("f")))
             {
                 selectedClient.connectToClient();
@@ -520,6 +522,7 @@ namespace VMSStudio
         }
         private async void AddToLsitBtn_Click(object sender, RoutedEventArgs e)
         {
+            string addError = null;
             try
             {
                 // The UI context is captured before Task.Run, because the collection and ListBox
@@ -554,7 +557,7 @@ namespace VMSStudio
 
 
                             }
-                            catch { }
+                            catch (System.Exception ex) { addError = ex.Message; }
 
                         }
 
@@ -566,15 +569,18 @@ namespace VMSStudio
                 
 
             }
-            catch { }
+            catch (System.Exception ex) { addError = ex.Message; }
 
-            // This runs even when the import failed, because the outer catch swallows the error.
-            popupMessageTimer("Message added to list", 1, false);
+            // A message that could not be added, or a change to the import list during the loop,
+            // is reported instead of the success message.
+            if (addError != null) popupMessageTimer("Adding message to list failed: " + addError, POPUPMESSAGE.timeLong, false);
+            else popupMessageTimer("Message added to list", 1, false);
 
         }
 
         private void buttonAddToVM_PreviewMouseLeftButtonUp_1(object sender, MouseButtonEventArgs e)
         {
+            if (selectedClient == null) return;
             WindowAddMessageToVMS addMessageToVMSWindow = new WindowAddMessageToVMS(selectedClient.remoteVMSMessages);
             addMessageToVMSWindow.Show();
         }
@@ -585,9 +591,12 @@ namespace VMSStudio
         {
             popupMessageOnOff("Sending Message", true);
 
-            // Returns with the "Sending Message" popup still switched on.
-            if (controlListBoxMessage.SelectedIndex < 0 | controlListBoxMessage.SelectedIndex > MyMessages.Count - 1)
+            // With no message selected, or no sign left to send to, the popup is switched off again.
+            if (controlListBoxMessage.SelectedIndex < 0 | controlListBoxMessage.SelectedIndex > MyMessages.Count - 1 | selectedClient == null)
+            {
+                popupMessageOnOff("Sending Message", false);
                 return;
+            }
             selectedClient.MyMessageToBeSent = (myMessage)DeepClone1(MyMessages[controlListBoxMessage.SelectedIndex]);
             selectedClient.MyMessageToBeSent.frames = new ObservableCollection<myFrame>();
             // The slot number chosen in the add window overrides the local ID. SENTMSGPOS records
@@ -614,6 +623,7 @@ namespace VMSStudio
         {
             comboxBoxSelectMessage.Items.Clear();
             comboxBoxRemoveMessage.Items.Clear();
+            if (selectedClient == null) return;
             foreach (myMessage msg in selectedClient.remoteVMSMessages)
             {
                 comboxBoxSelectMessage.Items.Add(msg.MessageID);
@@ -626,6 +636,7 @@ namespace VMSStudio
         private void setBtn_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (comboxBoxSelectMessage.SelectedIndex < 0) return;
+            if (selectedClient == null) return;
 
             // This assumes the remote messages are numbered 1..n in list order. The combo index,
             // not the displayed MessageID, picks the message.
@@ -641,7 +652,7 @@ namespace VMSStudio
 
         private void scheduleTypeCmbox_DropDownOpened(object sender, EventArgs e)
         {
-            if(selectedClient.remoteVMSMessages.Count <1)
+            if(selectedClient == null || selectedClient.remoteVMSMessages.Count <1)
             {
                 scheduleTypeCmbox.IsDropDownOpen = false;
                 popupMessageTimer("Scheduling not permitted, VMS must contain a message.", 4, true);
@@ -785,6 +796,7 @@ namespace VMSStudio
         private void displayMsgNumberScheduleCmbox_DropDownOpened(object sender, EventArgs e)
         {
             displayMsgNumberScheduleCmbox.Items.Clear();
+            if (selectedClient == null) return;
             foreach (myMessage msg in selectedClient.remoteVMSMessages)
             {
                 displayMsgNumberScheduleCmbox.Items.Add(msg.MessageID);
@@ -794,6 +806,7 @@ namespace VMSStudio
         private void slotNumberScheduleCmbox_DropDownOpened(object sender, EventArgs e)
         {
             slotNumberScheduleCmbox.Items.Clear();
+            if (selectedClient == null) return;
             int i = 0;
             foreach (VMSSchedule schedule in selectedClient.VMSScheduleList)
             {
@@ -905,11 +918,9 @@ namespace VMSStudio
             if (MyFrames.Count < 1)
                 return;
 
-            System.Drawing.Image img = await _ledMControl.BuildFrameImage();
-
-
-            System.Drawing.Bitmap invertedBitmap = ReplaceColor(new System.Drawing.Bitmap(img), oldColr, newColr);
-
+            using (System.Drawing.Image img = await _ledMControl.BuildFrameImage())
+            using (System.Drawing.Bitmap imgCopy = new System.Drawing.Bitmap(img))
+            using (System.Drawing.Bitmap invertedBitmap = ReplaceColor(imgCopy, oldColr, newColr))
                         addBitmapToLayer(invertedBitmap);
         }
         private static System.Drawing.Bitmap ReplaceColor(System.Drawing.Bitmap bmp, System.Drawing.Color oldColor, System.Drawing.Color newColor)

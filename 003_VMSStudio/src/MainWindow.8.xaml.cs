@@ -1,5 +1,6 @@
 using System;
 using System.IO.Ports;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -74,8 +75,8 @@ namespace VMSStudio
             // The message image comes from the qtFrame field, which buildQTFrame has just set to
             // the frame stored above.
             qtMessageToBeSent.MessageImage = qtFrame.FrameImage;
-            // This assumes a sign is selected in the list. With no selection, SelectedIndex is -1
-            // and the indexer throws.
+            if (listBoxBTVMS.SelectedIndex < 0)
+                return;
             myVMSBTDevices[listBoxBTVMS.SelectedIndex].MyMessageToBeSent = qtMessageToBeSent;
             myVMSBTDevices[listBoxBTVMS.SelectedIndex].myCmdService.sendMessageToVMS();
             // The status panel is docked to the top after sending so that the sign's reply state
@@ -406,8 +407,10 @@ namespace VMSStudio
                 return;
 
             // This guards against a selection left over after the device list has been rebuilt.
-            // The message list selection is not checked.
             if (myVMSBTDevices.Count < 1 || listBoxBTVMS.SelectedIndex >= myVMSBTDevices.Count)
+                return;
+
+            if (ListBoxControlMessage.SelectedIndex < 0)
                 return;
 
             myVMSBTDevices[listBoxBTVMS.SelectedIndex].MyMessageToBeSent = MyMessages[ListBoxControlMessage.SelectedIndex];
@@ -425,6 +428,8 @@ namespace VMSStudio
 
         private void btnVMSpwr_Click(object sender, RoutedEventArgs e)
         {
+            if (listBoxBTVMS.SelectedIndex < 0)
+                return;
             bool on;
             // The power command sends the opposite of the state last reported. Any status other
             // than "ON" is treated as off.
@@ -478,14 +483,14 @@ namespace VMSStudio
                 tabDeviceControls.IsEnabled = false;
             }
 
-            // AB-only devices hide the sign view and its tabs. Nothing turns them back on when
-            // another device is selected.
+            // AB-only devices hide the sign view and its tabs; any other device shows them again.
             if (myVMSBTDevices[listBoxBTVMS.SelectedIndex].IS_AB_ONLY)
             {
                 setVMS_EN(false);
             }
             else
             {
+                setVMS_EN(true);
             }
         }
 
@@ -602,6 +607,8 @@ namespace VMSStudio
 
         private void GETLOGRECORDS(object sender, RoutedEventArgs e)
         {
+            if (listBoxBTVMS.SelectedIndex < 0)
+                return;
             myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data.Clear();
             try
             { 
@@ -621,6 +628,8 @@ namespace VMSStudio
         {
             // The x-axis is the record index, not time. Speed and limit are drawn as two series.
             // The viewer is modal, so it blocks until it is closed.
+            if (listBoxBTVMS.SelectedIndex < 0)
+                return;
             int ASD_Count = myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data.Count;
             if (ASD_Count < 1) return;
             double[] auotSD_data = new double[ASD_Count];
@@ -642,6 +651,8 @@ namespace VMSStudio
 
         private void RECORDS_CLEAR(object sender, RoutedEventArgs e)
         {
+            if (listBoxBTVMS.SelectedIndex < 0)
+                return;
             myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data.Clear();
             myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_LOG_decoded_data = "clear";
             
@@ -659,6 +670,8 @@ namespace VMSStudio
             try
              {  outmessagefile = (int)(short.Parse(Radar_OverMessage.Text));
              } catch { } 
+            if (listBoxBTVMS.SelectedIndex < 0)
+                return;
             // When over-speed messages are on, the chosen message ID must exist in MyMessages
             // before anything is saved.
             if ((bool)Radar_Status.IsChecked && (bool)(Radar_ShowOSM.IsChecked))
@@ -675,15 +688,18 @@ namespace VMSStudio
                         {
                             mis_com = true;
                             // The matching message is sent two seconds later on the UI thread,
-                            // which lets the config below go first. It reads the Radar_OverMessage
-                            // stored on the device by then, a 1-based message ID.
+                            // which lets the config below go first. The message found here and the
+                            // device being saved are kept, so a later change of selection or of
+                            // the list order cannot pick another one.
+                            myMessage overSpeedMessage = MyMessages[x];
+                            VMSBTDevice overSpeedDevice = myVMSBTDevices[listBoxBTVMS.SelectedIndex];
                             Thread readthread = new Thread(() =>
                             {
                                 Thread.Sleep(2000);
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    myVMSBTDevices[listBoxBTVMS.SelectedIndex].MyMessageToBeSent = MyMessages[myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_OverMessage - 1];
-                                    myVMSBTDevices[listBoxBTVMS.SelectedIndex].myCmdService.sendMessageToVMS();
+                                    overSpeedDevice.MyMessageToBeSent = overSpeedMessage;
+                                    overSpeedDevice.myCmdService.sendMessageToVMS();
                                 }));
                             });
                             readthread.Start();
@@ -701,15 +717,20 @@ namespace VMSStudio
                 
             if (listBoxBTVMS.SelectedIndex < 0) return;
             if (!myVMSBTDevices[listBoxBTVMS.SelectedIndex].Connected) return;
-            // Fields holding non-digits are reset to defaults. The parses below still throw on
-            // empty text or values outside the 16-bit range, and the message time, gap and
-            // default-time fields are not checked.
+            // Fields holding non-digits are reset to defaults, and an empty field saves nothing. The
+            // parses below still throw on values outside the 16-bit range.
             if (Regex.IsMatch(Radar_SLimit.Text, @"[^0-9]")) { Radar_SLimit.Text = "0"; }
             if (Regex.IsMatch(Radar_OverMessage.Text, @"[^0-9]")) { Radar_OverMessage.Text = "0"; }
             if (Regex.IsMatch(Radar_ShowSpeedTime.Text, @"[^0-9]")) { Radar_ShowSpeedTime.Text = "1"; }
+            if (Regex.IsMatch(Radar_ShowMessageTime.Text, @"[^0-9]")) { Radar_ShowMessageTime.Text = "1"; }
+            if (Regex.IsMatch(Radar_ShowMessageGap.Text, @"[^0-9]")) { Radar_ShowMessageGap.Text = "0"; }
+            if (Regex.IsMatch(Radar_ChangetodefaulumessageTime.Text, @"[^0-9]")) { Radar_ChangetodefaulumessageTime.Text = "1"; }
             if (Radar_SLimit.Text.Length == 0
                 || Radar_OverMessage.Text.Length == 0
                 || Radar_ShowSpeedTime.Text.Length == 0
+                || Radar_ShowMessageTime.Text.Length == 0
+                || Radar_ShowMessageGap.Text.Length == 0
+                || Radar_ChangetodefaulumessageTime.Text.Length == 0
                 )
                 return;
 
@@ -779,9 +800,9 @@ namespace VMSStudio
                     myVMSBTDevices[listBoxBTVMS.SelectedIndex].setDisplayImage(true);
                     return;
                 }
-                // A speed equal to the gap counts as still active, so it neither counts toward
-                // idle nor resets the count.
-                if (myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_Speed < myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_speed_gap)
+                // A speed not above the gap counts as quiet, the same test that starts the display,
+                // so a speed of 0 never reaches the speed image below.
+                if (myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_Speed <= myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_speed_gap)
                 {
                     idlecounter++;
                     // The default message comes back only after more than
@@ -828,9 +849,10 @@ namespace VMSStudio
                                 return;
                             }
                             counter++;
-                            // Radar_displaymessageID is the 1-based ID of the message the sign shows.
+                            // Radar_displaymessageID is the ID of the message the sign shows. It is
+                            // found by MessageID, as the save checked it, not by its place in the list.
                             int outmessagefile = myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_displaymessageID;
-                            myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages[outmessagefile - 1];
+                            myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages.FirstOrDefault(m => m.MessageID == outmessagefile);
                             myVMSBTDevices[listBoxBTVMS.SelectedIndex].setDisplayImage(true);
 
                             if (counter >= myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_ShowmessageTime)

@@ -451,7 +451,8 @@ namespace VMSStudio
 
                 {
 
-                    path = sr.ReadLine();
+                    // An empty file gives no line, which is taken as no path.
+                    path = sr.ReadLine() ?? "";
 
 
                     sr.Close();
@@ -488,7 +489,7 @@ namespace VMSStudio
         {
 
             // The A/B state is sent only to the Bluetooth sign selected in the list, and only when
-            // a device list exists, is not empty and the selected sign is connected.
+            // a device list exists, is not empty, a sign is selected and it is connected.
             if (myVMSBTDevices == null)
 
             {
@@ -497,6 +498,13 @@ namespace VMSStudio
             }
 
             if (myVMSBTDevices.Count < 1)
+
+            {
+
+                return;
+            }
+
+            if (listBoxBTVMS.SelectedIndex < 0)
 
             {
 
@@ -570,10 +578,16 @@ namespace VMSStudio
                     }
                 }
 
-                catch
+                catch (Exception ex)
 
                 {
+                    // The active message cannot be shown, so the view is cleared rather than left
+                    // on the previous message, and the error is logged.
+                    selectedVMSImageLayout.DataContext = null;
 
+                    dispatcherTimer2.Stop();
+
+                    messageLogBox.AppendText("VMS on/off Error: " + ex.Message + "\n");
                 }
             }
             if (Type == VMSCommandsService.commandTypeEnum.SETMESSAGE | Type == VMSCommandsService.commandTypeEnum.BTsetMessageComplete)
@@ -604,10 +618,14 @@ namespace VMSStudio
                     }
                 }
 
-                catch
+                catch (Exception ex)
 
                 {
+                    selectedVMSImageLayout.DataContext = null;
 
+                    dispatcherTimer2.Stop();
+
+                    messageLogBox.AppendText("Set message Error: " + ex.Message + "\n");
                 }
             }
         }

@@ -189,7 +189,9 @@ namespace VMSStudio
 
         private void abPatternsGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-           
+            // The constructor runs before layout, when ActualWidth is still 0, so the 5.5:3 shape
+            // is kept here once the grid has its real width.
+            abPatternsGrid.Height = abPatternsGrid.ActualWidth * (3.0 / 5.5);
         }
     }
 }

@@ -145,9 +145,9 @@ namespace VMSStudio
             item.IsChecked = toggled_checked;
             if (item.IsChecked == false)
             {
-                // With no box checked the pattern for the side is reset to Blank; the toggle
-                // checked means back is showing.
-                if (abBtnFrontBack.IsChecked == true)
+                // With no box checked the pattern for the side of the clicked box is reset to
+                // Blank, whichever way the Front/Back toggle stands.
+                if (!item.Tag.ToString().Contains('F'))
                     abControlState.PatternsBack = abPatterns.Blank;
                 else
                     abControlState.PatternsFront = abPatterns.Blank;
@@ -268,6 +268,10 @@ namespace VMSStudio
             abControlState = abS;
             if (abS.IsBeaconOn) abBtnBC1.IsChecked = true;
             else abBtnBC1.IsChecked = false;
+            if (abS.IsBeaconOn2) abBtnBC2.IsChecked = true;
+            else abBtnBC2.IsChecked = false;
+            if (abS.IsBeaconOn3) abBtnBC3.IsChecked = true;
+            else abBtnBC3.IsChecked = false;
             if (abS.IsWorkLightRightOn) abBtnWR.IsChecked = true;
             else abBtnWR.IsChecked = false;
             if (abS.IsWorkLightLeftOn) abBtnWL.IsChecked = true;
