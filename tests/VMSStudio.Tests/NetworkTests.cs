@@ -165,11 +165,11 @@ namespace VMSStudio.Tests
             var secondService = Connect(second, out TcpClient secondSign);
             try
             {
-                // The first command times out after 2 s; the second, sent 1 s later, is still waiting.
+                // The first command times out after 2 s; the second, sent 1.5 s later, is still waiting.
                 firstService.sendUserCommand(VMSBTCommandsService.commandTypeEnum.VMS_ON_OFF);
-                Thread.Sleep(1000);
-                secondService.sendUserCommand(VMSBTCommandsService.commandTypeEnum.VMS_ON_OFF);
                 Thread.Sleep(1500);
+                secondService.sendUserCommand(VMSBTCommandsService.commandTypeEnum.VMS_ON_OFF);
+                Thread.Sleep(1250);
 
                 Assert.Equal(9, secondSign.Available);
             }
