@@ -134,7 +134,7 @@ namespace VMSStudio
             // this method to run off the UI thread.
             System.Drawing.Bitmap rtb2 = await GetFormattedTextBitmap(quickTxt, _fnt, _fnt.Style, System.Windows.TextAlignment.Left).ConfigureAwait(false);
             MatrixSegment seg = 0;
-            int currentQTid = await _qTxtledMatrix.AddTextItem2(txtColor, quickTxt, qtCurLayer, new System.Drawing.Point(0, yPos), ItemDirection.LEFT_TO_RIGHT, ItemSpeed.VeryFast, seg).ConfigureAwait(false);
+            int currentQTid = await _qTxtledMatrix.AddTextItemInControlFont(txtColor, quickTxt, qtCurLayer, new System.Drawing.Point(0, yPos), ItemDirection.LEFT_TO_RIGHT, ItemSpeed.VeryFast, seg).ConfigureAwait(false);
             // Text items are indexed in reverse of the order they were added, so the newest item
             // has index 0. For example, with three items already present and layer 0 just added,
             // pID is (4 - 1) - 0 = 3. This holds only while each layer adds exactly one item to a

@@ -164,7 +164,7 @@ namespace VMSStudio.Tests
             try
             {
                 var qt = new LedMatrixControl { NbLedColumns = 48, NbLedRows = 28 };
-                var task = qt.AddTextItem2(Color.Red, "HELLO", 0, new Point(0, -2), ItemDirection.LEFT_TO_RIGHT, ItemSpeed.VeryFast, 0);
+                var task = qt.AddTextItemInControlFont(Color.Red, "HELLO", 0, new Point(0, -2), ItemDirection.LEFT_TO_RIGHT, ItemSpeed.VeryFast, 0);
                 Assert.True(task.IsCompleted);
                 var rect = qt.GetItemPixelRect(0);
                 qt.SetItemLocation(0, new Point(48 - rect.Width, -2));
@@ -300,7 +300,7 @@ namespace VMSStudio.Tests
         public async Task Items_survive_the_windows_binary_deep_clone_with_text_and_masks()
         {
             var m = new LedMatrixControl();
-            await m.AddTextItem2(Color.White, "A", 2, new Point(1, 1), ItemDirection.North, ItemSpeed.Medium, MatrixSegment.Body);
+            await m.AddTextItemInControlFont(Color.White, "A", 2, new Point(1, 1), ItemDirection.North, ItemSpeed.Medium, MatrixSegment.Body);
             m.SetItemText(0, "AB", new Font(FontFamily.GenericSansSerif, 9, GraphicsUnit.Pixel), new StringFormat(), null);
             using (var stream = new MemoryStream())
             {
