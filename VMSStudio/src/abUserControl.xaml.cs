@@ -75,7 +75,7 @@ namespace VMSStudio
         public void setConfiguration(VMSBluetooth.enumABConfigBits bitFlags)
         {
             // (bitFlags & 1) -- specifies actuator up/down
-            if ((bitFlags & (VMSBluetooth.enumABConfigBits)1) == (VMSBluetooth.enumABConfigBits)1)
+            if ((bitFlags & VMSBluetooth.enumABConfigBits.SignMovementEN) == VMSBluetooth.enumABConfigBits.SignMovementEN)
             {
                 abUP.Visibility = Visibility.Visible; abDN.Visibility = Visibility.Visible;
             }
@@ -85,11 +85,11 @@ namespace VMSStudio
             }
             //Beacon 1
             // (bitFlags & 2) -- specifies Beacon 1 op
-            if ((bitFlags & (VMSBluetooth.enumABConfigBits)2) == (VMSBluetooth.enumABConfigBits)2)
+            if ((bitFlags & VMSBluetooth.enumABConfigBits.BecaonEN) == VMSBluetooth.enumABConfigBits.BecaonEN)
             { panelBC1.Visibility = Visibility.Visible; }
             else {panelBC1.Visibility = Visibility.Hidden; }
             // (bitFlags & 8) -- specifies Beacon 2 & 3
-            if ((bitFlags & (VMSBluetooth.enumABConfigBits)8) == (VMSBluetooth.enumABConfigBits)8)
+            if ((bitFlags & VMSBluetooth.enumABConfigBits.ExtraBeaconEN) == VMSBluetooth.enumABConfigBits.ExtraBeaconEN)
             {
                 // Collapsed rather than Hidden, so Up and Down close the gap left by beacons 2 and
                 // 3.
@@ -104,11 +104,11 @@ namespace VMSStudio
             if ((bitFlags & (VMSBluetooth.enumABConfigBits)0x80) == (VMSBluetooth.enumABConfigBits)0x80)
             {}
             // (bitFlags & 0x100) -- specifies Work lights 1 & 2
-            if ((bitFlags & (VMSBluetooth.enumABConfigBits)0x100) == (VMSBluetooth.enumABConfigBits)0x100)
+            if ((bitFlags & VMSBluetooth.enumABConfigBits.PilotLightEN) == VMSBluetooth.enumABConfigBits.PilotLightEN)
             { panelWLL.Visibility = Visibility.Visible; panelWLR.Visibility = Visibility.Visible; }
             else { panelWLL.Visibility = Visibility.Hidden; panelWLR.Visibility = Visibility.Hidden; }
             // (bitFlags & 512) -- specifies Front/Back configuration
-            if ((bitFlags & (VMSBluetooth.enumABConfigBits)512) == (VMSBluetooth.enumABConfigBits)512)
+            if ((bitFlags & VMSBluetooth.enumABConfigBits.FrontControllerEN) == VMSBluetooth.enumABConfigBits.FrontControllerEN)
             {
                 abBtnFrontBack.Visibility = Visibility.Visible; 
             }
