@@ -134,10 +134,10 @@ public static class BinarySerialization
             {
 
                 FileStream openFileStream = new FileStream(fileDialog.FileName, FileMode.Create);
-                BinaryFormatter deserializer = new BinaryFormatter();
+                BinaryFormatter serializer = new BinaryFormatter();
                 try
                 {
-                    deserializer.Serialize(openFileStream, _object);
+                    serializer.Serialize(openFileStream, _object);
                 }
                 catch (System.Runtime.Serialization.SerializationException e)
                 {
