@@ -46,7 +46,6 @@ namespace VMSStudio
         /// </summary>
         public ImageSource imageSourceForImageControl(System.Drawing.Bitmap yourBitmap)
         {
-            ImageSource imageSource;
             using (MemoryStream memory = new MemoryStream())
             {
                 try
@@ -63,8 +62,7 @@ namespace VMSStudio
                     // the using block disposes the stream.
                     bitmapimage.CacheOption = BitmapCacheOption.OnLoad;
                     bitmapimage.EndInit();
-                    imageSource = bitmapimage;
-                    return imageSource;
+                    return bitmapimage;
                 }
                 catch
                 {
