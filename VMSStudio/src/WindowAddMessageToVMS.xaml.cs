@@ -52,9 +52,9 @@ namespace VMSStudio
             // The list is rebuilt each time the drop-down opens, so it follows changes to the
             // shared collection.
             comboxBoxAddMessageNumber.Items.Clear();
-           foreach(myMessage mylist in VMSmList)
+           foreach(myMessage message in VMSmList)
             {
-                comboxBoxAddMessageNumber.Items.Add(mylist.MessageID);
+                comboxBoxAddMessageNumber.Items.Add(message.MessageID);
             }
             // Offers one new number after the existing IDs. For example, with 3 messages it adds
             // 4, which may match an existing ID if the IDs are not 1..Count.
