@@ -207,7 +207,7 @@ namespace VMSStudio
                         myVmsClientsContainer.myVMSList.Add(vmsC);
                     }
                 }
-                MyMessages = (ObservableCollection<myMessage>)DeepClone1(LoadedData.VMS_Messages);
+                MyMessages = (ObservableCollection<myMessage>)DeepClone(LoadedData.VMS_Messages);
                 foreach (myMessage m in MyMessages)
                 {
                     if (m.frames.Count < 1) 
@@ -376,8 +376,8 @@ namespace VMSStudio
                 {
                     ObservableCollection<myFrame> frames = new ObservableCollection<myFrame>();
                     ObservableCollection<myMessage> messages = new ObservableCollection<myMessage>();
-                    frames = (ObservableCollection<myFrame>)DeepClone1(ws2.frames);
-                    messages = (ObservableCollection<myMessage>)DeepClone1(ws2.messages);
+                    frames = (ObservableCollection<myFrame>)DeepClone(ws2.frames);
+                    messages = (ObservableCollection<myMessage>)DeepClone(ws2.messages);
                     
                         foreach (myFrame frame in frames)
                         {

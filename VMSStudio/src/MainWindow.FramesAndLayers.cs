@@ -61,7 +61,7 @@ namespace VMSStudio
                                 // later edits to the working frames never reach the saved message;
                                 // ID and time are copied back because the rebuilt frame lacks
                                 // them.
-                                var fTemp = (myFrame)DeepClone1(imgToFrame(m.ledControlImage));
+                                var fTemp = (myFrame)DeepClone(imgToFrame(m.ledControlImage));
                                 fTemp.FrameID = m.FrameID;
                                 fTemp.FrameTime = m.FrameTime;
                                 msg.frames.Add(fTemp);
@@ -79,7 +79,7 @@ namespace VMSStudio
                             {
                                 // OverWrite clones the frame objects directly, unlike Create New
                                 // and Insert Above, which rebuild each frame from its image.
-                                var fTemp = (myFrame)DeepClone1(m);
+                                var fTemp = (myFrame)DeepClone(m);
                                 msg.frames.Add(fTemp);
                             }
                             MyMessages[sid] = msg;
@@ -101,7 +101,7 @@ namespace VMSStudio
                                 { MessageID = ListBoxMessage.SelectedIndex + 1 };
                                 foreach (var m in MyFrames)
                                 {
-                                    var fTemp = (myFrame)DeepClone1(imgToFrame(m.ledControlImage));
+                                    var fTemp = (myFrame)DeepClone(imgToFrame(m.ledControlImage));
                                     fTemp.FrameID = m.FrameID;
                                     fTemp.FrameTime = m.FrameTime;
                                     msg.frames.Add(fTemp);
@@ -118,7 +118,7 @@ namespace VMSStudio
                                 { MessageID = ListBoxMessage.Items.Count + 1 };
                                 foreach (var m in MyFrames)
                                 {
-                                    var fTemp = (myFrame)DeepClone1(imgToFrame(m.ledControlImage));
+                                    var fTemp = (myFrame)DeepClone(imgToFrame(m.ledControlImage));
                                     fTemp.FrameID = m.FrameID;
                                     fTemp.FrameTime = m.FrameTime;
                                     msg.frames.Add(fTemp);
@@ -141,7 +141,7 @@ namespace VMSStudio
 
                         foreach (var m in MyFrames)
                         {
-                            var fTemp = (myFrame)DeepClone1(m);
+                            var fTemp = (myFrame)DeepClone(m);
                             msg.frames.Add(fTemp);
                         }
                         MyMessages.Add(msg);
@@ -443,7 +443,7 @@ namespace VMSStudio
                         }
                     }
                     prevSelectedFrame = listBoxFrames.SelectedIndex;
-                    currentFrame = (myFrame)DeepClone1(MyFrames[listBoxFrames.SelectedIndex]);
+                    currentFrame = (myFrame)DeepClone(MyFrames[listBoxFrames.SelectedIndex]);
                     _ledMControl.LoadListItems(currentFrame.items);
                     listBoxLayers.ItemsSource = null;
                     listBoxLayers.ItemsSource = MyFrames[listBoxFrames.SelectedIndex].layers;
@@ -486,8 +486,8 @@ namespace VMSStudio
                 {
                     // Copies the text and font so changes in the editing controls do not alter the
                     // item's font or text.
-                    var txt = (string)DeepClone1(_ledMControl.GetItemText(_curItemId));
-                    var f = (System.Drawing.Font)DeepClone1(_ledMControl.GetItemFont(_curItemId));
+                    var txt = (string)DeepClone(_ledMControl.GetItemText(_curItemId));
+                    var f = (System.Drawing.Font)DeepClone(_ledMControl.GetItemFont(_curItemId));
                     selectedFont.font = f;
                     textBox.Text = txt;
                     comboBoxFontSize.SelectedItem = (int)f.Size;

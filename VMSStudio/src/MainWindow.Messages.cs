@@ -315,9 +315,9 @@ namespace VMSStudio
                 {
                     changeSelectedFrame(false);
                     myFrame nFrame = new myFrame(_ledMControl.NbLedRows, _ledMControl.NbLedColumns);
-                    // DeepClone1 makes the duplicate share no objects with the source frame, so
+                    // DeepClone makes the duplicate share no objects with the source frame, so
                     // editing one frame does not change the other.
-                    nFrame = (myFrame)DeepClone1(MyFrames[listBoxFrames.SelectedIndex]);
+                    nFrame = (myFrame)DeepClone(MyFrames[listBoxFrames.SelectedIndex]);
                     MyFrames.Add(nFrame);
                     // The copy is appended at the end, so its FrameID becomes the new count to
                     // keep IDs 1-based.
@@ -329,7 +329,7 @@ namespace VMSStudio
                     listBoxFrames.ItemsSource = MyFrames;
                     // The items are cloned again, so the control edits its own copy and not the
                     // list stored in the new frame.
-                    _ledMControl.LoadListItems((List<LedMatrixItem>)DeepClone1(nFrame.items));
+                    _ledMControl.LoadListItems((List<LedMatrixItem>)DeepClone(nFrame.items));
                     listBoxLayers.ItemsSource = null;
                     listBoxLayers.ItemsSource = MyFrames[MyFrames.Count - 1].layers;
                     listBoxFrames.SelectedIndex = MyFrames.Count - 1;
@@ -349,7 +349,7 @@ namespace VMSStudio
         /// reachable from obj must be marked [Serializable], or Serialize throws a
         /// SerializationException.
         /// </summary>
-        public static object DeepClone1(object obj)
+        public static object DeepClone(object obj)
         {
             object objResult = null;
             using (MemoryStream ms = new MemoryStream())

@@ -158,7 +158,7 @@ namespace VMSStudio
                 {
                     // Works on a deep clone, so drawing the symbol never changes the frame in the
                     // list.
-                    myFrame selectedFrame1 = (myFrame)MainWindow.DeepClone1(imgToFrame(MyFrames[listBoxFrames.SelectedIndex].ledControlImage));
+                    myFrame selectedFrame1 = (myFrame)MainWindow.DeepClone(imgToFrame(MyFrames[listBoxFrames.SelectedIndex].ledControlImage));
                     try
                     {
                         MessageBoxResult okDel = WPFCustomMessageBox.CustomMessageBox.ShowYesNo
@@ -466,7 +466,7 @@ namespace VMSStudio
 
                 // A deep clone is stored, so later loop passes cannot alter frames already added.
                 // The message image becomes the image of the last frame.
-                nMessage.frames.Add((myFrame)MainWindow.DeepClone1(newmsgframe));
+                nMessage.frames.Add((myFrame)MainWindow.DeepClone(newmsgframe));
                 nMessage.MessageImage = newmsgframe.FrameImage;
                 // The check runs after the add, so at most 257 frames are kept.
                 if (d > 255)
@@ -719,7 +719,7 @@ namespace VMSStudio
                             newmsgframe.layers.Add(nFrameLayer);
                             newmsgframe.layers.Add(nBackLayer);
 
-                            nMessage.frames.Add((myFrame)MainWindow.DeepClone1(newmsgframe));
+                            nMessage.frames.Add((myFrame)MainWindow.DeepClone(newmsgframe));
                             nMessage.MessageImage = newmsgframe.FrameImage;
                             if (d > 255)
                                 break;

@@ -360,7 +360,7 @@ namespace VMSStudio
                     {
 
 
-                        selectedClient.MyMessageToBeSent = (myMessage)DeepClone1(MyMessages[0]);
+                        selectedClient.MyMessageToBeSent = (myMessage)DeepClone(MyMessages[0]);
                         selectedClient.MyMessageToBeSent.frames = new ObservableCollection<myFrame>();
 
                         foreach (myFrame frm in MyMessages[0].frames)
@@ -368,7 +368,7 @@ namespace VMSStudio
                             myFrame frame = new myFrame(_ledMControl.NbLedRows, _ledMControl.NbLedColumns);
                             // The constructed frame is replaced at once by the clone. Only the
                             // clone is added.
-                            frame = (myFrame)DeepClone1(frm);
+                            frame = (myFrame)DeepClone(frm);
                             selectedClient.MyMessageToBeSent.frames.Add(frame);
                         }
 
@@ -546,7 +546,7 @@ namespace VMSStudio
                                 myMessage mMessage = new myMessage(_ledMControl.NbLedRows, _ledMControl.NbLedColumns);
                                 // The constructed message is overwritten by the deep clone, so the
                                 // import source and the list never share objects.
-                                mMessage = (myMessage)DeepClone1(msg);
+                                mMessage = (myMessage)DeepClone(msg);
                                 // IDs continue from the current list size. Example: with 3
                                 // messages, the next two imported become 4 and 5. IDs may repeat
                                 // if the list was previously numbered differently.
@@ -597,7 +597,7 @@ namespace VMSStudio
                 popupMessageOnOff("Sending Message", false);
                 return;
             }
-            selectedClient.MyMessageToBeSent = (myMessage)DeepClone1(MyMessages[controlListBoxMessage.SelectedIndex]);
+            selectedClient.MyMessageToBeSent = (myMessage)DeepClone(MyMessages[controlListBoxMessage.SelectedIndex]);
             selectedClient.MyMessageToBeSent.frames = new ObservableCollection<myFrame>();
             // The slot number chosen in the add window overrides the local ID. SENTMSGPOS records
             // the same slot.
@@ -606,7 +606,7 @@ namespace VMSStudio
             foreach (myFrame frm in MyMessages[controlListBoxMessage.SelectedIndex].frames)
             {
                 myFrame frame = new myFrame(_ledMControl.NbLedRows, _ledMControl.NbLedColumns);
-                frame = (myFrame)DeepClone1(frm);
+                frame = (myFrame)DeepClone(frm);
 
                 selectedClient.MyMessageToBeSent.frames.Add(frame);
             }

@@ -225,7 +225,7 @@ namespace VMSStudio {
             cFrame.items.Add(liWhite);
             cFrame.layers.Add(mLayer);
             cFrame.layers.Add(mLayer2);
-            mymessage.frames.Add((myFrame)DeepClone1(cFrame));
+            mymessage.frames.Add((myFrame)DeepClone(cFrame));
             mymessage.MessageImage = cFrame.FrameImage;
 
             return mymessage;
@@ -330,9 +330,9 @@ namespace VMSStudio {
 
                     _ledMControl.ClearAllItems();
 
-                    MyFrames = (ObservableCollection<myFrame>)DeepClone1(MyMessages[selectedMessageIndex].frames);
+                    MyFrames = (ObservableCollection<myFrame>)DeepClone(MyMessages[selectedMessageIndex].frames);
 
-                    _ledMControl.LoadListItems((List<LedMatrixItem>)DeepClone1(MyFrames[MyFrames.Count - 1].items));
+                    _ledMControl.LoadListItems((List<LedMatrixItem>)DeepClone(MyFrames[MyFrames.Count - 1].items));
 
                     _ledMControl.ActiveItem = 0;
                     listBoxFrames.ItemsSource = MyFrames;
@@ -540,8 +540,8 @@ namespace VMSStudio {
                     if (ws2 != null) {
                         ObservableCollection<myFrame> frames0 = new ObservableCollection<myFrame>();
                         ObservableCollection<myMessage> messages0 = new ObservableCollection<myMessage>();
-                        frames0 = (ObservableCollection<myFrame>)DeepClone1(ws2.frames);
-                        messages0 = (ObservableCollection<myMessage>)DeepClone1(ws2.messages);
+                        frames0 = (ObservableCollection<myFrame>)DeepClone(ws2.frames);
+                        messages0 = (ObservableCollection<myMessage>)DeepClone(ws2.messages);
 
 
                         foreach (var f in frames0) {

@@ -566,7 +566,7 @@ namespace VMSStudio
                     {
                         // setMessageNumber is 1-based and the remote message list is 0-based, so
                         // message 1 maps to index 0.
-                        selectedClient.selectedMessage = (myMessage)DeepClone1(selectedClient.remoteVMSMessages[(selectedClient.setMessageNumber - 1)]);
+                        selectedClient.selectedMessage = (myMessage)DeepClone(selectedClient.remoteVMSMessages[(selectedClient.setMessageNumber - 1)]);
 
                         // The first frame's image is used as the thumbnail for the message shown
                         // as active on the sign.
@@ -599,7 +599,7 @@ namespace VMSStudio
                     if (selectedClient.vmsOnOff == true)
 
                     {
-                        selectedClient.selectedMessage = (myMessage)DeepClone1(selectedClient.remoteVMSMessages[(selectedClient.setMessageNumber - 1)]);
+                        selectedClient.selectedMessage = (myMessage)DeepClone(selectedClient.remoteVMSMessages[(selectedClient.setMessageNumber - 1)]);
 
                         selectedClient.selectedMessage.MessageImage = selectedClient.selectedMessage.frames[0].FrameImage;
 
