@@ -109,8 +109,8 @@ namespace VMSStudio
             }
             workSpaceLocation.Text = "File: " + ws2.fileName;
             _textBoxFormat = System.Windows.Forms.TextFormatFlags.Default;
-            dispatcherTimer2.Tick += new EventHandler(dispatcherTimer2_Tick);
-            dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
+            vmsMessagePreviewTimer.Tick += new EventHandler(vmsMessagePreviewTimer_Tick);
+            messagePreviewTimer.Tick += new EventHandler(messagePreviewTimer_Tick);
             popupTimer.Tick += new EventHandler(popupTimer_tick);
             _ledMControl = myLedMatrixControl;
             LedMatrixControl.LedMatrixOnMouseDownEvent += OnLedMatrixMouseDown;

@@ -74,7 +74,7 @@ namespace VMSStudio
                     {
                         // A message with no frames stops the running preview instead of indexing
                         // an empty list.
-                        dispatcherTimer.IsEnabled = false;
+                        messagePreviewTimer.IsEnabled = false;
                         return;
                     }
                     frameCounter = 0;
@@ -92,12 +92,12 @@ namespace VMSStudio
                         }
                     }
                     previewMessageList[messageListBox.SelectedIndex].MessageImage = previewMessageList[messageListBox.SelectedIndex].frames[frameCounter].FrameImage;
-                    dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
-                    dispatcherTimer.Start();
+                    messagePreviewTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
+                    messagePreviewTimer.Start();
                 }
                 else
                 {
-                    dispatcherTimer.IsEnabled = false;
+                    messagePreviewTimer.IsEnabled = false;
                 }
             }
             catch
@@ -115,23 +115,23 @@ namespace VMSStudio
                 // and the image stays as it is.
                 if (selectedVMSMessage.frames.Count <= 0 || selectedVMSMessage.frames.Count < 2)
                 {
-                    dispatcherTimer2.IsEnabled = false;
+                    vmsMessagePreviewTimer.IsEnabled = false;
                     return;
                 }
-                frameCounter2 = 0;
-                secCounter2 = 0;
-                previewCount2 = 0;
+                vmsFrameCounter = 0;
+                vmsSecCounter = 0;
+                vmsPreviewCount = 0;
                 foreach (myFrame frm in selectedVMSMessage.frames)
                 {
                     if (frm.FrameTime != 0)
                     {
-                        frameCounter2 = frm.FrameID - 1;
+                        vmsFrameCounter = frm.FrameID - 1;
                         break;
                     }
                 }
-                selectedVMSMessage.MessageImage = selectedVMSMessage.frames[frameCounter2].FrameImage;
-                dispatcherTimer2.Interval = new TimeSpan(0, 0, 0, 0, 100);
-                dispatcherTimer2.Start();
+                selectedVMSMessage.MessageImage = selectedVMSMessage.frames[vmsFrameCounter].FrameImage;
+                vmsMessagePreviewTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
+                vmsMessagePreviewTimer.Start();
             }
             catch
             {
@@ -139,25 +139,25 @@ namespace VMSStudio
             }
         }
 
-        private void dispatcherTimer2_Tick(object sender, EventArgs e)
+        private void vmsMessagePreviewTimer_Tick(object sender, EventArgs e)
         {
             try
             {
                 // Each tick is 100 ms, set when the preview starts, and FrameTime counts ticks. A
                 // frame with FrameTime 10 therefore stays on screen for one second before the
                 // preview moves to the next frame.
-                selectedVMSMessage.MessageImage = selectedVMSMessage.frames[frameCounter2].FrameImage;
-                secCounter2++;
-                if (secCounter2 == selectedVMSMessage.frames[frameCounter2].FrameTime)
+                selectedVMSMessage.MessageImage = selectedVMSMessage.frames[vmsFrameCounter].FrameImage;
+                vmsSecCounter++;
+                if (vmsSecCounter == selectedVMSMessage.frames[vmsFrameCounter].FrameTime)
                 {
-                    secCounter2 = 0;
-                    frameCounter2++;
+                    vmsSecCounter = 0;
+                    vmsFrameCounter++;
                     // Wrapping past the last frame counts one full pass of the message and
                     // restarts at frame 0.
-                    if (frameCounter2 == selectedVMSMessage.frames.Count)
+                    if (vmsFrameCounter == selectedVMSMessage.frames.Count)
                     {
-                        previewCount2++;
-                        frameCounter2 = 0;
+                        vmsPreviewCount++;
+                        vmsFrameCounter = 0;
                     }
                 }
             }
@@ -167,7 +167,7 @@ namespace VMSStudio
             }
         }
 
-        private void dispatcherTimer_Tick(object sender, EventArgs e)
+        private void messagePreviewTimer_Tick(object sender, EventArgs e)
         {
             try
             {
@@ -185,11 +185,11 @@ namespace VMSStudio
                 }
                 // The list preview stops after the fourth full pass, once previewCount exceeds 3,
                 // and leaves the first frame showing. The single-message preview on
-                // dispatcherTimer2 has no such limit.
+                // vmsMessagePreviewTimer has no such limit.
                 if (previewCount > 3)
                 {
                     previewMessageList[peviewMessageIndex].MessageImage = previewMessageList[peviewMessageIndex].frames[0].FrameImage;
-                    dispatcherTimer.IsEnabled = false;
+                    messagePreviewTimer.IsEnabled = false;
                 }
             }
             catch

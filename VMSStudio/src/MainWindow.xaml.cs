@@ -178,9 +178,9 @@ namespace VMSStudio
 
         private ObservableCollection<VMSBTDevice> myVMSBTDevices;
 
-        private System.Windows.Threading.DispatcherTimer dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
+        private System.Windows.Threading.DispatcherTimer messagePreviewTimer = new System.Windows.Threading.DispatcherTimer();
 
-        private System.Windows.Threading.DispatcherTimer dispatcherTimer2 = new System.Windows.Threading.DispatcherTimer();
+        private System.Windows.Threading.DispatcherTimer vmsMessagePreviewTimer = new System.Windows.Threading.DispatcherTimer();
 
         private System.Windows.Threading.DispatcherTimer popupTimer = new System.Windows.Threading.DispatcherTimer();
 
@@ -194,11 +194,11 @@ namespace VMSStudio
 
         private int peviewMessageIndex = 0;
 
-        private int previewCount2 = 0;
+        private int vmsPreviewCount = 0;
 
-        private int frameCounter2 = 0;
+        private int vmsFrameCounter = 0;
 
-        private int secCounter2 = 0;
+        private int vmsSecCounter = 0;
 
         private int previewCount = 0;
 
@@ -585,7 +585,7 @@ namespace VMSStudio
                     // on the previous message, and the error is logged.
                     selectedVMSImageLayout.DataContext = null;
 
-                    dispatcherTimer2.Stop();
+                    vmsMessagePreviewTimer.Stop();
 
                     messageLogBox.AppendText("VMS on/off Error: " + ex.Message + "\n");
                 }
@@ -614,7 +614,7 @@ namespace VMSStudio
                         // the preview timer is stopped.
                         selectedVMSImageLayout.DataContext = null;
 
-                        dispatcherTimer2.Stop();
+                        vmsMessagePreviewTimer.Stop();
                     }
                 }
 
@@ -623,7 +623,7 @@ namespace VMSStudio
                 {
                     selectedVMSImageLayout.DataContext = null;
 
-                    dispatcherTimer2.Stop();
+                    vmsMessagePreviewTimer.Stop();
 
                     messageLogBox.AppendText("Set message Error: " + ex.Message + "\n");
                 }
