@@ -133,7 +133,7 @@ namespace VMSStudio
         /// <summary>
         /// The six radar text boxes all run Radar_widget_changes on TextChanged, once per edit, so
         /// the handler sees partial and empty values while the user types. Saving is a separate
-        /// action on btnRtnToOV2.
+        /// action on btnRadarSave.
         /// </summary>
         internal TextBox Radar_SLimit = new TextBox();
         internal TextBox Radar_OverMessage = new TextBox();
@@ -148,7 +148,7 @@ namespace VMSStudio
         /// Shares btnRtnToOV_Click with btnRtnToOV, so both buttons lead back the same way.
         /// </summary>
         internal Button btnRtnToOV1 = new Button();
-        internal Button btnRtnToOV2 = new Button();
+        internal Button btnRadarSave = new Button();
         internal Grid gridLayoutVMSImage1 = new Grid();
         internal Border borderVMSImage1 = new Border();
         internal TabItem LogsTab = new TabItem();
@@ -246,8 +246,8 @@ namespace VMSStudio
         /// <summary>
         /// Move and zoom attach only Click, so selecting them never raises toolsChangedEvent.
         /// </summary>
-        internal RadioButton radioToolBtnFillMove = new RadioButton();
-        internal RadioButton radioToolBtnFillzoom = new RadioButton();
+        internal RadioButton radioToolBtnMove = new RadioButton();
+        internal RadioButton radioToolBtnZoom = new RadioButton();
         /// <summary>
         /// Like move and zoom, the rubber attaches only Click.
         /// </summary>
@@ -279,7 +279,7 @@ namespace VMSStudio
         internal Grid mainMessagesGrid = new Grid();
         internal Button buttonMSGUp = new Button();
         internal Button buttonMSGUpUp = new Button();
-        internal Button buttonMSGUpDown = new Button();
+        internal Button buttonMSGDownDown = new Button();
         internal Button buttonMSGDown = new Button();
         /// <summary>
         /// Its PreviewMouseWheel handler is also attached to ListBoxVMSMessages.
@@ -459,7 +459,7 @@ namespace VMSStudio
             Radar_ShowMessageGap.TextChanged += Radar_widget_changes;
             Radar_ChangetodefaulumessageTime.TextChanged += Radar_widget_changes;
             btnRtnToOV1.Click += btnRtnToOV_Click;
-            btnRtnToOV2.Click += Radar_Save_changes;
+            btnRadarSave.Click += Radar_Save_changes;
 
             btnGENreport.Click += GETLOGRECORDS;
             btnClearreport.Click += RECORDS_CLEAR;
@@ -540,8 +540,8 @@ namespace VMSStudio
             radioToolBtnFillCircle.Checked += toolsChangedEvent;
             radioToolBtnFillRect.Click += radioToolBtnFillRect_Click;
             radioToolBtnFillRect.Checked += toolsChangedEvent;
-            radioToolBtnFillMove.Click += radioToolBtnMove_Click;
-            radioToolBtnFillzoom.Click += radioToolBtnZoom_Click;
+            radioToolBtnMove.Click += radioToolBtnMove_Click;
+            radioToolBtnZoom.Click += radioToolBtnZoom_Click;
             radioToolBtnRubber.Click += radioToolBtnRubber_Click;
 
             ledMatrixcontrolHost.Child = myLedMatrixControl;
@@ -559,7 +559,7 @@ namespace VMSStudio
 
             buttonMSGUp.Click += buttonMSGUp_Click;
             buttonMSGUpUp.Click += buttonMSGUpUp_Click;
-            buttonMSGUpDown.Click += buttonMSGDownDown_Click;
+            buttonMSGDownDown.Click += buttonMSGDownDown_Click;
             buttonMSGDown.Click += buttonMSGDown_Click;
             ListBoxMessage.SelectionChanged += ListBoxMessage_SelectionChanged;
             ListBoxMessage.PreviewMouseLeftButtonUp += ListBoxMessage_PreviewMouseLeftButtonUp;
@@ -781,7 +781,7 @@ namespace VMSStudio
             layoutCell(RadarGrid, layoutText("Direction"), 11, 0);
             layoutCell(RadarGrid, Direction, 11, 1);
             layoutCell(RadarGrid, btnRtnToOV1, 12, 0);
-            layoutCell(RadarGrid, btnRtnToOV2, 12, 1);
+            layoutCell(RadarGrid, btnRadarSave, 12, 1);
             layoutCell(RadarGrid, gridLayoutVMSImage1, 0, 2, 1, 13);
             gridLayoutVMSImage1.Children.Add(borderVMSImage1);
             layoutCaption(Radar_Status, "Radar on");
@@ -789,7 +789,7 @@ namespace VMSStudio
             layoutCaption(Radar_log, "Log");
             layoutCaption(Radar_ShowOSM, "Show over-speed message");
             layoutCaption(btnRtnToOV1, "Overview");
-            layoutCaption(btnRtnToOV2, "Save");
+            layoutCaption(btnRadarSave, "Save");
             // The radar settings the sign reported; Save sends what the boxes hold then. The speed,
             // the direction and the simulated display follow the status replies.
             Radar_SLimit.SetBinding(TextBox.TextProperty, new Binding("Radar_SLimit") { Mode = BindingMode.OneWay });
@@ -908,7 +908,7 @@ namespace VMSStudio
             comboBoxFontSize.SetResourceReference(ItemsControl.ItemsSourceProperty, "SizesResKey");
             layoutColumns(gridDrawTools, "Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto,Auto", radioToolBtnText, radioToolBtnLine,
                 radioToolBtnCircle, radioToolBtnRect, radioToolBtnPen, radioToolBtnEllipse, radioToolBtnFillCircle, radioToolBtnFillRect,
-                radioToolBtnFillMove, radioToolBtnFillzoom, radioToolBtnRubber);
+                radioToolBtnMove, radioToolBtnZoom, radioToolBtnRubber);
             layoutCaption(radioToolBtnText, "Text");
             layoutCaption(radioToolBtnLine, "Line");
             layoutCaption(radioToolBtnCircle, "Circle");
@@ -917,8 +917,8 @@ namespace VMSStudio
             layoutCaption(radioToolBtnEllipse, "Ellipse");
             layoutCaption(radioToolBtnFillCircle, "Filled circle");
             layoutCaption(radioToolBtnFillRect, "Filled rectangle");
-            layoutCaption(radioToolBtnFillMove, "Move");
-            layoutCaption(radioToolBtnFillzoom, "Zoom");
+            layoutCaption(radioToolBtnMove, "Move");
+            layoutCaption(radioToolBtnZoom, "Zoom");
             layoutCaption(radioToolBtnRubber, "Rubber");
             // Shown while openImage loads a picture, in place of the matrix.
             LoadingIcon.Visibility = Visibility.Collapsed;
@@ -939,14 +939,14 @@ namespace VMSStudio
 
             stack_msgListEditor.Children.Add(mainMessagesGrid);
             layoutRows(mainMessagesGrid, "Auto,*,Auto,Auto",
-                layoutColumns(new Grid(), "*,*,*,*", buttonMSGUp, buttonMSGUpUp, buttonMSGUpDown, buttonMSGDown),
+                layoutColumns(new Grid(), "*,*,*,*", buttonMSGUp, buttonMSGUpUp, buttonMSGDownDown, buttonMSGDown),
                 ListBoxMessage,
                 workSpaceLocation,
                 layoutPanel(new WrapPanel(), buttonClearMsg, buttonRemoveMessage, buttonModifyMessage, printButton, locateWorkSpace, saveFile,
                     saveMessage, loadFile));
             layoutCaption(buttonMSGUp, "Up");
             layoutCaption(buttonMSGUpUp, "Top");
-            layoutCaption(buttonMSGUpDown, "Bottom");
+            layoutCaption(buttonMSGDownDown, "Bottom");
             layoutCaption(buttonMSGDown, "Down");
             workSpaceLocation.IsReadOnly = true;
             layoutCaption(buttonClearMsg, "Clear all");
