@@ -90,7 +90,7 @@ namespace VMSStudio
         internal Grid gridLayoutVMSImage = new Grid();
         internal Border borderVMSImage = new Border();
         internal Grid statusTableGird = new Grid();
-        internal Label content1 = new Label();
+        internal Label signStateLabel = new Label();
         internal Button btnVMSpwr = new Button();
         internal Button btnRtnToOV = new Button();
         internal Grid gridQTControl = new Grid();
@@ -112,7 +112,7 @@ namespace VMSStudio
         /// keyboard. The preview button above acts on PreviewMouseUp.
         /// </summary>
         internal Button btn_sendQT = new Button();
-        internal Grid messageListGrid1 = new Grid();
+        internal Grid localMessageListGrid = new Grid();
         internal TextBox textBoxSearchMsg = new TextBox();
         /// <summary>
         /// Shares ListBoxMessage_PreviewMouseLeftButtonUp with ListBoxMessage, so that handler must
@@ -147,10 +147,10 @@ namespace VMSStudio
         /// <summary>
         /// Shares btnRtnToOV_Click with btnRtnToOV, so both buttons lead back the same way.
         /// </summary>
-        internal Button btnRtnToOV1 = new Button();
+        internal Button btnRadarRtnToOV = new Button();
         internal Button btnRadarSave = new Button();
-        internal Grid gridLayoutVMSImage1 = new Grid();
-        internal Border borderVMSImage1 = new Border();
+        internal Grid gridLayoutRadarVMSImage = new Grid();
+        internal Border borderRadarVMSImage = new Border();
         internal TabItem LogsTab = new TabItem();
         internal Grid LogsTabGrid = new Grid();
         internal TextBox reportcountreq = new TextBox();
@@ -161,7 +161,7 @@ namespace VMSStudio
         internal TabItem MessageEditorTab = new TabItem();
         internal Grid mainLayout = new Grid();
         internal Border framesSection = new Border();
-        internal TabControl framesTab123 = new TabControl();
+        internal TabControl framesTabControl = new TabControl();
         internal TabItem TabItemFrames = new TabItem();
         internal Button buttonAddFrame = new Button();
         internal Button buttonRemoveFrame = new Button();
@@ -171,7 +171,7 @@ namespace VMSStudio
         internal ListBox listBoxFrames = new ListBox();
         internal Button buttonClearAllFrames = new Button();
         /// <summary>
-        /// ButtonAddFrameToMsg2 on the layers tab runs the same ButtonAddFrameToMsg_Click.
+        /// ButtonLayersAddFrameToMsg on the layers tab runs the same ButtonAddFrameToMsg_Click.
         /// </summary>
         internal Button ButtonAddFrameToMsg = new Button();
         internal TabItem layersTabItem = new TabItem();
@@ -180,7 +180,7 @@ namespace VMSStudio
         internal Button buttonDownLayers = new Button();
         internal Button buttonRemoveLayer = new Button();
         internal ListBox listBoxLayers = new ListBox();
-        internal Button ButtonAddFrameToMsg2 = new Button();
+        internal Button ButtonLayersAddFrameToMsg = new Button();
         internal Grid ledMatrixGridContainer = new Grid();
         internal Grid DrawingPanel = new Grid();
         internal Popup popupSymbolsWindow = new Popup();
@@ -458,7 +458,7 @@ namespace VMSStudio
             Radar_ShowMessageTime.TextChanged += Radar_widget_changes;
             Radar_ShowMessageGap.TextChanged += Radar_widget_changes;
             Radar_ChangetodefaulumessageTime.TextChanged += Radar_widget_changes;
-            btnRtnToOV1.Click += btnRtnToOV_Click;
+            btnRadarRtnToOV.Click += btnRtnToOV_Click;
             btnRadarSave.Click += Radar_Save_changes;
 
             btnGENreport.Click += GETLOGRECORDS;
@@ -485,7 +485,7 @@ namespace VMSStudio
             buttonRemoveLayer.Click += buttonRemoveLayer_Click;
             listBoxLayers.PreviewMouseLeftButtonUp += listBoxLayers_PreviewMouseLeftButtonUp;
             listBoxLayers.SelectionChanged += listBoxLayers_SelectionChanged;
-            ButtonAddFrameToMsg2.Click += ButtonAddFrameToMsg_Click;
+            ButtonLayersAddFrameToMsg.Click += ButtonAddFrameToMsg_Click;
 
             popupSymbolsWindow.LostFocus += popupSymbolsWindow_LostFocus;
             symbolsPopupGrid.MouseLeave += buttonCloseSymbols_Click;
@@ -710,7 +710,7 @@ namespace VMSStudio
             Grid.SetColumnSpan(vmsStatusRootGird, 2);
             vmsStatusRootGird.Child = gridLayoutVMSImage;
             layoutRows(gridLayoutVMSImage, "*,Auto", borderVMSImage, statusTableGird);
-            statusTableGird.Children.Add(content1);
+            statusTableGird.Children.Add(signStateLabel);
             // What the sign reports back (the DataContext is the selected VMSBTDevice): the image
             // of its current message and its state.
             borderVMSImage.Child = layoutImage("currentVMSMessage.MessageImage");
@@ -719,10 +719,10 @@ namespace VMSStudio
                 signState.Bindings.Add(new Binding(statePath));
             TextBlock signStateText = new TextBlock();
             signStateText.SetBinding(TextBlock.TextProperty, signState);
-            content1.Content = signStateText;
+            signStateLabel.Content = signStateText;
 
             vmsTabLocalControls.Content = vmsControlsListsGrid;
-            layoutColumns(vmsControlsListsGrid, "*,*,*", controlStatusGrid, gridQTControl, messageListGrid1);
+            layoutColumns(vmsControlsListsGrid, "*,*,*", controlStatusGrid, gridQTControl, localMessageListGrid);
             layoutGrid(controlStatusGrid, "*,Auto", "*,*");
             layoutCell(controlStatusGrid, btnVMSpwr, 1, 0);
             layoutCell(controlStatusGrid, btnRtnToOV, 1, 1);
@@ -752,7 +752,7 @@ namespace VMSStudio
                 lineColor.Items.Add(new ComboBoxItem { Content = "White", Tag = "White" });
                 lineColor.SelectedIndex = 1;
             }
-            layoutRows(messageListGrid1, "Auto,*,Auto", textBoxSearchMsg, ListBoxControlMessage,
+            layoutRows(localMessageListGrid, "Auto,*,Auto", textBoxSearchMsg, ListBoxControlMessage,
                 layoutColumns(new Grid(), "*,*,*", btnViewList, btnEditList, buttonSendToVMS));
             layoutCaption(btnViewList, "View all");
             layoutCaption(btnEditList, "Edit");
@@ -780,15 +780,15 @@ namespace VMSStudio
             layoutCell(RadarGrid, radarspeed, 10, 1);
             layoutCell(RadarGrid, layoutText("Direction"), 11, 0);
             layoutCell(RadarGrid, Direction, 11, 1);
-            layoutCell(RadarGrid, btnRtnToOV1, 12, 0);
+            layoutCell(RadarGrid, btnRadarRtnToOV, 12, 0);
             layoutCell(RadarGrid, btnRadarSave, 12, 1);
-            layoutCell(RadarGrid, gridLayoutVMSImage1, 0, 2, 1, 13);
-            gridLayoutVMSImage1.Children.Add(borderVMSImage1);
+            layoutCell(RadarGrid, gridLayoutRadarVMSImage, 0, 2, 1, 13);
+            gridLayoutRadarVMSImage.Children.Add(borderRadarVMSImage);
             layoutCaption(Radar_Status, "Radar on");
             layoutCaption(Radar_ShowSpeed, "Show speed");
             layoutCaption(Radar_log, "Log");
             layoutCaption(Radar_ShowOSM, "Show over-speed message");
-            layoutCaption(btnRtnToOV1, "Overview");
+            layoutCaption(btnRadarRtnToOV, "Overview");
             layoutCaption(btnRadarSave, "Save");
             // The radar settings the sign reported; Save sends what the boxes hold then. The speed,
             // the direction and the simulated display follow the status replies.
@@ -801,7 +801,7 @@ namespace VMSStudio
             Radar_ShowOSM.SetBinding(ToggleButton.IsCheckedProperty, new Binding("Radar_ShowOSMessage") { Mode = BindingMode.OneWay });
             radarspeed.SetBinding(TextBlock.TextProperty, new Binding("Radar_Speed"));
             Direction.SetBinding(TextBlock.TextProperty, new Binding("Vehicle_Derection"));
-            borderVMSImage1.Child = layoutImage("currentVMSMessage.MessageImage");
+            borderRadarVMSImage.Child = layoutImage("currentVMSMessage.MessageImage");
 
             LogsTab.Content = LogsTabGrid;
             layoutGrid(LogsTabGrid, "Auto,*", "Auto,80,Auto,Auto,Auto,*");
@@ -820,9 +820,9 @@ namespace VMSStudio
             // Message editor: frames and layers, the drawing panel, the message list.
             MessageEditorTab.Content = mainLayout;
             layoutColumns(mainLayout, "220,*,260", framesSection, ledMatrixGridContainer, stack_msgListEditor);
-            framesSection.Child = framesTab123;
-            framesTab123.Items.Add(TabItemFrames);
-            framesTab123.Items.Add(layersTabItem);
+            framesSection.Child = framesTabControl;
+            framesTabControl.Items.Add(TabItemFrames);
+            framesTabControl.Items.Add(layersTabItem);
             TabItemFrames.Header = "Frames";
             layersTabItem.Header = "Layers";
             layersTabItem.IsEnabled = false; // listBoxFrames_SelectionChanged enables it while frames exist
@@ -840,12 +840,12 @@ namespace VMSStudio
             layersTabItem.Content = layoutRows(new Grid(), "Auto,*,Auto",
                 layoutPanel(new WrapPanel(), buttonAddLayers, buttonUpLayers, buttonDownLayers, buttonRemoveLayer),
                 listBoxLayers,
-                ButtonAddFrameToMsg2);
+                ButtonLayersAddFrameToMsg);
             layoutCaption(buttonAddLayers, "Add");
             layoutCaption(buttonUpLayers, "Up");
             layoutCaption(buttonDownLayers, "Down");
             layoutCaption(buttonRemoveLayer, "Remove");
-            layoutCaption(ButtonAddFrameToMsg2, "Save as message");
+            layoutCaption(ButtonLayersAddFrameToMsg, "Save as message");
 
             ledMatrixGridContainer.Children.Add(DrawingPanel);
             layoutGrid(DrawingPanel, "Auto,Auto,Auto,*,Auto,Auto", "");

@@ -640,7 +640,7 @@ namespace VMSStudio {
                 changeSelectedFrame(true);
             }
 
-            framesTab123.SelectedIndex = 0;
+            framesTabControl.SelectedIndex = 0;
         }
 
         private void Change_workspace(object sender, RoutedEventArgs e) {
