@@ -134,7 +134,7 @@ namespace VMSStudio
             }
         }
 
-        private void abView_SizeChanged_1(object sender, SizeChangedEventArgs e)
+        private void abView_SizeChanged(object sender, SizeChangedEventArgs e)
         {
         }
 

@@ -615,7 +615,7 @@ namespace VMSStudio
         private void OnLedMatrixMouseOnCell(object sender, LedMatrixMouseEventArgs e)
         {
             gridCoordinateLabel.Content = ("Grid(" + e.CellLocation.ToString() + ")");
-            moveImage_EventName(e.CellLocation.X, e.CellLocation.Y);
+            moveImage(e.CellLocation.X, e.CellLocation.Y);
         }
         private async void TextBox_TextChanged(object sender, TextChangedEventArgs e)
         {

@@ -542,7 +542,7 @@ namespace VMSStudio
         /// Dragging moves every item of the picked layer by the pointer delta since the last event.
         /// The first event of a drag only picks the layer, so the move starts on the next event.
         /// </summary>
-        private void moveImage_EventName(int x, int y)
+        private void moveImage(int x, int y)
         {
             // Right-button drag clears LEDs under the pointer regardless of the tool.
             if (RightDown) insertBlackdots(x, y);

@@ -567,7 +567,7 @@ namespace VMSStudio
             buttonClearMsg.Click += buttonClearMsg_Click;
             buttonRemoveMessage.Click += buttonRemoveMessage_Click;
             buttonModifyMessage.PreviewMouseLeftButtonDown += buttonModifyMessage_PreviewMouseLeftButtonDown;
-            printButton.PreviewMouseLeftButtonUp += testButton_Click;
+            printButton.PreviewMouseLeftButtonUp += printButton_Click;
             locateWorkSpace.Click += Change_workspace;
             saveFile.Click += saveFile_Click;
             saveMessage.PreviewMouseLeftButtonDown += saveMessage_PreviewMouseLeftButtonDown;
@@ -581,7 +581,7 @@ namespace VMSStudio
             AddToLsitBtn.PreviewMouseLeftButtonUp += AddToLsitBtn_Click;
 
             VMSControlTab.PreviewMouseLeftButtonUp += VMSControlTab_PreviewMouseLeftButtonUp;
-            ExpandMapButton.PreviewMouseLeftButtonUp += Button_PreviewMouseLeftButtonUp;
+            ExpandMapButton.PreviewMouseLeftButtonUp += ExpandMapButton_PreviewMouseLeftButtonUp;
             ListBoxVMS.SelectionChanged += ListBoxVMS_SelectionChanged;
             ListBoxVMS.PreviewMouseLeftButtonUp += ListBoxVMS_PreviewMouseLeftButtonUp;
             addVMSButton.Click += addVMSButton_Click;
@@ -604,7 +604,7 @@ namespace VMSStudio
             controlListBoxMessage.PreviewMouseWheel += controlListBoxMessage_PreviewMouseWheel;
             controlListBoxMessage.PreviewMouseUp += controlListBoxMessage_PreviewMouseUp;
             controlListBoxMessage.MouseEnter += controlListBoxMessage_MouseEnter;
-            buttonAddToVM.PreviewMouseLeftButtonUp += buttonAddToVM_PreviewMouseLeftButtonUp_1;
+            buttonAddToVM.PreviewMouseLeftButtonUp += buttonAddToVM_PreviewMouseLeftButtonUp;
 
             sendCMDBtn.Click += sendCMDBtn_Click;
         }
@@ -987,7 +987,7 @@ namespace VMSStudio
             mapGird.Margin = new Thickness(0, 5, 0, 5);
             mapGird.Children.Add(myMap);
             mapGird.Children.Add(ExpandMapButton);
-            // Button_PreviewMouseLeftButtonUp toggles on this caption.
+            // ExpandMapButton_PreviewMouseLeftButtonUp toggles on this caption.
             layoutCaption(ExpandMapButton, "Expand Map");
             ExpandMapButton.HorizontalAlignment = HorizontalAlignment.Right;
             ExpandMapButton.VerticalAlignment = VerticalAlignment.Top;

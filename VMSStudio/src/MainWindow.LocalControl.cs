@@ -242,7 +242,7 @@ namespace VMSStudio
             }
         }
 
-        private void Button_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void ExpandMapButton_PreviewMouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             System.Windows.Controls.Button b = (System.Windows.Controls.Button)sender;
             // The button's own caption holds the toggle state. The map grid is moved between two

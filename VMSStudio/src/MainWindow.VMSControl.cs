@@ -88,7 +88,7 @@ namespace VMSStudio
             catch { }
         }
 
-        private void testButton_Click(object sender, RoutedEventArgs e)
+        private void printButton_Click(object sender, RoutedEventArgs e)
         {
             printMessage();
         }
@@ -578,7 +578,7 @@ namespace VMSStudio
 
         }
 
-        private void buttonAddToVM_PreviewMouseLeftButtonUp_1(object sender, MouseButtonEventArgs e)
+        private void buttonAddToVM_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (selectedClient == null) return;
             WindowAddMessageToVMS addMessageToVMSWindow = new WindowAddMessageToVMS(selectedClient.remoteVMSMessages);
