@@ -277,8 +277,8 @@ namespace VMSStudio
     private void buttonRemoveSymbol_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
         if (listboxSymbols.SelectedIndex < 0) return;
-        MessageBoxResult e1 = WPFCustomMessageBox.CustomMessageBox.ShowYesNo("This symbol will be deleted", "delete Symbol", "Okay", "Cancel");
-        if (e1 == MessageBoxResult.Yes)
+        MessageBoxResult deleteSymbol = WPFCustomMessageBox.CustomMessageBox.ShowYesNo("This symbol will be deleted", "delete Symbol", "Okay", "Cancel");
+        if (deleteSymbol == MessageBoxResult.Yes)
         {
             int index = listboxSymbols.SelectedIndex;
             File.Delete(mySymbols[index].name);

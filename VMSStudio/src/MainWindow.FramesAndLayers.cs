@@ -789,7 +789,7 @@ namespace VMSStudio
         {
             try
             {
-                txt1 = textBox.Text;
+                lastAddedText = textBox.Text;
 
                 if (textBox.Text != "" && MyFrames.Count > 0)
                 {
@@ -807,13 +807,13 @@ namespace VMSStudio
                     _stringFormat = new StringFormat(StringFormat.GenericTypographic);
                     var fnt = new System.Drawing.Font(selectedFont.getfont().FontFamily, selectedFont.getfont().Size,
                         selectedFont.getfont().Style, GraphicsUnit.Pixel);
-                    var rtb2 = await GetFormattedTextBitmap(selectedFont.text, fnt, selectedFont.fontStyle, System.Windows.TextAlignment.Left);
+                    var textBitmap = await GetFormattedTextBitmap(selectedFont.text, fnt, selectedFont.fontStyle, System.Windows.TextAlignment.Left);
                     // Removes the placeholder just added; the text item added next takes over the
                     // new layer.
                     _ledMControl.Items().Remove(placeholder);
                     _ledMControl.ReSortIDList();
                     var seg = default(MatrixSegment);
-                    _curItemId = await _ledMControl.AddTextItem(_ledMControl.LedOnColor, selectedFont.text, curLayer, new System.Drawing.Point(0, newTextStartingY), ItemDirection.Left, ItemSpeed.Normal, rtb2, fnt, _stringFormat, seg);
+                    _curItemId = await _ledMControl.AddTextItem(_ledMControl.LedOnColor, selectedFont.text, curLayer, new System.Drawing.Point(0, newTextStartingY), ItemDirection.Left, ItemSpeed.Normal, textBitmap, fnt, _stringFormat, seg);
                     // Each new text alternates between Y 0 and Y 10 so consecutive texts do not
                     // overlap.
                     if (newTextStartingY > 5) newTextStartingY = 0;

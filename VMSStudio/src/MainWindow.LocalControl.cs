@@ -132,7 +132,7 @@ namespace VMSStudio
             int qtCurLayer = nQTLayer.LayerID;
             // The bitmap is built but never read, and ConfigureAwait(false) allows the rest of
             // this method to run off the UI thread.
-            System.Drawing.Bitmap rtb2 = await GetFormattedTextBitmap(quickTxt, _fnt, _fnt.Style, System.Windows.TextAlignment.Left).ConfigureAwait(false);
+            System.Drawing.Bitmap textBitmap = await GetFormattedTextBitmap(quickTxt, _fnt, _fnt.Style, System.Windows.TextAlignment.Left).ConfigureAwait(false);
             MatrixSegment seg = 0;
             int currentQTid = await _qTxtledMatrix.AddTextItemInControlFont(txtColor, quickTxt, qtCurLayer, new System.Drawing.Point(0, yPos), ItemDirection.LEFT_TO_RIGHT, ItemSpeed.VeryFast, seg).ConfigureAwait(false);
             // Text items are indexed in reverse of the order they were added, so the newest item
@@ -693,7 +693,7 @@ namespace VMSStudio
                             // the list order cannot pick another one.
                             myMessage overSpeedMessage = MyMessages[x];
                             VMSBTDevice overSpeedDevice = myVMSBTDevices[listBoxBTVMS.SelectedIndex];
-                            Thread readthread = new Thread(() =>
+                            Thread sendThread = new Thread(() =>
                             {
                                 Thread.Sleep(2000);
                                 Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -702,7 +702,7 @@ namespace VMSStudio
                                     overSpeedDevice.myCmdService.sendMessageToVMS();
                                 }));
                             });
-                            readthread.Start();
+                            sendThread.Start();
 
                             break;
                         }

@@ -158,14 +158,14 @@ namespace VMSStudio
                 {
                     // Works on a deep clone, so drawing the symbol never changes the frame in the
                     // list.
-                    myFrame selectedFrame1 = (myFrame)MainWindow.DeepClone(imgToFrame(MyFrames[listBoxFrames.SelectedIndex].ledControlImage));
+                    myFrame selectedFrame = (myFrame)MainWindow.DeepClone(imgToFrame(MyFrames[listBoxFrames.SelectedIndex].ledControlImage));
                     try
                     {
-                        MessageBoxResult okDel = WPFCustomMessageBox.CustomMessageBox.ShowYesNo
+                        MessageBoxResult createSymbol = WPFCustomMessageBox.CustomMessageBox.ShowYesNo
                         ("   Create this frame as a symbol? which can be reuse. \n Note: The symbols can be selected from the above symbol tab.",
                         "Create Symbol", "Yes", "No");
 
-                        if (okDel == System.Windows.MessageBoxResult.Yes)
+                        if (createSymbol == System.Windows.MessageBoxResult.Yes)
                         {
 
                             using var bmp = new System.Drawing.Bitmap(_ledMControl.NbLedColumns, _ledMControl.NbLedRows);
@@ -176,7 +176,7 @@ namespace VMSStudio
                             {
                                 for (int y1 = 0; y1 < _ledMControl.NbLedRows; y1++)
                                 {
-                                    using (var pen = new Pen(selectedFrame1.FrameLedOn[x1, y1])) g.DrawRectangle(pen, x1, y1, 1, 1);
+                                    using (var pen = new Pen(selectedFrame.FrameLedOn[x1, y1])) g.DrawRectangle(pen, x1, y1, 1, 1);
                                 }
                             }
                             g.DrawImage(bmp, 0, 0);

@@ -211,7 +211,7 @@ namespace VMSStudio {
                 FrameLedOn = ff
             };
 
-            myLayer mLayer2 = new myLayer {
+            myLayer backLayer = new myLayer {
                 LayerID = 1,
                 isVisible = true,
             };
@@ -224,7 +224,7 @@ namespace VMSStudio {
             cFrame.items.Add(liBlack);
             cFrame.items.Add(liWhite);
             cFrame.layers.Add(mLayer);
-            cFrame.layers.Add(mLayer2);
+            cFrame.layers.Add(backLayer);
             mymessage.frames.Add((myFrame)DeepClone(cFrame));
             mymessage.MessageImage = cFrame.FrameImage;
 
@@ -295,7 +295,7 @@ namespace VMSStudio {
                 FrameLedOn = ff
             };
 
-            myLayer mLayer2 = new myLayer {
+            myLayer backLayer = new myLayer {
                 LayerID = 1,
                 isVisible = true,
             };
@@ -308,7 +308,7 @@ namespace VMSStudio {
             cFrame.items.Add(liBlack);
             cFrame.items.Add(liWhite);
             cFrame.layers.Add(mLayer);
-            cFrame.layers.Add(mLayer2);
+            cFrame.layers.Add(backLayer);
 
             return cFrame;
         }
@@ -538,13 +538,13 @@ namespace VMSStudio {
                     ws2.fileName = currentFileName;
 
                     if (ws2 != null) {
-                        ObservableCollection<myFrame> frames0 = new ObservableCollection<myFrame>();
-                        ObservableCollection<myMessage> messages0 = new ObservableCollection<myMessage>();
-                        frames0 = (ObservableCollection<myFrame>)DeepClone(ws2.frames);
-                        messages0 = (ObservableCollection<myMessage>)DeepClone(ws2.messages);
+                        ObservableCollection<myFrame> frames = new ObservableCollection<myFrame>();
+                        ObservableCollection<myMessage> messages = new ObservableCollection<myMessage>();
+                        frames = (ObservableCollection<myFrame>)DeepClone(ws2.frames);
+                        messages = (ObservableCollection<myMessage>)DeepClone(ws2.messages);
 
 
-                        foreach (var f in frames0) {
+                        foreach (var f in frames) {
                             f.FrameImage.Freeze();
                             foreach (var j in f.layers) {
                                 if (j.LayerImage != null)
@@ -552,7 +552,7 @@ namespace VMSStudio {
                             }
                             uiContext.Send(x => MyFrames.Add(f), null);
                         }
-                        foreach (var m in messages0) {
+                        foreach (var m in messages) {
                             if (m.frames.Count > 0) {
                                 m.MessageImage = m.frames[0].FrameImage;
                                 m.MessageImage.Freeze();

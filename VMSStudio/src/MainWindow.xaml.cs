@@ -126,7 +126,7 @@ namespace VMSStudio
 
         private VMSClient selectedClient;
 
-        private string txt1;
+        private string lastAddedText;
 
         private string toolSelected;
 
