@@ -120,7 +120,7 @@ namespace VMSStudio
             qtFrame.layers.Add(await getLayerQTxt(qtFrame.layers.Count, ledMatrix_quickTxt, fnt, -2, my_qTxtParams[1].text, my_qTxtParams[1].txtColor, alignment));
             qtFrame.layers.Add(await getLayerQTxt(qtFrame.layers.Count, ledMatrix_quickTxt, fnt, lineSpace - 2, my_qTxtParams[2].text, my_qTxtParams[2].txtColor, alignment));
             qtFrame.layers.Add(await getLayerQTxt(qtFrame.layers.Count, ledMatrix_quickTxt, fnt, lineSpace * 2 - 2, my_qTxtParams[3].text, my_qTxtParams[3].txtColor, alignment));
-            qtFrame.ledControlImage = (System.Drawing.Image)await ledMatrix_quickTxt.BuildFrameImage();
+            qtFrame.ledControlImage = await ledMatrix_quickTxt.BuildFrameImage();
             qtFrame.FrameLedOn = await ledMatrix_quickTxt.BuildFrameLedOnArray();
 
             return qtFrame;
@@ -164,7 +164,7 @@ namespace VMSStudio
                     break;
             }
 
-            nQTLayer.ledControlImage = (System.Drawing.Image)await _qTxtledMatrix.BuildGroupImage(0, 0, qtCurLayer);
+            nQTLayer.ledControlImage = await _qTxtledMatrix.BuildGroupImage(0, 0, qtCurLayer);
             return nQTLayer;
         }
 
@@ -181,9 +181,9 @@ namespace VMSStudio
                 // passed, so calling this again moves the text up by two pixels more each time.
                 System.Drawing.Point nP = new System.Drawing.Point((pixelCol - txtRect.Width), txtRect.Location.Y - 2);
                 ledMatrix_quickTxt.SetItemLocation(pID, nP);
-                qtFrame.layers[l.LayerID].ledControlImage = (System.Drawing.Image)await ledMatrix_quickTxt.BuildGroupImage(0, 0, (pID));
+                qtFrame.layers[l.LayerID].ledControlImage = await ledMatrix_quickTxt.BuildGroupImage(0, 0, (pID));
             }
-            qtFrame.ledControlImage = (System.Drawing.Image)await ledMatrix_quickTxt.BuildFrameImage();
+            qtFrame.ledControlImage = await ledMatrix_quickTxt.BuildFrameImage();
             qtFrame.FrameLedOn = await ledMatrix_quickTxt.BuildFrameLedOnArray();
             previewFrame = new WindowPreviewQText(qtFrame);
             previewFrame.WindowStartupLocation = WindowStartupLocation.CenterScreen;

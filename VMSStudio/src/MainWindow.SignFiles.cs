@@ -385,12 +385,12 @@ namespace VMSStudio
                         // System.Drawing gives brightness and saturation in 0–1 and hue in 0–360.
                         // Bright pixels become white, and then dark or grey pixels become black.
                         // Only the rest are sorted by hue.
-                        if (BGBrite > 0.65 || ((BGsat < 0.2 && BGBrite > 0.7)) || (BGsat == 0 && BGBrite > (double)65))
+                        if (BGBrite > 0.65 || ((BGsat < 0.2 && BGBrite > 0.7)) || (BGsat == 0 && BGBrite > 65))
                         {
                             WhiteOn.LedOnArray[y, x] = true;
                             e = Color.White;
                         }
-                        else if ((BGBrite < 0.25 && BGBrite > (double)0) || (BGsat == 0 && BGBrite < (double)66) || ((BGsat < 0.3 && BGBrite < 0.7 && BGBrite > (double)0.01)))
+                        else if ((BGBrite < 0.25 && BGBrite > 0) || (BGsat == 0 && BGBrite < 66) || ((BGsat < 0.3 && BGBrite < 0.7 && BGBrite > 0.01)))
                         {
                             blackOn.LedOnArray[y, x] = true;
                             e = Color.Black;
@@ -399,7 +399,7 @@ namespace VMSStudio
                         {
                             // The hue ranges are checked in sequence without else; they do not
                             // overlap, so a fractional hue such as 9.5 sets only the red mask.
-                            if ((hue < 10 && hue > -1) || hue > (double)300)
+                            if ((hue < 10 && hue > -1) || hue > 300)
                             {
                                 redOn.LedOnArray[y, x] = true;
                                 e = Color.Red;
@@ -646,19 +646,19 @@ namespace VMSStudio
                                     var BGBrite = px.GetBrightness();
                                     Color e = Color.Black;
 
-                                    if (BGBrite > 0.65 || ((BGsat < 0.2 && BGBrite > 0.7)) || (BGsat == 0 && BGBrite > (double)65))
+                                    if (BGBrite > 0.65 || ((BGsat < 0.2 && BGBrite > 0.7)) || (BGsat == 0 && BGBrite > 65))
                                     {
                                         WhiteOn.LedOnArray[y, x] = true;
                                         e = Color.White;
                                     }
-                                    else if ((BGBrite < 0.25 && BGBrite > (double)0) || (BGsat == 0 && BGBrite < (double)66) || ((BGsat < 0.3 && BGBrite < 0.7 && BGBrite > (double)0.01)))
+                                    else if ((BGBrite < 0.25 && BGBrite > 0) || (BGsat == 0 && BGBrite < 66) || ((BGsat < 0.3 && BGBrite < 0.7 && BGBrite > 0.01)))
                                     {
                                         blackOn.LedOnArray[y, x] = true;
                                         e = Color.Black;
                                     }
                                     else
                                     {
-                                        if ((hue < 10 && hue > -1) || hue > (double)300)
+                                        if ((hue < 10 && hue > -1) || hue > 300)
                                         {
                                             redOn.LedOnArray[y, x] = true;
                                             e = Color.Red;

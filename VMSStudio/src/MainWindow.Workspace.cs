@@ -79,11 +79,11 @@ namespace VMSStudio {
             Array.Copy(radarframe, 9, time, 0, time.Length);
             int k_index = 0;
             foreach (byte dataByte in dataBytes) {
-                int nSegment = (int)(k_index / bytePerSeg);
-                int nColumn = (int)((k_index - nSegment * bytePerSeg) / 8);
-                int nbit = (int)(k_index - nSegment * bytePerSeg - nColumn * 8);
-                int nRow1 = (int)(nbit / 2);
-                int nRow2 = (int)(nbit - nRow1 * 2);
+                int nSegment = k_index / bytePerSeg;
+                int nColumn = (k_index - nSegment * bytePerSeg) / 8;
+                int nbit = k_index - nSegment * bytePerSeg - nColumn * 8;
+                int nRow1 = nbit / 2;
+                int nRow2 = nbit - nRow1 * 2;
                 m_LedOn[nColumn * 4 + nRow2 * 2, nSegment * 4 + nRow1] = (byte)((dataByte & 0xf0) >> 4);
                 m_LedOn[nColumn * 4 + nRow2 * 2 + 1, nSegment * 4 + nRow1] = (byte)(dataByte & 0x0f);
                 k_index++;
