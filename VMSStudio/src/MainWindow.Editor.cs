@@ -54,13 +54,11 @@ namespace VMSStudio
 
         public double CmToPx(double cm)
         {
-            var px = cm * 37.7952755905512;
-            return px;
+            return cm * 37.7952755905512;
         }
         public double PxToCm(double px)
         {
-            double cm = px / 37.7952755905512;
-            return cm;
+            return px / 37.7952755905512;
         }
 
         private async void mainWindow_Loaded(object sender, RoutedEventArgs e)
@@ -519,9 +517,7 @@ namespace VMSStudio
                 loadedImage.CacheOption = BitmapCacheOption.OnLoad;
                 loadedImage.EndInit();
 
-                ImageSource ims = loadedImage;
-
-                return ims;
+                return loadedImage;
             }
             catch { return null; }
             finally
@@ -553,8 +549,7 @@ namespace VMSStudio
         private async Task<Bitmap> GetFormattedTextBitmap(string text, System.Drawing.Font fnt, System.Drawing.FontStyle style, TextAlignment format)
         {
             System.Drawing.Image img = getImgfromText(text, fnt, System.Drawing.Color.FromName("White"), System.Drawing.Color.FromName("Black"));
-            Bitmap img2 = new Bitmap(img);
-            return img2;
+            return new Bitmap(img);
         }
         private System.Drawing.Image getImgfromText(string text, System.Drawing.Font font, System.Drawing.Color textColor, System.Drawing.Color backColor)
         {

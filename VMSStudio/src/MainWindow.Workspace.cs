@@ -363,8 +363,7 @@ namespace VMSStudio {
         }
 
         private void ListBoxMessage_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
-            ListBox lbm = (ListBox)sender;
-            previewMessage(lbm);
+            previewMessage((ListBox)sender);
         }
 
         private void buttonMSGUpUp_Click(object sender, RoutedEventArgs e) {
@@ -686,8 +685,7 @@ namespace VMSStudio {
                     dlg.Filter = "VMS-A+ file (*.VMSF2)|*.VMSF2";
                 }
                 dlg.InitialDirectory = workSpacePath;
-                bool? result2 = dlg.ShowDialog();
-                if (result2 == true) {
+                if (dlg.ShowDialog() == true) {
                     ws2.fileName = dlg.SafeFileName;
                     VMSFilePath = dlg.FileName;
                     saveVMSFile(VMSFilePath);
@@ -714,8 +712,7 @@ namespace VMSStudio {
                 dlg.Filter = "VMS-A+ file (*.VMSF2)|*.VMSF2";
             }
             dlg.InitialDirectory = workSpacePath;
-            bool? result3 = dlg.ShowDialog();
-            if (result3 == true) {
+            if (dlg.ShowDialog() == true) {
                 ws2.fileName = dlg.SafeFileName;
                 VMSFilePath = dlg.FileName;
                 loadVMSFile(VMSFilePath);
