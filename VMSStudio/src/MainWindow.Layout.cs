@@ -1085,7 +1085,7 @@ namespace VMSStudio
             layoutLog(rawDataTextBox);
             layoutLog(commandsMessageLogTextBox);
 
-            // Item templates: each item's image and the ids and text the jobs read.
+            // Item templates: each item's image and its ids and text.
             // A frame's display time in 100 ms ticks, which the preview and the export read;
             // listBoxFrames filters its text input to digits.
             FrameworkElementFactory frameRow = layoutItemRow("FrameImage", "FrameID");
