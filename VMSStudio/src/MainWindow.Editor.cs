@@ -154,11 +154,11 @@ namespace VMSStudio
                     }
                     catch
                     {
-                        popupMessageTimer("symbols dir failed", 2, false);
+                        popupMessageTimer("symbols dir failed", POPUPMESSAGE.timeShort, false);
                     }
                 }
 
-                popupMessageTimer("Symbols loaded;" + symbolsDirPath, 2, false);
+                popupMessageTimer("Symbols loaded;" + symbolsDirPath, POPUPMESSAGE.timeShort, false);
             }
             sortAndLoadSymbolFiles(symbolsDirPath);
             if (Software_Type == softType.BT_localControl)
@@ -224,7 +224,7 @@ namespace VMSStudio
                 controlListBoxMessage.ItemsSource = MyMessages;
                 controlListBoxMessage.SelectedIndex = 0;
             }
-            popupMessageTimer("Initialising Complete", 2, false);
+            popupMessageTimer("Initialising Complete", POPUPMESSAGE.timeShort, false);
             if (MyMessages.Count < 1)
                 messageListEmptyTB.Text = "No Messages, use Message Editor tab to create messages.";
             else
@@ -288,7 +288,7 @@ namespace VMSStudio
     {
         if(MyFrames.Count < 1)
         {
-            popupMessageTimer("Create new frame before adding a symbol.", 2, true);
+            popupMessageTimer("Create new frame before adding a symbol.", POPUPMESSAGE.timeShort, true);
             return;
         }
         if (listboxSymbols.SelectedIndex < 0) return;
@@ -402,7 +402,7 @@ namespace VMSStudio
                     }
                 }
             });
-            popupMessageTimer("Loading Complete.", 2, false);
+            popupMessageTimer("Loading Complete.", POPUPMESSAGE.timeShort, false);
             listBoxFrames.ItemsSource = MyFrames;
             listBoxLayers.ItemsSource = MyFrames[0].layers;
             ListBoxMessage.ItemsSource = MyMessages;
@@ -420,7 +420,7 @@ namespace VMSStudio
         }
         catch (Exception eMessage)
         {
-            popupMessageTimer(eMessage.Message, 10, false);
+            popupMessageTimer(eMessage.Message, POPUPMESSAGE.timeLong, false);
         }
     }
     private void myTextClass_OnTextChangedEvent(object sender)
@@ -681,7 +681,7 @@ namespace VMSStudio
                 EditTextSection.IsEnabled = false;
                 return;
             }
-            popupMessageTimer("Click the 'add text' button to add text.", 2, true);
+            popupMessageTimer("Click the 'add text' button to add text.", POPUPMESSAGE.timeShort, true);
             toolSelected = "Text";
             EditTextSection.IsEnabled = true;
         }

@@ -200,7 +200,7 @@ namespace VMSStudio
                     }
                     catch (Exception s)
                     {
-                        popupMessageTimer("symbols dir failed" + s.Message, 4, false);
+                        popupMessageTimer("symbols dir failed" + s.Message, POPUPMESSAGE.timeMedium, false);
                     }
                 }
             }
@@ -736,7 +736,7 @@ namespace VMSStudio
 
                     }
                 });
-                popupMessageTimer("Loading Complete.", 2, false);
+                popupMessageTimer("Loading Complete.", POPUPMESSAGE.timeShort, false);
                 // Selects the last imported message. With no files found, this sets the index to
                 // −1.
                 ListBoxImportFiles.SelectedIndex = ListBoxImportFiles.Items.Count - 1;
@@ -744,7 +744,7 @@ namespace VMSStudio
             }
             catch (Exception eMessage)
             {
-                popupMessageTimer(eMessage.Message, 10, false);
+                popupMessageTimer(eMessage.Message, POPUPMESSAGE.timeLong, false);
             }
 
         }

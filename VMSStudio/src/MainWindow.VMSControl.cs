@@ -655,7 +655,7 @@ namespace VMSStudio
             if(selectedClient == null || selectedClient.remoteVMSMessages.Count <1)
             {
                 scheduleTypeCmbox.IsDropDownOpen = false;
-                popupMessageTimer("Scheduling not permitted, VMS must contain a message.", 4, true);
+                popupMessageTimer("Scheduling not permitted, VMS must contain a message.", POPUPMESSAGE.timeMedium, true);
             }
         }
 
@@ -669,7 +669,7 @@ namespace VMSStudio
                 if ((onHourCB.SelectedIndex < 1) | (offHourCB.SelectedIndex < 1) | (onMinCB.SelectedIndex < 1) | (offMinCB.SelectedIndex < 1) | (displayMsgNumberScheduleCmbox.SelectedIndex < 0) | (slotNumberScheduleCmbox.SelectedIndex <0))
 
                 {
-                    popupMessageTimer("Invlide Scheduling Data", 2, true);
+                    popupMessageTimer("Invlide Scheduling Data", POPUPMESSAGE.timeShort, true);
 
                     return;
                 }
@@ -683,7 +683,7 @@ namespace VMSStudio
                     (Convert.ToInt32(eMonthTxtbox.Text) == Convert.ToInt32(sMonthTxtbox.Text)) &&
                     (Convert.ToInt32(eDateTxtbox.Text) < Convert.ToInt32(sDateTxtbox.Text))))
                 {
-                    popupMessageTimer("Invlide Start or End Date", 2, true);
+                    popupMessageTimer("Invlide Start or End Date", POPUPMESSAGE.timeShort, true);
                     return;
                 }
                 DateTime dateValue;
@@ -699,7 +699,7 @@ namespace VMSStudio
                     System.Globalization.DateTimeStyles.None,
                     out dateValue))
                 {
-                    popupMessageTimer("Invlide Start or End Date", 2, true);
+                    popupMessageTimer("Invlide Start or End Date", POPUPMESSAGE.timeShort, true);
 
                     return;
                 }
@@ -710,7 +710,7 @@ namespace VMSStudio
                     System.Globalization.DateTimeStyles.None,
                     out dateValue))
                 {
-                    popupMessageTimer("Invlide Start or End Date", 2, true);
+                    popupMessageTimer("Invlide Start or End Date", POPUPMESSAGE.timeShort, true);
 
                     return;
                 }
@@ -759,7 +759,7 @@ namespace VMSStudio
             }
             catch
             {
-                popupMessageTimer("Invlide Scheduling Data", 2, true);
+                popupMessageTimer("Invlide Scheduling Data", POPUPMESSAGE.timeShort, true);
             }
 
         }

@@ -455,7 +455,7 @@ namespace VMSStudio {
                 workSpaceLocation.Text = "File: " + ws2.fileName;
             }
 
-            popupMessageTimer("File Saved.", 2, false);
+            popupMessageTimer("File Saved.", POPUPMESSAGE.timeShort, false);
 
         }
 
@@ -568,7 +568,7 @@ namespace VMSStudio {
                     }
                 });
 
-                popupMessageTimer("Loading Complete.", 2, false);
+                popupMessageTimer("Loading Complete.", POPUPMESSAGE.timeShort, false);
 
                 if (MyFrames.Count > 0) {
                     listBoxFrames.ItemsSource = MyFrames;
@@ -591,7 +591,7 @@ namespace VMSStudio {
                 workSpaceLocation.Text = "File: " + ws2.fileName;
             }
             catch (Exception eMessage) {
-                popupMessageTimer(eMessage.Message, 10, false);
+                popupMessageTimer(eMessage.Message, POPUPMESSAGE.timeLong, false);
             }
             List<LedMatrixItem> itemsL = new List<LedMatrixItem>();
             _ledMControl.LoadListItems(itemsL);
