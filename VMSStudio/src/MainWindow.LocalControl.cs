@@ -630,23 +630,23 @@ namespace VMSStudio
             // The viewer is modal, so it blocks until it is closed.
             if (listBoxBTVMS.SelectedIndex < 0)
                 return;
-            int ASD_Count = myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data.Count;
-            if (ASD_Count < 1) return;
-            double[] auotSD_data = new double[ASD_Count];
-            double[] auotdate_data = new double[ASD_Count];
-            double[] auotslimit_data = new double[ASD_Count];
+            int recordCount = myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data.Count;
+            if (recordCount < 1) return;
+            double[] speedData = new double[recordCount];
+            double[] indexData = new double[recordCount];
+            double[] limitData = new double[recordCount];
 
-            for (int j = 0; j < ASD_Count; j++)
+            for (int j = 0; j < recordCount; j++)
             {
-                auotdate_data[j] = j;
-                auotSD_data[j] = (double)myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data[j].Vehicle_speed;
-                auotslimit_data[j] = (double)myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data[j].speed_limit;
+                indexData[j] = j;
+                speedData[j] = (double)myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data[j].Vehicle_speed;
+                limitData[j] = (double)myVMSBTDevices[listBoxBTVMS.SelectedIndex].radar_LOGS_data[j].speed_limit;
             }
-            ScottPlot.Plot plottype_speeddata = new ScottPlot.Plot(800, 600);
-            plottype_speeddata.AddScatter(auotdate_data, auotSD_data);
-            plottype_speeddata.AddScatter(auotdate_data, auotslimit_data);
-            System.Windows.Forms.Form squareForm = new ScottPlot.FormsPlotViewer(plottype_speeddata, 600, 400, "ScottPlot Viewer");
-            squareForm.ShowDialog();
+            ScottPlot.Plot speedPlot = new ScottPlot.Plot(800, 600);
+            speedPlot.AddScatter(indexData, speedData);
+            speedPlot.AddScatter(indexData, limitData);
+            System.Windows.Forms.Form plotViewer = new ScottPlot.FormsPlotViewer(speedPlot, 600, 400, "ScottPlot Viewer");
+            plotViewer.ShowDialog();
         }
 
         private void RECORDS_CLEAR(object sender, RoutedEventArgs e)
@@ -663,12 +663,12 @@ namespace VMSStudio
         {
         #region verification
 
-            bool mis_com = false;
-            int outmessagefile=0;
+            bool overSpeedMessageFound = false;
+            int overSpeedMessageID=0;
             // The over-speed message ID must parse as 16 bits. If it does not, it stays 0, which
             // is treated as not set.
             try
-             {  outmessagefile = (int)(short.Parse(Radar_OverMessage.Text));
+             {  overSpeedMessageID = (int)(short.Parse(Radar_OverMessage.Text));
              } catch { } 
             if (listBoxBTVMS.SelectedIndex < 0)
                 return;
@@ -677,16 +677,16 @@ namespace VMSStudio
             if ((bool)Radar_Status.IsChecked && (bool)(Radar_ShowOSM.IsChecked))
                 if (myVMSBTDevices[listBoxBTVMS.SelectedIndex].Connected)
                 { 
-                    if (outmessagefile==0)
+                    if (overSpeedMessageID==0)
                     {
                         popupMessageTimer("Please Set Over speed Message", 1, false);
                         return;
                     }
                     for (int x = 0; x < MyMessages.Count; x++)
                     {
-                        if (MyMessages[x].MessageID == outmessagefile)
+                        if (MyMessages[x].MessageID == overSpeedMessageID)
                         {
-                            mis_com = true;
+                            overSpeedMessageFound = true;
                             // The matching message is sent two seconds later on the UI thread,
                             // which lets the config below go first. The message found here and the
                             // device being saved are kept, so a later change of selection or of
@@ -707,7 +707,7 @@ namespace VMSStudio
                             break;
                         }
                     }
-                    if (!mis_com)
+                    if (!overSpeedMessageFound)
                     {
                         popupMessageTimer("Please Add Over speed Message file to list", 1, false);
                         return;
@@ -851,8 +851,8 @@ namespace VMSStudio
                             counter++;
                             // Radar_displaymessageID is the ID of the message the sign shows. It is
                             // found by MessageID, as the save checked it, not by its place in the list.
-                            int outmessagefile = myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_displaymessageID;
-                            myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages.FirstOrDefault(m => m.MessageID == outmessagefile);
+                            int overSpeedMessageID = myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_displaymessageID;
+                            myVMSBTDevices[listBoxBTVMS.SelectedIndex].currentVMSMessage = MyMessages.FirstOrDefault(m => m.MessageID == overSpeedMessageID);
                             myVMSBTDevices[listBoxBTVMS.SelectedIndex].setDisplayImage(true);
 
                             if (counter >= myVMSBTDevices[listBoxBTVMS.SelectedIndex].Radar_ShowmessageTime)
