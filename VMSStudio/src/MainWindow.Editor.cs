@@ -451,7 +451,7 @@ namespace VMSStudio
                 _ledMControl.ActiveItem = e.SelectedItemID;
 
                 SolidColorBrush brushColor = new SolidColorBrush();
-                brushColor = (SolidColorBrush)buttonColor1.Background;
+                brushColor = (SolidColorBrush)buttonCurrentColor.Background;
                 _ledMControl.LedOnColor = System.Drawing.Color.FromArgb(brushColor.Color.A,
                                                                         brushColor.Color.R,
                                                                         brushColor.Color.G,

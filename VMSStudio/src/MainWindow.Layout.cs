@@ -196,7 +196,7 @@ namespace VMSStudio
         internal Button buttonAddSymbol = new Button();
         internal Button buttonRemoveSymbol = new Button();
         internal Button buttonCloseSymbols = new Button();
-        internal RadioButton buttonColor1 = new RadioButton();
+        internal RadioButton buttonCurrentColor = new RadioButton();
         /// <summary>
         /// The colour buttons act on PreviewMouseDown, which fires on press for any mouse button,
         /// before and instead of a completed Click. Keyboard activation does not reach these
@@ -849,7 +849,7 @@ namespace VMSStudio
 
             ledMatrixGridContainer.Children.Add(DrawingPanel);
             layoutGrid(DrawingPanel, "Auto,Auto,Auto,*,Auto,Auto", "");
-            layoutCell(DrawingPanel, layoutPanel(new WrapPanel(), buttonColor1, buttonRedColor, buttonAmberColor, buttonGreenColor,
+            layoutCell(DrawingPanel, layoutPanel(new WrapPanel(), buttonCurrentColor, buttonRedColor, buttonAmberColor, buttonGreenColor,
                 buttonBlackColor, buttonBlueColor, buttonWhiteColor, layoutText("Step"), comboboxShiftSteps, navigationButtonsGrid), 0, 0);
             layoutCell(DrawingPanel, EditTextSection, 1, 0);
             layoutCell(DrawingPanel, gridDrawTools, 2, 0);
@@ -868,8 +868,8 @@ namespace VMSStudio
             layoutCaption(buttonCloseSymbols, "Close");
             // The colour handlers cast Background to SolidColorBrush and draw with its colour, so
             // these are the colours the sign encoders know (the palette green is ff25d325).
-            buttonColor1.Background = Brushes.Red;
-            layoutCaption(buttonColor1, "Colour");
+            buttonCurrentColor.Background = Brushes.Red;
+            layoutCaption(buttonCurrentColor, "Colour");
             layoutColor(buttonRedColor, Brushes.Red);
             layoutColor(buttonAmberColor, Brushes.Orange);
             layoutColor(buttonGreenColor, new SolidColorBrush(Color.FromRgb(0x25, 0xD3, 0x25)));

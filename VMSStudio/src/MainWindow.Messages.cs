@@ -204,11 +204,11 @@ namespace VMSStudio
             setLedOnColorToBackgroudColor(sender, e);
         }
 
-        public System.Drawing.Color getColor1()
+        public System.Drawing.Color getCurrentColor()
         {
             // Background must be a SolidColorBrush, or the cast throws.
             System.Windows.Media.SolidColorBrush brush = new SolidColorBrush();
-            brush = (System.Windows.Media.SolidColorBrush)(buttonColor1.Background);
+            brush = (System.Windows.Media.SolidColorBrush)(buttonCurrentColor.Background);
             return System.Drawing.Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B);
         }
 
@@ -220,7 +220,7 @@ namespace VMSStudio
             // in the handlers that call this.
             if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
             {
-                buttonColor1.Background = btn.Background;
+                buttonCurrentColor.Background = btn.Background;
                 System.Windows.Media.SolidColorBrush brush = new SolidColorBrush();
                 brush = (System.Windows.Media.SolidColorBrush)(btn.Background);
                 _ledMControl.LedOnColor = System.Drawing.Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B);
@@ -243,7 +243,7 @@ namespace VMSStudio
         private void buttonGreenColor_Click(object sender, MouseButtonEventArgs e)
         {
             var btn = sender as System.Windows.Controls.Button;
-            buttonColor1.Background = btn.Background;
+            buttonCurrentColor.Background = btn.Background;
             System.Windows.Media.SolidColorBrush brush = new SolidColorBrush();
             brush = (System.Windows.Media.SolidColorBrush)(btn.Background);
             _ledMControl.SetItemColor(_curItemId, System.Drawing.Color.FromArgb(brush.Color.A, brush.Color.R, brush.Color.G, brush.Color.B));
