@@ -342,16 +342,16 @@ namespace VMSStudio
             
             listBoxBTVMS.ItemsSource = myVMSBTDevices;
             theBluetoothClient = new BluetoothClient();
-            var custom = new InTheHand.Net.Bluetooth.BluetoothComponent();
+            var btComponent = new InTheHand.Net.Bluetooth.BluetoothComponent();
             // The handlers are removed before they are added, but since the component is new each
             // time, this only ensures each handler is attached once.
-            custom.DiscoverDevicesProgress -= new EventHandler<InTheHand.Net.Bluetooth.DiscoverDevicesEventArgs>(BluetoothComponent_DiscoverDevicesProgress);
-            custom.DiscoverDevicesComplete -= new EventHandler<InTheHand.Net.Bluetooth.DiscoverDevicesEventArgs>(BluetoothComponent_DiscoverDevicesComplete);
-            custom.DiscoverDevicesProgress += new EventHandler<InTheHand.Net.Bluetooth.DiscoverDevicesEventArgs>(BluetoothComponent_DiscoverDevicesProgress);
-            custom.DiscoverDevicesComplete += new EventHandler<InTheHand.Net.Bluetooth.DiscoverDevicesEventArgs>(BluetoothComponent_DiscoverDevicesComplete);
+            btComponent.DiscoverDevicesProgress -= new EventHandler<InTheHand.Net.Bluetooth.DiscoverDevicesEventArgs>(BluetoothComponent_DiscoverDevicesProgress);
+            btComponent.DiscoverDevicesComplete -= new EventHandler<InTheHand.Net.Bluetooth.DiscoverDevicesEventArgs>(BluetoothComponent_DiscoverDevicesComplete);
+            btComponent.DiscoverDevicesProgress += new EventHandler<InTheHand.Net.Bluetooth.DiscoverDevicesEventArgs>(BluetoothComponent_DiscoverDevicesProgress);
+            btComponent.DiscoverDevicesComplete += new EventHandler<InTheHand.Net.Bluetooth.DiscoverDevicesEventArgs>(BluetoothComponent_DiscoverDevicesComplete);
             // The arguments are the maximum device count and the flags for which kinds of devices
             // the scan reports. The client is closed when the scan finishes.
-            custom.DiscoverDevicesAsync(255, true, true, true, true, theBluetoothClient);
+            btComponent.DiscoverDevicesAsync(255, true, true, true, true, theBluetoothClient);
 
             bt_pb.Visibility = Visibility.Visible;
         }
