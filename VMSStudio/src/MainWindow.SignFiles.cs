@@ -80,17 +80,17 @@ namespace VMSStudio
 
                 {
 
-                    var frame = frameLedOn[col, row];
+                    var ledColor = frameLedOn[col, row];
                     var frameInByte = 0;
                     // Codes are 0 black, 1 red, 2 green, 3 blue, 4 orange and 5 white. These must
                     // match the decode tables further down. Color.Name gives the known-colour name
                     // or the ARGB hex string, so both forms are tested. Any other colour stays 0.
-                    if (frame.Name == "ff000000" || frame.Name == "Black") frameInByte = 0;
-                    if (frame.Name == "ffff0000" || frame.Name == "Red") frameInByte = 1;
-                    if (frame.Name == "ff25d325" || frame.Name == "ff008000" || frame.Name == "Green") frameInByte = 2;
-                    if (frame.Name == "ff0000ff" || frame.Name == "Blue") frameInByte = 3;
-                    if (frame.Name == "ffffa500" || frame.Name == "Orange") frameInByte = 4;
-                    if (frame.Name == "ffffffff" || frame.Name == "White") frameInByte = 5;
+                    if (ledColor.Name == "ff000000" || ledColor.Name == "Black") frameInByte = 0;
+                    if (ledColor.Name == "ffff0000" || ledColor.Name == "Red") frameInByte = 1;
+                    if (ledColor.Name == "ff25d325" || ledColor.Name == "ff008000" || ledColor.Name == "Green") frameInByte = 2;
+                    if (ledColor.Name == "ff0000ff" || ledColor.Name == "Blue") frameInByte = 3;
+                    if (ledColor.Name == "ffffa500" || ledColor.Name == "Orange") frameInByte = 4;
+                    if (ledColor.Name == "ffffffff" || ledColor.Name == "White") frameInByte = 5;
 
 
                     // Flattens the grid to row-major order: index = col + row·cols.
@@ -102,7 +102,7 @@ namespace VMSStudio
 
             var lnt = 0;
             var colc = 0;
-            var newframleds1 = new byte[rows * cols / 2];
+            var packedLeds = new byte[rows * cols / 2];
 
 
 
@@ -117,24 +117,24 @@ namespace VMSStudio
 
                     // For example, with cols = 56, block col 1 in band 0 packs LEDs (4,0) and
                     // (5,0) into a single byte.
-                    newframleds1[lnt] = (byte)(newframeleds[colc + col * 4] << 4 | newframeleds[colc + col * 4 + 1]);
+                    packedLeds[lnt] = (byte)(newframeleds[colc + col * 4] << 4 | newframeleds[colc + col * 4 + 1]);
                     lnt++;
-                    newframleds1[lnt] = (byte)(newframeleds[colc + 2 + col * 4] << 4 | newframeleds[colc + 2 + col * 4 + 1]);
-                    lnt++;
-
-                    newframleds1[lnt] = (byte)(newframeleds[colc + cols + col * 4] << 4 | newframeleds[colc + cols + col * 4 + 1]);
-                    lnt++;
-                    newframleds1[lnt] = (byte)(newframeleds[colc + cols + 2 + col * 4] << 4 | newframeleds[colc + cols + 2 + col * 4 + 1]);
+                    packedLeds[lnt] = (byte)(newframeleds[colc + 2 + col * 4] << 4 | newframeleds[colc + 2 + col * 4 + 1]);
                     lnt++;
 
-                    newframleds1[lnt] = (byte)(newframeleds[colc + cols * 2 + col * 4] << 4 | newframeleds[colc + cols * 2 + col * 4 + 1]);
+                    packedLeds[lnt] = (byte)(newframeleds[colc + cols + col * 4] << 4 | newframeleds[colc + cols + col * 4 + 1]);
                     lnt++;
-                    newframleds1[lnt] = (byte)(newframeleds[colc + cols * 2 + 2 + col * 4] << 4 | newframeleds[colc + cols * 2 + 2 + col * 4 + 1]);
+                    packedLeds[lnt] = (byte)(newframeleds[colc + cols + 2 + col * 4] << 4 | newframeleds[colc + cols + 2 + col * 4 + 1]);
                     lnt++;
 
-                    newframleds1[lnt] = (byte)(newframeleds[colc + cols * 3 + col * 4] << 4 | newframeleds[colc + cols * 3 + col * 4 + 1]);
+                    packedLeds[lnt] = (byte)(newframeleds[colc + cols * 2 + col * 4] << 4 | newframeleds[colc + cols * 2 + col * 4 + 1]);
                     lnt++;
-                    newframleds1[lnt] = (byte)(newframeleds[colc + cols * 3 + 2 + col * 4] << 4 | newframeleds[colc + cols * 3 + 2 + col * 4 + 1]);
+                    packedLeds[lnt] = (byte)(newframeleds[colc + cols * 2 + 2 + col * 4] << 4 | newframeleds[colc + cols * 2 + 2 + col * 4 + 1]);
+                    lnt++;
+
+                    packedLeds[lnt] = (byte)(newframeleds[colc + cols * 3 + col * 4] << 4 | newframeleds[colc + cols * 3 + col * 4 + 1]);
+                    lnt++;
+                    packedLeds[lnt] = (byte)(newframeleds[colc + cols * 3 + 2 + col * 4] << 4 | newframeleds[colc + cols * 3 + 2 + col * 4 + 1]);
                     lnt++;
 
                 }
@@ -146,7 +146,7 @@ namespace VMSStudio
 
 
 
-            return newframleds1;
+            return packedLeds;
         }
 
 

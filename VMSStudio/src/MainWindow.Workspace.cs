@@ -90,7 +90,7 @@ namespace VMSStudio {
             }
 
             Bitmap bmp = new Bitmap(cols, rows);
-            var ff = new System.Drawing.Color[cols, rows];
+            var ledColors = new System.Drawing.Color[cols, rows];
             var r_offset_sections = (rows - radarRows) / 2;
             var c_offset_sections = (cols - radarCols) / 2;
             for (int j = 0; j < radarCols; ++j) {
@@ -187,7 +187,7 @@ namespace VMSStudio {
                             }
                         }
                     }
-                    ff[j, i] = colorSaved;
+                    ledColors[j, i] = colorSaved;
                     bmp.SetPixel(j, i, colorSaved);
                 }
             }
@@ -208,7 +208,7 @@ namespace VMSStudio {
                 FrameID = 1,
                 FrameTime = t,
                 ledControlImage = bmp,
-                FrameLedOn = ff
+                FrameLedOn = ledColors
             };
 
             myLayer backLayer = new myLayer {
@@ -236,7 +236,7 @@ namespace VMSStudio {
         private myFrame imgToFrame(System.Drawing.Image image) {
             int cols = myLedMatrixControl.NbLedColumns;
             int rows = myLedMatrixControl.NbLedRows;
-            System.Drawing.Color[,] ff = new System.Drawing.Color[cols, rows];
+            System.Drawing.Color[,] ledColors = new System.Drawing.Color[cols, rows];
             Bitmap bmp = (Bitmap)image;
 
             myLayer mLayer = new myLayer {
@@ -259,7 +259,7 @@ namespace VMSStudio {
                     float hue = clr.GetHue(); // [0, 360]
                     float saturation = clr.GetSaturation(); // [0, 1]
                     float lightness = clr.GetBrightness(); // [0, 1]
-                    ff[j, i] = clr;
+                    ledColors[j, i] = clr;
                     if (lightness > 0.65 || (saturation < 0.30 && lightness > 0.7) || (saturation == 0 && lightness > 65)) {
                         liWhite.LedOnArray[i, j] = true;
                     }
@@ -292,7 +292,7 @@ namespace VMSStudio {
 
             myFrame cFrame = new myFrame(_ledMControl.NbLedRows, _ledMControl.NbLedColumns) {
                 ledControlImage = bmp,
-                FrameLedOn = ff
+                FrameLedOn = ledColors
             };
 
             myLayer backLayer = new myLayer {
