@@ -1179,9 +1179,9 @@ namespace VMSNetworkClassLib
                             {
                                 // Each stored entry is a serialized copy, so later edits to
                                 // VMSScheduleToBeSent do not change it.
-                                VMSScheduleList[Convert.ToInt32(VMSScheduleToBeSent.slotNumber) - 1] = (VMSSchedule)DeepClone1(VMSScheduleToBeSent);
+                                VMSScheduleList[Convert.ToInt32(VMSScheduleToBeSent.slotNumber) - 1] = (VMSSchedule)DeepClone(VMSScheduleToBeSent);
                             }
-                            else VMSScheduleList.Add((VMSSchedule)DeepClone1(VMSScheduleToBeSent));
+                            else VMSScheduleList.Add((VMSSchedule)DeepClone(VMSScheduleToBeSent));
 
                             this.onPropertyChanged(this, "NUMBEROFSCHEDULES");
                             this.onPropertyChanged(this, "SCHEDULE_LIST");
@@ -1204,7 +1204,7 @@ namespace VMSNetworkClassLib
                         {
                             vmsOnOff = true;
                             VMS_STATUS = "VMS On";
-                            selectedMessage = (myMessage)DeepClone1(remoteVMSMessages[setMessageNumber-1]);
+                            selectedMessage = (myMessage)DeepClone(remoteVMSMessages[setMessageNumber-1]);
                             selectedMessage.MessageImage = selectedMessage.frames[0].FrameImage;
                         }
                         onCMDCompleteRecieved(VMSCommandsService.commandTypeEnum.VMS_ON_OF);
@@ -1226,7 +1226,7 @@ namespace VMSNetworkClassLib
                             onCMDCompleteRecieved(VMSCommandsService.commandTypeEnum.SETMESSAGE);
                             setMessageNumber = Convert.ToInt32(listOfData[0]);
                             onCMDCompleteRecieved(VMSCommandsService.commandTypeEnum.VMS_ON_OF);
-                            selectedMessage = (myMessage)DeepClone1(remoteVMSMessages[this.setMessageNumber-1]);
+                            selectedMessage = (myMessage)DeepClone(remoteVMSMessages[this.setMessageNumber-1]);
                         }
                         else sendCommand(((int)VMSCommandsService.commandTypeEnum.SETMESSAGE).ToString("D"));
                         break;
@@ -1363,12 +1363,12 @@ namespace VMSNetworkClassLib
                             // entry, and a higher slot is appended at the end.
                             if (remoteVMSMessages.Count >= sent_messageNumber)
                             {
-                                remoteVMSMessages[(sent_messageNumber - 1)] = (myMessage)DeepClone1(MyMessageToBeSent);
+                                remoteVMSMessages[(sent_messageNumber - 1)] = (myMessage)DeepClone(MyMessageToBeSent);
 
                             }
                             else
                             {
-                                remoteVMSMessages.Add((myMessage)DeepClone1(MyMessageToBeSent));
+                                remoteVMSMessages.Add((myMessage)DeepClone(MyMessageToBeSent));
                             }
                             // The stored entry gets its image; the last list entry gets MessageID
                             // equal to the list count.
@@ -1496,7 +1496,7 @@ namespace VMSNetworkClassLib
         /// Deep copy by binary serialization. Every type in the object graph must be marked
         /// Serializable, and fields marked NonSerialized come back as default values.
         /// </summary>
-        public static object DeepClone1(object obj)                //this method is used to make a clone of any object.
+        public static object DeepClone(object obj)                //this method is used to make a clone of any object.
         {
             object objResult = null;
             using (System.IO.MemoryStream ms = new System.IO.MemoryStream())

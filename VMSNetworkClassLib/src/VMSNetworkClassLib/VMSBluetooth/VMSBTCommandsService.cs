@@ -1305,13 +1305,13 @@ namespace VMSNetworkClassLib.VMSBluetooth
                             else
                             {
                                 //there will have to be a deep copy here
-                                senderDEVICE.currentVMSMessage = (myMessage)DeepClone1(senderDEVICE.MyMessageToBeSent);
+                                senderDEVICE.currentVMSMessage = (myMessage)DeepClone(senderDEVICE.MyMessageToBeSent);
                                 //clear frames
                                 senderDEVICE.currentVMSMessage.frames = new System.Collections.ObjectModel.ObservableCollection<myFrame>();
                                 foreach (myFrame eachFrame in senderDEVICE.MyMessageToBeSent.frames)
                                 {
                                     myFrame eachFrameClone = new myFrame((int)(senderDEVICE.MyMessageToBeSent.frames[0].NbLedRows), (senderDEVICE.MyMessageToBeSent.frames[0].NbLedColumns));
-                                    eachFrameClone = (myFrame)DeepClone1(eachFrame);
+                                    eachFrameClone = (myFrame)DeepClone(eachFrame);
                                     senderDEVICE.currentVMSMessage.frames.Add(eachFrameClone);
                                 }
                                 senderDEVICE.currentVMSMessage.MessageImage = (senderDEVICE.currentVMSMessage.frames[0].FrameImage);
@@ -1333,13 +1333,13 @@ namespace VMSNetworkClassLib.VMSBluetooth
                             else
                             {
                                 //there will have to be a deep copy here
-                                senderDEVICE.currentVMSMessage = (myMessage)DeepClone1(senderDEVICE.MyMessageToBeSent);
+                                senderDEVICE.currentVMSMessage = (myMessage)DeepClone(senderDEVICE.MyMessageToBeSent);
                                 //clear frames
                                 senderDEVICE.currentVMSMessage.frames = new System.Collections.ObjectModel.ObservableCollection<myFrame>();
                                 foreach (myFrame eachFrame in senderDEVICE.MyMessageToBeSent.frames)
                                 {
                                     myFrame eachFrameClone = new myFrame((int)(senderDEVICE.MyMessageToBeSent.frames[0].NbLedRows), (senderDEVICE.MyMessageToBeSent.frames[0].NbLedColumns));
-                                    eachFrameClone = (myFrame)DeepClone1(eachFrame);
+                                    eachFrameClone = (myFrame)DeepClone(eachFrame);
                                     senderDEVICE.currentVMSMessage.frames.Add(eachFrameClone);
                                 }
                                 senderDEVICE.currentVMSMessage.MessageImage = (senderDEVICE.currentVMSMessage.frames[0].FrameImage);
@@ -1615,7 +1615,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
 
         }
 
-        public static object DeepClone1(object obj)
+        public static object DeepClone(object obj)
         {
 
             object objResult = null;
