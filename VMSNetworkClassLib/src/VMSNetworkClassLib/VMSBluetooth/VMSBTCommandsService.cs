@@ -127,7 +127,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
         public delegate void statusRecievedEventHandler(bool messageDisplayChange, bool isConfigureCMD, bool isChangeDInfo, bool isCmdComplete);
         public static event statusRecievedEventHandler statusChanged;
 
-        Thread t2;
+        Thread pollThread;
         bool disposed = false;
 
         public VMSBTCommandsService(VMSBTDevice senderBTDEVICE, int BlockTime_ms, int pollTime_ms)
@@ -377,11 +377,11 @@ namespace VMSNetworkClassLib.VMSBluetooth
                     return;
                 }
             }
-            if (t2 != null)
+            if (pollThread != null)
             {
-                t2.Abort();
+                pollThread.Abort();
             }
-            t2 = new Thread(() =>
+            pollThread = new Thread(() =>
             {
                 do
                 {
@@ -389,7 +389,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
                 sendCommandData(commandTypeEnum.GET_STATUS);
                 return;
             });
-            t2.Start();
+            pollThread.Start();
         }
 
 
