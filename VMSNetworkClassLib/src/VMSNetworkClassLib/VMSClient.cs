@@ -52,7 +52,7 @@ namespace VMSNetworkClassLib
                 statusRequestTimer?.Stop();
                 reconnectTimer?.Stop();
                 passwordRequestTimer?.Stop();
-                myTimer?.Stop();
+                replyWatchdogTimer?.Stop();
                 recievingTimeoutTimer?.Stop();
                 statusRequestTimer = null;
                 reconnectTimer = null;        
@@ -141,7 +141,7 @@ namespace VMSNetworkClassLib
         private PointLatLng mapLatLng;
         private DispatcherTimer reconnectTimer;
         private DispatcherTimer passwordRequestTimer;
-        private DispatcherTimer myTimer;
+        private DispatcherTimer replyWatchdogTimer;
         private VMSCommandsService.commandTypeEnum lastCMD;
 
         public bool vmsOnOff;
@@ -814,8 +814,8 @@ namespace VMSNetworkClassLib
                     await writer.WriteAsync(data);
                     // Restarting the 15-second watchdog on every send gives each command its own
                     // full window for a reply.
-                    myTimer.Stop();
-                    myTimer.Start();
+                    replyWatchdogTimer.Stop();
+                    replyWatchdogTimer.Start();
                     // Only the command code is logged for UNLOCK, not its payload.
                     if (cmd == VMSCommandsService.commandTypeEnum.UNLOCK)
                         OnClientNewLogMessage("[" + vmsIMEI + "] Command sent: " + commandType);
@@ -1105,12 +1105,12 @@ namespace VMSNetworkClassLib
         /// Fires 15 seconds after a command with no reply. It clears the frame-write progress so
         /// sendCommand stops dropping new commands.
         /// </summary>
-        private void myTimer_Tick(object sender, EventArgs e)
+        private void replyWatchdogTimer_Tick(object sender, EventArgs e)
         {
             sendingMessageFlag = false;
             sentMessagePosition = 1;
             frameTobeSent = 1;
-            myTimer.Stop();
+            replyWatchdogTimer.Stop();
         }
 
         /// <summary>
@@ -1131,9 +1131,9 @@ namespace VMSNetworkClassLib
             passwordRequestTimer.Tick += new EventHandler(passwordRequestTimer_Tick);
             passwordRequestTimer.Interval = new TimeSpan(0, 0, 3);
 
-            myTimer = new DispatcherTimer();
-            myTimer.Tick += new EventHandler(myTimer_Tick);
-            myTimer.Interval = new TimeSpan(0, 0, 15);
+            replyWatchdogTimer = new DispatcherTimer();
+            replyWatchdogTimer.Tick += new EventHandler(replyWatchdogTimer_Tick);
+            replyWatchdogTimer.Interval = new TimeSpan(0, 0, 15);
 
             recievingTimeoutTimer = new DispatcherTimer();
             recievingTimeoutTimer.Tick += new EventHandler(recievingTimeoutTimer_Tick);
@@ -1156,7 +1156,7 @@ namespace VMSNetworkClassLib
         private async void executeCommand(VMSCommandsService.commandTypeEnum cmd, List<string> listOfData)  //this method handles the commands recieved from the VMS
         {
             // Any reply counts as an answer, so the no-reply watchdog stops here.
-            myTimer.Stop();            
+            replyWatchdogTimer.Stop();            
             try
             {
                 switch (cmd)
@@ -1340,7 +1340,7 @@ namespace VMSNetworkClassLib
                     // total frame count.
                     case VMSCommandsService.commandTypeEnum.WRITE_FRAME:
                         if (!sendingMessageFlag) return;
-                        myTimer.Stop();
+                        replyWatchdogTimer.Stop();
                         int sent_messageNumber = Convert.ToInt32(listOfData[0]);                 //message number with which the remote vms responded
                         int sent_framePosition = Convert.ToInt32(listOfData[1]);                 //current frame position
                         int sent_numberOfFrames = Convert.ToInt32(listOfData[2]);                //total number of frames
