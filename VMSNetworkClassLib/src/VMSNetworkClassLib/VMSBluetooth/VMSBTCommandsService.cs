@@ -1370,10 +1370,10 @@ namespace VMSNetworkClassLib.VMSBluetooth
                                 break;
                             }
 
-                            short MessageID = BitConverter.ToInt16(unEscapeArray, 7);
+                            short ColumnCount = BitConverter.ToInt16(unEscapeArray, 7);
 
                             int FrameID = BitConverter.ToInt16(unEscapeArray, 9);
-                            int FrameCounter = BitConverter.ToInt16(unEscapeArray, 11);
+                            int FrameTime = BitConverter.ToInt16(unEscapeArray, 11);
                             int FrameCount = BitConverter.ToInt16(unEscapeArray, 13);
 
                             byte[] frameByteArr = new byte[unEscapeArray.Length - 22];
@@ -1381,7 +1381,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
 
                             // if the vms is not as defined here, break out.  This is to compensate for a user changing
                             // a vms mid stream and all sorts of issues arising.
-                            if (MessageID != senderDEVICE.VMS_COL)
+                            if (ColumnCount != senderDEVICE.VMS_COL)
                             {
                                 currentCmdState.Completed = true;
                                 if (initSeq == enumInitSequence.ReadFrame)
@@ -1392,7 +1392,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
                                 break;
                             }
 
-                            senderDEVICE.MyMessageReceiving.addFrameFromData_Basic(frameByteArr, FrameID - 1, FrameCounter, FrameID);
+                            senderDEVICE.MyMessageReceiving.addFrameFromData_Basic(frameByteArr, FrameID - 1, FrameTime, FrameID);
                             senderDEVICE.MyMessageReceiving.MessageImage = (senderDEVICE.MyMessageReceiving.frames[0].FrameImage);
 
                             currentReadFrameN = currentReadFrameN + 1;
