@@ -1107,9 +1107,9 @@ namespace VMSNetworkClassLib.VMSBluetooth
             byte[] UHDARdataFrame = new byte[unEscapeArray.Length - 4];
             Array.Copy(unEscapeArray, 1, UHDARdataFrame, 0, (unEscapeArray.Length - 4));
             // Compute check sums
-            ushort CRCxx = Crc16Ccitt(UHDARdataFrame);
-            ushort CRCcalc = (ushort)(BitConverter.ToInt16(unEscapeArray, unEscapeArray.Length - 3));
-            if (CRCxx != CRCcalc)
+            ushort CRCcalc = Crc16Ccitt(UHDARdataFrame);
+            ushort CRCreceived = (ushort)(BitConverter.ToInt16(unEscapeArray, unEscapeArray.Length - 3));
+            if (CRCcalc != CRCreceived)
             {
                 onRawDataRecieved($"\nCommand bad CRC\n");
                 return;
