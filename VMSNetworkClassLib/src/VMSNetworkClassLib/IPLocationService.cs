@@ -72,7 +72,6 @@ namespace VMSNetworkClassLib
             {
                 try
                 {
-                    PointLatLng latLng;
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://ipinfo.io");
                     using (WebResponse wr = request.GetResponse())
                     {
@@ -88,13 +87,12 @@ namespace VMSNetworkClassLib
                                     // Uses invariant culture so that the '.' in a value like
                                     // "51.5,-0.12" is parsed as a decimal point in every system
                                     // locale.
-                                    latLng = new PointLatLng(Convert.ToDouble(loc[0], CultureInfo.InvariantCulture), Convert.ToDouble(loc[1], CultureInfo.InvariantCulture));
-                                    return latLng;
+                                    return new PointLatLng(Convert.ToDouble(loc[0], CultureInfo.InvariantCulture), Convert.ToDouble(loc[1], CultureInfo.InvariantCulture));
                                 }
                             }
                         }
                     }
-                    return latLng = new PointLatLng();
+                    return new PointLatLng();
                 }
                 catch
                 {

@@ -1597,21 +1597,18 @@ namespace VMSNetworkClassLib.VMSBluetooth
 
         public char[] bytes2CharArray(byte[] bytesArray)
         {
-            char[] charArray = System.Text.Encoding.ASCII.GetString(bytesArray).ToCharArray();
-            return charArray;
+            return System.Text.Encoding.ASCII.GetString(bytesArray).ToCharArray();
         }
 
         public byte[] string2Bytes(string someString)
         {
-            byte[] asciiByteArr = System.Text.Encoding.ASCII.GetBytes(someString);
-            return asciiByteArr;
+            return System.Text.Encoding.ASCII.GetBytes(someString);
 
         }
 
         public string bytes2String(byte[] someBytes)
         {
-            string mystring = System.Text.Encoding.ASCII.GetString(someBytes);
-            return mystring;
+            return System.Text.Encoding.ASCII.GetString(someBytes);
 
         }
 
