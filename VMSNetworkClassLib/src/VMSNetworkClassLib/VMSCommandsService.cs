@@ -133,8 +133,6 @@ namespace VMSNetworkClassLib
 
             myCommandBytes.AddRange( string2Bytes( CRC + ETX));
 
-            string newString =  bytes2String(myCommandBytes.ToArray());
-
             return myCommandBytes.ToArray();
         }
 
