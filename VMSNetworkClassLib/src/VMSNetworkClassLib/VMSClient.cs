@@ -789,7 +789,7 @@ namespace VMSNetworkClassLib
             try
             {
                 // While a frame write is in progress, every command except code 5 is dropped.
-                if (Convert.ToInt32(commandType) != 5)
+                if (Convert.ToInt32(commandType) != (int)VMSCommandsService.commandTypeEnum.WRITE_FRAME)
                 {
                     if(sendingMessageFlag)
                     return;
@@ -797,7 +797,7 @@ namespace VMSNetworkClassLib
 
                 // Code 12 goes out even when the sign is locked; every other code needs
                 // vmsUnlocked.
-                if (Convert.ToInt32(commandType) == 12 || vmsUnlocked)
+                if (Convert.ToInt32(commandType) == (int)VMSCommandsService.commandTypeEnum.UNLOCK || vmsUnlocked)
                 {                   
                     VMSCommandsService.commandTypeEnum cmd = (VMSCommandsService.commandTypeEnum)Convert.ToInt32(commandType);
 

@@ -225,7 +225,7 @@ namespace VMSNetworkClassLib
                     short.TryParse(newString.Substring(2, 2), out short typeCode);
                     switch (typeCode)
                     {
-                        case 0x01:
+                        case (int)commandTypeEnum.VERSION_REQUEST:
                             break;
                         case (int)commandTypeEnum.READ_FRAME:
                             multipleFounds = true;
@@ -289,8 +289,8 @@ namespace VMSNetworkClassLib
           extractedCommand = newString.Substring(1, 1);
             var commandType = newString.Substring(2, 2);
 
-            var recievedIMEI = newString.Substring(4, 15);
-            if (recievedIMEI != recieverClient.VMS_IMEI.PadLeft(15,' '))
+            var recievedIMEI = newString.Substring(4, length_imei);
+            if (recievedIMEI != recieverClient.VMS_IMEI.PadLeft(length_imei,' '))
                 return commandTypeEnum.UNKNOWN;
                 
             recieverClient.sequenceNumber = Convert.ToInt32(extractedCommand); // reposioning the sequence number from recieved command
