@@ -1310,7 +1310,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
                                 senderDEVICE.currentVMSMessage.frames = new System.Collections.ObjectModel.ObservableCollection<myFrame>();
                                 foreach (myFrame eachFrame in senderDEVICE.MyMessageToBeSent.frames)
                                 {
-                                    myFrame eachFrameClone = new myFrame((int)(senderDEVICE.MyMessageToBeSent.frames[0].NbLedRows), (senderDEVICE.MyMessageToBeSent.frames[0].NbLedColumns));
+                                    myFrame eachFrameClone = new myFrame((senderDEVICE.MyMessageToBeSent.frames[0].NbLedRows), (senderDEVICE.MyMessageToBeSent.frames[0].NbLedColumns));
                                     eachFrameClone = (myFrame)DeepClone(eachFrame);
                                     senderDEVICE.currentVMSMessage.frames.Add(eachFrameClone);
                                 }
@@ -1338,7 +1338,7 @@ namespace VMSNetworkClassLib.VMSBluetooth
                                 senderDEVICE.currentVMSMessage.frames = new System.Collections.ObjectModel.ObservableCollection<myFrame>();
                                 foreach (myFrame eachFrame in senderDEVICE.MyMessageToBeSent.frames)
                                 {
-                                    myFrame eachFrameClone = new myFrame((int)(senderDEVICE.MyMessageToBeSent.frames[0].NbLedRows), (senderDEVICE.MyMessageToBeSent.frames[0].NbLedColumns));
+                                    myFrame eachFrameClone = new myFrame((senderDEVICE.MyMessageToBeSent.frames[0].NbLedRows), (senderDEVICE.MyMessageToBeSent.frames[0].NbLedColumns));
                                     eachFrameClone = (myFrame)DeepClone(eachFrame);
                                     senderDEVICE.currentVMSMessage.frames.Add(eachFrameClone);
                                 }
@@ -1632,8 +1632,8 @@ namespace VMSNetworkClassLib.VMSBluetooth
         /// </summary>
         private byte[] getBTByteArrayFromFrame(myFrame vmsFrame)
         {
-            int colCount = (int)vmsFrame.NbLedColumns;
-            int rowCount = (int)vmsFrame.NbLedRows;
+            int colCount = vmsFrame.NbLedColumns;
+            int rowCount = vmsFrame.NbLedRows;
             byte[] framePixelByte = new byte[vmsFrame.FrameLedOn.Length];
             for (int col = 0; col < colCount; col++)
             {
@@ -1690,8 +1690,8 @@ namespace VMSNetworkClassLib.VMSBluetooth
 
         private byte[] getBTByteArrayFromFrame_Basic(myFrame vmsFrame)
         {
-            int columnCount = (int)vmsFrame.NbLedColumns;
-            int rowCount = (int)vmsFrame.NbLedRows;
+            int columnCount = vmsFrame.NbLedColumns;
+            int rowCount = vmsFrame.NbLedRows;
             byte[] framePixelByte = new byte[vmsFrame.FrameLedOn.Length];
 
             for (int column = 0; column < columnCount; column++)
