@@ -453,10 +453,10 @@ namespace VMSNetworkClassLib.VMSBluetooth
         // -------------------------------------------------------
         // Read the frame
         // -------------------------------------------------------
-        public void GetFrameNo(int frameno)
+        public void GetFrameNo(int messageNo)
         {
             currentReadFrameN = 1;
-            currentReadMsgN = frameno;
+            currentReadMsgN = messageNo;
 
             sendCommandData(commandTypeEnum.GET_FRAME);
         }
