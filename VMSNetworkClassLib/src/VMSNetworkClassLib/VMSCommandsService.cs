@@ -183,7 +183,7 @@ namespace VMSNetworkClassLib
             var validChecksum = false;
 
             string checkSum = null;
-            string extractedCommand = null;
+            string extractedSequence = null;
 
             if ((dataString.Length == 2))// checking for ACK or NACK on first, to avoid confusion with frame data
             {
@@ -286,14 +286,14 @@ namespace VMSNetworkClassLib
                 return commandTypeEnum.UNKNOWN;
 
             
-          extractedCommand = newString.Substring(1, 1);
+          extractedSequence = newString.Substring(1, 1);
             var commandType = newString.Substring(2, 2);
 
             var recievedIMEI = newString.Substring(4, length_imei);
             if (recievedIMEI != recieverClient.VMS_IMEI.PadLeft(length_imei,' '))
                 return commandTypeEnum.UNKNOWN;
                 
-            recieverClient.sequenceNumber = Convert.ToInt32(extractedCommand); // reposioning the sequence number from recieved command
+            recieverClient.sequenceNumber = Convert.ToInt32(extractedSequence); // reposioning the sequence number from recieved command
             
             listOfData.Clear();
             switch (Convert.ToInt16(commandType))
