@@ -56,7 +56,7 @@ namespace VMSStudio
         }
         public void updateStatus(ABStatus abStatus_New)
         {
-            abS = (ABStatus) DeepClone1(abStatus_New);
+            abS = (ABStatus) DeepClone(abStatus_New);
             abBeacon3.Visibility = abS.IsBeaconOn3 ? Visibility.Visible: Visibility.Hidden;
             abBeacon2.Visibility = abS.IsBeaconOn2 ? Visibility.Visible : Visibility.Hidden;
             abBeacon.Visibility = abS.IsBeaconOn ? Visibility.Visible : Visibility.Hidden;
@@ -89,7 +89,7 @@ namespace VMSStudio
 
         }
 
-        public static object DeepClone1(object obj)
+        public static object DeepClone(object obj)
         {
             object objResult = null;
             using (MemoryStream ms = new MemoryStream())
